@@ -18,7 +18,7 @@ namespace ZGetLastUpdate
 
             try
             {
-                Task task = Task.Run(() => f = g.DownloadData("https://updates.example/wp-content/Download/Update/Updater19.txt"));
+                Task task = Task.Run(() => f = g.DownloadData(My.MySettings.Default.UpdateUrl));
                 // Wait blocks the caller, so the returned Task is always already completed.
                 task.Wait();
             }
@@ -60,7 +60,7 @@ namespace ZGetLastUpdate
                 {
                     using (var client = new WebClient())
                     {
-                        using (client.OpenRead("http://www.google.com"))
+                        using (client.OpenRead(My.MySettings.Default.ConnectionCheckUrl))
                             return true;
                     }
                 }

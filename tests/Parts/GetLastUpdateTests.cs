@@ -1,0 +1,91 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using ZGetLastUpdate;
+using Xunit;
+
+namespace Tests.Parts
+{
+    [Collection("update settings")]
+    public class GetLastUpdateTests
+    {
+        /// <summary>Serves one text body to every request on 127.0.0.1 until disposed.</summary>
+        sealed class LocalServer : IDisposable
+        {
+            readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            readonly Thread thread;
+            public string Url => "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/Updater19.txt";
+
+            public LocalServer(string body)
+            {
+                listener.Start();
+                thread = new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                            using (var client = listener.AcceptTcpClient())
+                            using (var stream = client.GetStream())
+                            {
+                                var buffer = new byte[4096];
+                                stream.Read(buffer, 0, buffer.Length);
+                                var bytes = Encoding.UTF8.GetBytes(body);
+                                var head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n");
+                                stream.Write(head, 0, head.Length);
+                                stream.Write(bytes, 0, bytes.Length);
+                            }
+                    }
+                    catch (SocketException) { }
+                    catch (ObjectDisposedException) { }
+                }) { IsBackground = true };
+                thread.Start();
+            }
+
+            public void Dispose() => listener.Stop();
+        }
+
+        static string Fetch(string url)
+        {
+            var before = ZGetLastUpdate.My.MySettings.Default.UpdateUrl;
+            ZGetLastUpdate.My.MySettings.Default.UpdateUrl = url;
+            try { return GetLastUpdate.GetTxt().Result; }
+            finally { ZGetLastUpdate.My.MySettings.Default.UpdateUrl = before; }
+        }
+
+        [Fact]
+        public void GetTxtReadsTheVersionFromTheServer()
+        {
+            using (var server = new LocalServer("Updater\nProductVersion = 19.4.2\nNotes = none\n"))
+                Assert.Equal("19.4.2", Fetch(server.Url));
+        }
+
+        [Fact]
+        public void GetTxtGivesZeroWhenTheKeyIsMissing()
+        {
+            using (var server = new LocalServer("Updater\nSomethingElse = 1\n"))
+                Assert.Equal("0", Fetch(server.Url));
+        }
+
+        [Fact]
+        public void GetTxtGivesEmptyWhenNoServerAnswers()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Assert.Equal("", Fetch("http://127.0.0.1:" + port + "/Updater19.txt"));
+        }
+
+        [Fact]
+        public void GetitemWithoutQuotationRules()
+        {
+            Assert.Equal("1.2.3", GetLastUpdate.GetitemWithoutQuotation("x\nProductVersion = 1.2.3\nmore", "ProductVersion ="));
+            // Whitespace is needed before the key, so the key at the very start is not found.
+            Assert.Equal("0", GetLastUpdate.GetitemWithoutQuotation("ProductVersion = 1.2.3", "ProductVersion ="));
+            // Quotes stay, despite the name.
+            Assert.Equal("\"2.0\"", GetLastUpdate.GetitemWithoutQuotation("a ProductVersion = \"2.0\" b", "ProductVersion ="));
+        }
+    }
+}

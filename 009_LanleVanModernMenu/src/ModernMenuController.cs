@@ -191,6 +191,8 @@ namespace LanleVan.ModernMenu
             // write it.
             ApplyColumn(BarSampler.Sample(etabs, stripRect, 800));
             Color middle = _stripBack;
+            // A second Attach releases the old strip first, as Reattach does, so the body has one host.
+            if (_strip != null) { _strip.DetachBody(_body); if (!_strip.IsDisposed) _strip.Dispose(); }
             _strip = new StripHost(_body) { BackColor = middle };
             _strip.AttachTo(etabs, stripRect);
             // A second Attach drops the old keeper, so two keepers never watch the same strip.

@@ -18,6 +18,7 @@ namespace LanleVan.ModernMenu.Ui
         public MenuPopupWindow(IReadOnlyList<MenuNode> nodes, Func<MenuNode, ImageSource> icon, int depth)
         {
             InitializeComponent();
+            Resources.MergedDictionaries.Add(MenuStage.Theme);
             // فونت فارسی صریحاً زده می‌شود.
             FontFamily = (FontFamily)FindResource("PersianFont");
             Depth = depth;

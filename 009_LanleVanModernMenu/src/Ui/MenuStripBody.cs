@@ -106,6 +106,7 @@ namespace LanleVan.ModernMenu.Ui
         public MenuStripBody()
         {
             InitializeComponent();
+            Resources.MergedDictionaries.Add(Stage.MenuStage.Theme);
 
             // Root the whole subtree in the band font so every caption
             // draws in the same family.

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace LanleVan.OrthogonalAxialCheck.Report.Word
+namespace Dalnoro.FeatureKit.Report.Word
 {
     /// <summary>
     /// Color / header / footer configuration applied to a generated Word report: the numbered shades 1 to 5, whether the header and

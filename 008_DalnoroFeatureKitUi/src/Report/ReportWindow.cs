@@ -7,26 +7,55 @@ using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 
-namespace LanleVan.OrthogonalAxialCheck.Report
+namespace Dalnoro.FeatureKit.Report
 {
-    /// <summary>The native WebView2 host for OAC: it shows the report and prints it to PDF.
+    /// <summary>The native WebView2 host for a feature's report: it shows the report and its
+    /// footer saves it to PDF. <see cref="PrintPdf"/> prints without showing and closes.
     /// In proof mode it also scrolls the rendered page and captures it, writing the evidence
     /// to the proof folder before closing.</summary>
-    public sealed class OacReportWindow : Form
+    public sealed class ReportWindow : Form
     {
         public event EventHandler<bool> PdfSaved;   // fires before Close
 
         private readonly string _html, _htmlPath, _pdfPath, _proofDir;
+        private readonly bool _printOnly;
         private readonly WebView2 _web = new WebView2 { Dock = DockStyle.Fill };
+        private readonly Button _save;
         private readonly System.Windows.Forms.Timer _timeout = new System.Windows.Forms.Timer { Interval = 90000 };
         public int ExitCode { get; private set; } = 2;
 
-        public OacReportWindow(string html, string htmlPath, string pdfPath, string proofDir = null)
+        public ReportWindow(string html, string htmlPath, string pdfPath, string caption, string proofDir = null)
+            : this(html, htmlPath, pdfPath, caption, proofDir, false)
         {
-            _html = html; _htmlPath = htmlPath; _pdfPath = pdfPath; _proofDir = proofDir;
-            Text = "گزارش کنترل ضابطه 20 درصد ظرفیت محوری ستون";
+        }
+
+        /// <summary>Renders <paramref name="html"/> unseen, prints it to <paramref name="pdfPath"/>,
+        /// raises <see cref="PdfSaved"/> and closes. The page is written to a folder of its own
+        /// under the temp directory.</summary>
+        public static ReportWindow PrintPdf(string html, string pdfPath, string caption)
+        {
+            string htmlPath = Path.Combine(Path.GetTempPath(), "DalnoroReport",
+                DateTime.Now.ToString("yyyyMMdd-HHmmss", CultureInfo.InvariantCulture),
+                Path.GetFileNameWithoutExtension(pdfPath) + ".html");
+            Directory.CreateDirectory(Path.GetDirectoryName(htmlPath));
+            return new ReportWindow(html, htmlPath, pdfPath, caption, null, true);
+        }
+
+        private ReportWindow(string html, string htmlPath, string pdfPath, string caption, string proofDir, bool printOnly)
+        {
+            _html = html; _htmlPath = htmlPath; _pdfPath = pdfPath; _proofDir = proofDir; _printOnly = printOnly;
+            Text = caption;
+            RightToLeft = RightToLeft.Yes;
+            Ui.DalnoroLogo.Apply(this);
             ClientSize = new Size(1150, 1000);
-            if (proofDir != null)
+            if (printOnly)
+            {
+                // Printing needs a live page but nobody needs to see it.
+                ShowInTaskbar = false;
+                StartPosition = FormStartPosition.Manual;
+                Location = new Point(-6000, -4000);
+            }
+            else if (proofDir != null)
             {
                 ShowInTaskbar = false;                         // no visible window: the proof
                 StartPosition = FormStartPosition.Manual;      // shell is built far off-screen
@@ -42,14 +71,25 @@ namespace LanleVan.OrthogonalAxialCheck.Report
                 };
                 _timeout.Start();
             }
-            else StartPosition = FormStartPosition.CenterScreen;
+            else
+            {
+                StartPosition = FormStartPosition.CenterScreen;
+                // The footer's save: no dialog, the PDF goes where the caller said.
+                _save = new Button { Text = "ذخیره PDF", AutoSize = true, Enabled = false, Dock = DockStyle.Left };
+                _save.Click += async (s, e) => await SaveAsync();
+                var footer = new Panel { Dock = DockStyle.Bottom, Height = 40, Padding = new Padding(8, 6, 8, 6) };
+                footer.Controls.Add(_save);
+                Controls.Add(footer);
+            }
             Controls.Add(_web);
+            // The web view fills what the footer leaves.
+            _web.BringToFront();
             Load += async (s, e) => await StartAsync();
         }
         /// <summary>
         /// Prevents the off-screen proof window from taking focus from the user.
         /// </summary>
-        protected override bool ShowWithoutActivation => _proofDir != null;
+        protected override bool ShowWithoutActivation => _proofDir != null || _printOnly;
         protected override void Dispose(bool disposing)
         {
             if (disposing) { _timeout.Dispose(); _web.Dispose(); }
@@ -65,36 +105,52 @@ namespace LanleVan.OrthogonalAxialCheck.Report
                 // The user data folder is keyed by process id so two concurrent runs never share a
                 // browser profile, which WebView2 would otherwise lock.
                 string udf = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                    "EvroVo", "WebView2", "oac_p" + System.Diagnostics.Process.GetCurrentProcess().Id);
+                    "EvroVo", "WebView2", "report_p" + System.Diagnostics.Process.GetCurrentProcess().Id);
                 Directory.CreateDirectory(udf);
                 var env = await CoreWebView2Environment.CreateAsync(null, udf);
                 await _web.EnsureCoreWebView2Async(env);
                 // Serving the folder through a virtual https host lets the page load its relative
                 // assets from disk.
-                _web.CoreWebView2.SetVirtualHostNameToFolderMapping("oacreport.local",
+                _web.CoreWebView2.SetVirtualHostNameToFolderMapping("report.local",
                     Path.GetDirectoryName(_htmlPath), CoreWebView2HostResourceAccessKind.Allow);
                 _web.CoreWebView2.NavigationCompleted +=
                     async (s, e) => await AfterLoadAsync(e.IsSuccess);
-                _web.CoreWebView2.Navigate("https://oacreport.local/" +
+                _web.CoreWebView2.Navigate("https://report.local/" +
                     Uri.EscapeDataString(Path.GetFileName(_htmlPath)));
             }
             catch (Exception ex) { Fail(ex); }
         }
 
+        private Task<bool> PrintAsync()
+        {
+            var settings = _web.CoreWebView2.Environment.CreatePrintSettings();
+            settings.ShouldPrintBackgrounds = true;
+            settings.MarginTop = settings.MarginBottom = settings.MarginLeft = settings.MarginRight = 0.4;
+            return _web.CoreWebView2.PrintToPdfAsync(_pdfPath, settings);
+        }
+
+        /// <summary>The footer's save.</summary>
+        private async Task SaveAsync()
+        {
+            _save.Enabled = false;
+            try { PdfSaved?.Invoke(this, await PrintAsync()); }
+            catch (Exception ex) { PdfSaved?.Invoke(this, false); Fail(ex); }
+            _save.Enabled = true;
+        }
+
         private async Task AfterLoadAsync(bool ok)
         {
+            // The interactive window waits for its footer.
+            if (_save != null) { ExitCode = ok ? 0 : 3; _save.Enabled = ok; return; }
             bool pdf = false;
             try
             {
-                var settings = _web.CoreWebView2.Environment.CreatePrintSettings();
-                settings.ShouldPrintBackgrounds = true;
-                settings.MarginTop = settings.MarginBottom = settings.MarginLeft = settings.MarginRight = 0.4;
-                pdf = await _web.CoreWebView2.PrintToPdfAsync(_pdfPath, settings);
+                pdf = await PrintAsync();
                 // Raised before any proof capture or Close, with the PrintToPdfAsync result.
                 if (PdfSaved != null) PdfSaved(this, pdf);
-                // Interactive mode stops here and leaves the window open; ExitCode 3 means the PDF
-                // or navigation failed, 1 an exception, and 2 is kept only if nothing finished.
-                if (_proofDir == null) { ExitCode = ok && pdf ? 0 : 3; return; }
+                // Print mode stops here and closes; ExitCode 3 means the PDF or navigation
+                // failed, 1 an exception, and 2 is kept only if nothing finished.
+                if (_proofDir == null) { ExitCode = ok && pdf ? 0 : 3; Close(); return; }
 
                 // Navigation completed, so the 90 s watchdog must not fire while the slower
                 // capture work runs.
@@ -153,6 +209,13 @@ namespace LanleVan.OrthogonalAxialCheck.Report
             if (_proofDir != null)
             {
                 File.WriteAllText(Path.Combine(_proofDir, "error.txt"), ex.ToString());
+                Close();
+            }
+            else if (_printOnly)
+            {
+                // The caller learns of a failed print through PdfSaved; Failed carries the cause.
+                PdfSaved?.Invoke(this, false);
+                Failed?.Invoke(this, ex);
                 Close();
             }
             else if (Failed != null) Failed(this, ex);

@@ -7,7 +7,7 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 
-namespace LanleVan.OrthogonalAxialCheck.Report.Word
+namespace Dalnoro.FeatureKit.Report.Word
 {
     /// <summary>
     /// ابزارهای ساخت OOXML گزارش Word: پاره‌های فارسی/لاتین/نماد، پاراگراف، جدول، تصویر،
@@ -40,19 +40,26 @@ namespace LanleVan.OrthogonalAxialCheck.Report.Word
         public const string SkipFill = "ECEEF2", SkipInk = "4A5568";
         public const string InfoFill = "EAF4FB", InfoInk = "1F5F86";
 
+        /// <summary>
+        /// Start and End follow the paragraph's direction; Left and Right are the sides of the
+        /// page whatever the direction.
+        /// </summary>
         public enum Align
         {
             Start,
             Centre,
             Justify,
-            End
+            End,
+            Left,
+            Right,
+            Center = Centre
         }
 
-        public static Run FaRun(string text, int halfPt, bool bold = false, string ink = null,
+        public static Run FaRun(string text, int halfPt, bool bold = false, string color = null,
             string font = FontBody)
         {
             var rp = new RunProperties(new RunFonts { Ascii = font, HighAnsi = font, ComplexScript = font });
-            AddLook(rp, halfPt, bold, ink, font);
+            AddLook(rp, halfPt, bold, color, font);
             // Marks the run as complex-script right-to-left so Persian shaping and direction
             // apply.
             rp.Append(new RightToLeftText());
@@ -62,11 +69,11 @@ namespace LanleVan.OrthogonalAxialCheck.Report.Word
         /// <summary>
         /// پارهٔ لاتین/عددی: قلم عددی، RightToLeftText خاموش و زبان en-US.
         /// </summary>
-        public static Run LtrRun(string text, int halfPt, bool bold = false, string ink = null)
+        public static Run LtrRun(string text, int halfPt, bool bold = false, string color = null)
         {
             var rp = new RunProperties(new RunFonts
                 { Ascii = FontNumber, HighAnsi = FontNumber, ComplexScript = FontNumber });
-            AddLook(rp, halfPt, bold, ink, FontNumber);
+            AddLook(rp, halfPt, bold, color, FontNumber);
             // Explicitly turns off right-to-left and tags the run as en-US. This keeps numbers and
             // formulas from being reordered inside the Persian paragraph.
             rp.Append(new RightToLeftText { Val = false });
@@ -288,7 +295,7 @@ namespace LanleVan.OrthogonalAxialCheck.Report.Word
 
                 switch (seg.Kind)
                 {
-                    case SegKind.Text:
+                    case SegKind.Rtl:
                         var txt = seg.Value;
                         // Spaces before a clause number are dropped because ClauseRun supplies its
                         // own non-breaking space. This keeps the keyword and the number on the
@@ -322,7 +329,8 @@ namespace LanleVan.OrthogonalAxialCheck.Report.Word
         /// <param name="keepNext">با سطر بعدی در یک صفحه بماند (KeepNext)؛ عنوانِ بند ← جدول/متن بعدی
         /// تا عنوان تنها ته صفحه نماند. </param>
         public static Paragraph Para(IEnumerable<OpenXmlElement> runs, bool rtl = true,
-            Align align = Align.Start, int afterTwips = 60, bool keepNext = false, bool pageBreakBefore = false)
+            Align align = Align.Start, int afterTwips = 60, bool keepNext = false, bool pageBreakBefore = false,
+            int before = 0)
         {
             var pp = new ParagraphProperties();
             if (keepNext)
@@ -338,12 +346,15 @@ namespace LanleVan.OrthogonalAxialCheck.Report.Word
             // An explicit BiDi false is written for left-to-right paragraphs rather than omitting
             // the element.
             pp.Append(rtl ? new BiDi() : new BiDi { Val = false },
-                new SpacingBetweenLines { Before = "0", After = afterTwips.ToString(CultureInfo.InvariantCulture) });
+                new SpacingBetweenLines { Before = before.ToString(CultureInfo.InvariantCulture), After = afterTwips.ToString(CultureInfo.InvariantCulture) });
             var just = align switch
             {
                 Align.Centre => JustificationValues.Center,
                 Align.Justify => rtl ? JustificationValues.LowKashida : JustificationValues.Both,
                 Align.End => JustificationValues.Right,
+                // Word reads left and right as start and end in a right-to-left paragraph.
+                Align.Right => rtl ? JustificationValues.Left : JustificationValues.Right,
+                Align.Left => rtl ? JustificationValues.Right : JustificationValues.Left,
                 _ => JustificationValues.Left
             };
             pp.Append(new Justification { Val = just });
@@ -356,13 +367,13 @@ namespace LanleVan.OrthogonalAxialCheck.Report.Word
             return p;
         }
 
-        public static Paragraph Fa(string text, int halfPt = 20, bool bold = false, string ink = null,
-            Align align = Align.Start, int afterTwips = 60, string font = FontBody, bool keepNext = false) =>
-            Para(MixedRuns(text, halfPt, bold, ink, font), true, align, afterTwips, keepNext);
+        public static Paragraph Fa(string text, int halfPt = 20, bool bold = false, string color = null,
+            Align align = Align.Start, int gap = 60, string font = FontBody, bool keepNext = false) =>
+            Para(MixedRuns(text, halfPt, bold, color, font), true, align, gap, keepNext);
 
-        public static Paragraph SegPara(Mixed m, int halfPt = 20, bool bold = false, string ink = null,
-            Align align = Align.Start, int afterTwips = 60, bool keepNext = false) =>
-            Para(SegRuns(m, halfPt, bold, ink, FontBody), true, align, afterTwips, keepNext);
+        public static Paragraph SegPara(Mixed m, int halfPt = 20, bool bold = false, string color = null,
+            Align align = Align.Start, int gap = 60, bool keepNext = false) =>
+            Para(SegRuns(m, halfPt, bold, color, FontBody), true, align, gap, keepNext);
 
         public static Paragraph Ltr(string text, int halfPt = 20, bool bold = false, string ink = null,
             Align align = Align.Centre, int afterTwips = 0) =>
@@ -461,7 +472,7 @@ namespace LanleVan.OrthogonalAxialCheck.Report.Word
         /// becomes 3857. The percentages are not checked to sum to 100. An empty array gives an
         /// empty result.
         /// </summary>
-        public static int[] Twips(int total, int[] pcts)
+        public static int[] Twips(int total, params int[] pcts)
         {
             var t = new int[pcts.Length];
             var acc = 0;
@@ -497,10 +508,10 @@ namespace LanleVan.OrthogonalAxialCheck.Report.Word
         }
 
         /// <param name="rtl">راست‌به‌چپ: ستون نخستِ آرایه در راست ورق است.</param>
-        /// <param name="centre">جدول را در میانهٔ صفحه می‌گذارد.</param>
-        /// <param name="padV">حاشیهٔ بالا و پایین سلول (twips).</param>
-        public static Table NewTable(int[] widths, bool borders = true, bool rtl = true, bool centre = false,
-            int padV = 16)
+        /// <param name="center">جدول را در میانهٔ صفحه می‌گذارد.</param>
+        /// <param name="halfPt">حاشیهٔ بالا و پایین سلول (twips).</param>
+        public static Table NewTable(int[] widths, bool bordered = true, bool rtl = true, bool center = false,
+            int halfPt = 16)
         {
             var total = widths.Sum();
             var tp = new TableProperties();
@@ -512,14 +523,14 @@ namespace LanleVan.OrthogonalAxialCheck.Report.Word
             // The table width is the sum of the column widths. With fixed layout, Word uses these
             // grid widths as given instead of fitting columns to their content.
             tp.Append(new TableWidth { Type = TableWidthUnitValues.Dxa, Width = total.ToString(CultureInfo.InvariantCulture) });
-            tp.Append(new TableJustification { Val = centre ? TableRowAlignmentValues.Center
+            tp.Append(new TableJustification { Val = center ? TableRowAlignmentValues.Center
                 : (rtl ? TableRowAlignmentValues.Right : TableRowAlignmentValues.Left) });
-            tp.Append(Borders(!borders));
+            tp.Append(Borders(!bordered));
             tp.Append(new TableLayout { Type = TableLayoutValues.Fixed });
             tp.Append(new TableCellMarginDefault(
-                new TopMargin { Width = padV.ToString(CultureInfo.InvariantCulture), Type = TableWidthUnitValues.Dxa },
+                new TopMargin { Width = halfPt.ToString(CultureInfo.InvariantCulture), Type = TableWidthUnitValues.Dxa },
                 new TableCellLeftMargin { Width = 80, Type = TableWidthValues.Dxa },
-                new BottomMargin { Width = padV.ToString(CultureInfo.InvariantCulture), Type = TableWidthUnitValues.Dxa },
+                new BottomMargin { Width = halfPt.ToString(CultureInfo.InvariantCulture), Type = TableWidthUnitValues.Dxa },
                 new TableCellRightMargin { Width = 80, Type = TableWidthValues.Dxa }));
             var t = new Table(tp);
             var grid = new TableGrid();
@@ -532,7 +543,7 @@ namespace LanleVan.OrthogonalAxialCheck.Report.Word
             return t;
         }
 
-        public static TableRow Row(bool header = false,
+        public static TableRow Row(bool repeatHeader = false,
             uint? minHeightTwips = default)
         {
             // Every row is kept on one page.
@@ -544,7 +555,7 @@ namespace LanleVan.OrthogonalAxialCheck.Report.Word
                     { Val = minHeightTwips.Value, HeightType = HeightRuleValues.AtLeast });
             }
 
-            if (header)
+            if (repeatHeader)
             {
                 rp.Append(new TableHeader());
             }
@@ -552,17 +563,42 @@ namespace LanleVan.OrthogonalAxialCheck.Report.Word
             return new TableRow(rp);
         }
 
+        /// <summary>A cell holding one paragraph (or table). Without this overload the element
+        /// would be taken as the list of its own children.</summary>
+        /// <param name="brandBackground">Header cells on the brand colour: the cell's lines take
+        /// that colour, so a row of them reads as one band.</param>
+        public static TableCell Cell(int widthTwips, string fill, OpenXmlElement content,
+            string brandBackground = null) =>
+            Cell(widthTwips, fill, new[] { content }, null, brandBackground);
+
+        /// <summary>A cell holding several paragraphs, in order.</summary>
+        public static TableCell Cell(int widthTwips, string fill, OpenXmlElement first, params OpenXmlElement[] more) =>
+            Cell(widthTwips, fill, new[] { first }.Concat(more));
+
         public static TableCell Cell(int widthTwips, string fill, IEnumerable<OpenXmlElement> content,
-            string accentBottom = null)
+            string accentBottom = null, string brandBackground = null)
         {
             var cp = new TableCellProperties(new TableCellWidth
                 { Type = TableWidthUnitValues.Dxa, Width = widthTwips.ToString(CultureInfo.InvariantCulture) });
-            if (accentBottom != null)
+            if (accentBottom != null || brandBackground != null)
             {
+                var line = brandBackground ?? Border;
+                var borders = new TableCellBorders();
+                if (brandBackground != null)
+                {
+                    borders.Append(new TopBorder { Val = BorderValues.Single, Size = 4, Color = line },
+                        new LeftBorder { Val = BorderValues.Single, Size = 4, Color = line });
+                }
                 // The size is in eighths of a point, so 14 draws a 1.75 pt accent line under the
                 // cell.
-                cp.Append(new TableCellBorders(
-                    new BottomBorder { Val = BorderValues.Single, Size = 14, Color = accentBottom }));
+                borders.Append(accentBottom != null
+                    ? new BottomBorder { Val = BorderValues.Single, Size = 14, Color = accentBottom }
+                    : new BottomBorder { Val = BorderValues.Single, Size = 4, Color = line });
+                if (brandBackground != null)
+                {
+                    borders.Append(new RightBorder { Val = BorderValues.Single, Size = 4, Color = line });
+                }
+                cp.Append(borders);
             }
 
             if (!string.IsNullOrEmpty(fill))
@@ -599,7 +635,7 @@ namespace LanleVan.OrthogonalAxialCheck.Report.Word
             // KeepNext keeps the band on the same page as whatever follows it.
             var p = Para(runs, true, align, 0, keepNext: true);
             var row = Row();
-            row.Append(Cell(totalTwips, fill, [p]));
+            row.Append(Cell(totalTwips, fill, p));
             t.Append(row);
             return t;
         }
@@ -747,7 +783,7 @@ namespace LanleVan.OrthogonalAxialCheck.Report.Word
                 // strip.
                 var sz = cells[i].Text.Length > 30 ? 18 : cells[i].Text.Length > 24 ? 20 : 22;
                 row.Append(Cell(widths[i], cells[i].Fill,
-                    [Para(MixedRuns(cells[i].Text, sz, false, "FFFFFF", FontHead), align: Align.Centre, afterTwips: 0)]));
+                    Para(MixedRuns(cells[i].Text, sz, false, "FFFFFF", FontHead), align: Align.Centre, afterTwips: 0)));
             }
 
             t.Append(row);

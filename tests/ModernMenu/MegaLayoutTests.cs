@@ -18,7 +18,7 @@ namespace Tests.ModernMenu
         public void TheEmbeddedLayoutHasThePageOfTheStartsCommands()
         {
             MegaLayout layout = MegaLayout.LoadEmbedded();
-            var tools = new MenuSection("tools", "ابزارها", new[] { Node("fdv"), Node("oac"), Node("projectinfo"), Node("settings") });
+            var tools = new MenuSection("features", "کنترل‌ها", new[] { Node("fdv"), Node("oac"), Node("projectinfo"), Node("settings") });
 
             MegaPage page = layout.Resolve(tools);
             Assert.Equal(2, page.ColumnCount);

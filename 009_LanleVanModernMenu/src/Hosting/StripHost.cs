@@ -22,6 +22,18 @@ namespace LanleVan.ModernMenu.Hosting
             Controls.Add(_host);
         }
 
+        /// <summary>
+        /// The right end of the frame's top row, where a menu bar leaves its empty end: up to 360
+        /// pixels wide, a menu row high, in the frame's client coordinates.
+        /// </summary>
+        public static Rectangle DefaultStripRect(nint frame)
+        {
+            Native.RECT client;
+            Native.GetClientRect(frame, out client);
+            int width = Math.Min(client.R / 2, 360);
+            return new Rectangle(client.R - width, 0, width, SystemInformation.MenuHeight + 5);
+        }
+
         /// <summary>Makes the strip a child of <paramref name="frame"/> at <paramref name="stripRect"/> (frame client coordinates).</summary>
         public void AttachTo(nint frame, Rectangle stripRect)
         {

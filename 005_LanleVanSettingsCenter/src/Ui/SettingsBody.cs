@@ -50,9 +50,9 @@ namespace LanleVan.SettingsCenter.Ui
         /// <summary>Width of a banner-style preview, also the text field width.</summary>
         internal const double BannerPreviewWidth = 300;
 
-        /// <summary>What "تأیید" last sent to the consumer (values/clear) — the
+        /// <summary>What "تأیید" last sent to the consumer (the writes and the menu style change) — the
         /// consumer reads this in its <see cref="Ok"/> callback.</summary>
-        public (IReadOnlyList<SettingWrite> Writes, bool? Clear) LastApply { get; private set; }
+        public (IReadOnlyList<SettingWrite> Writes, bool? MenuStyleChange) LastApply { get; private set; }
 
         /// <summary>The settings could not be applied: nothing was changed, so
         /// the window stays open.</summary>

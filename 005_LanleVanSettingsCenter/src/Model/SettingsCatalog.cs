@@ -73,7 +73,7 @@ namespace LanleVan.SettingsCenter.Model
 
             D("ModernMenu", SettingKind.MenuStyle, typeof(bool), false, "appearance", Tier.B),
             D("ModernProjectInfo", SettingKind.Bool, typeof(bool), false, "appearance", Tier.B, Effect.NextOpen),
-            new SettingDef("BusyBannerStyle", SettingKind.Choice, typeof(string), Dalnoro.FeatureKit.Ui.BusyBannerStyles.Default, "appearance", Tier.B, Effect.Now)
+            new SettingDef("BusyBannerStyle", SettingKind.Choice, typeof(string), Dalnoro.FeatureKit.Ui.BusyBannerStyles.Default, "appearance", Tier.B, Effect.Restart)
                 { Choices = Dalnoro.FeatureKit.Ui.BusyBannerStyles.Ids },
             new SettingDef("ToastScale", SettingKind.Double, typeof(double), 1.0, "appearance", Tier.B, Effect.Now) { Min = 0.5, Max = 2 },
             new SettingDef("ToastCorner", SettingKind.Choice, typeof(string), "BR", "appearance", Tier.B, Effect.Now)

@@ -74,8 +74,9 @@ namespace LanleVan.SettingsCenter.Model
             foreach (var def in SettingsCatalog.All.Where(d => IsChanged(d.Key)))
             {
                 var before = ToStore(def, stored[def.Key]);
+                // A key the store lacks is written too, so a setting over several keys is stored whole.
                 foreach (var kv in ToStore(def, pending[def.Key]))
-                    if (!Equals(kv.Value, before[kv.Key]))
+                    if (!Equals(kv.Value, before[kv.Key]) || !store.Contains(kv.Key))
                     {
                         writes.Add(new SettingWrite(def.Key, kv.Key, kv.Value));
                         undo.Add(new SettingWrite(def.Key, kv.Key, before[kv.Key]));
@@ -136,7 +137,7 @@ namespace LanleVan.SettingsCenter.Model
             }
         }
 
-        /// <summary>The stored shades as a palette, Mixed when they match none; the custom five kept.</summary>
+        /// <summary>The stored shades as a palette, Custom when they are the custom five, else Mixed.</summary>
         private PaletteValue LoadPalette(SettingDef def)
         {
             var fallback = (PaletteValue)def.UiDefault;
@@ -145,7 +146,9 @@ namespace LanleVan.SettingsCenter.Model
             if (shades == null)
                 return new PaletteValue(fallback.Choice, custom);
             var match = Palettes.Match(shades);
-            return match != null ? new PaletteValue(match.Id, custom) : new PaletteValue(PaletteValue.Mixed, custom, shades);
+            return match != null ? new PaletteValue(match.Id, custom)
+                : shades.SequenceEqual(custom) ? new PaletteValue(PaletteValue.Custom, custom)
+                : new PaletteValue(PaletteValue.Mixed, custom, shades);
         }
 
         private IReadOnlyList<string> ReadCodes(IReadOnlyList<string> keys)

@@ -6,6 +6,7 @@ using LanleVan.OrthogonalAxialCheck.Engine;
 using LanleVan.OrthogonalAxialCheck.Evaluation;
 using LanleVan.OrthogonalAxialCheck.Harvest;
 using LanleVan.OrthogonalAxialCheck.Ui;
+using Dalnoro.FeatureKit.Report.Word;
 
 namespace LanleVan.OrthogonalAxialCheck.Report
 {

@@ -3,9 +3,9 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using LanleVan.OrthogonalAxialCheck.Evaluation;
 using LanleVan.OrthogonalAxialCheck.Harvest;
-using LanleVan.OrthogonalAxialCheck.Report.Word;
+using Dalnoro.FeatureKit.Report.Word;
 using LanleVan.OrthogonalAxialCheck.Ui;
-using PA = LanleVan.OrthogonalAxialCheck.Report.Word.WordKit.Align;
+using PA = Dalnoro.FeatureKit.Report.Word.WordKit.Align;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -257,11 +257,11 @@ namespace LanleVan.OrthogonalAxialCheck.Report
             foreach (var g in OacReportText.StackGroupsFor(vm.PerStorey))
             {
                 // A group's top cell spans its leaves, so its width is the sum of the next
-                // Leaves.Length widths. Two leaves of 6 give a 12 percent cell. c is advanced only
+                // Sub.Length widths. Two leaves of 6 give a 12 percent cell. c is advanced only
                 // by the leaf loop below, so the leaves line up with these widths.
-                hr1.Append(SpanCells(HeadCell(w.Skip(c).Take(g.Leaves.Length).Sum(), g.Title, brand),
-                    g.Leaves.Length));
-                foreach (string leaf in g.Leaves)
+                hr1.Append(SpanCells(HeadCell(w.Skip(c).Take(g.Sub.Length).Sum(), g.Group, brand),
+                    g.Sub.Length));
+                foreach (string leaf in g.Sub)
                     hr2.Append(HeadCell(w[c++], leaf, brand));
             }
             foreach (string tail in OacReportText.StackTailHeaders)

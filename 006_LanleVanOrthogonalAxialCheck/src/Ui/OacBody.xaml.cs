@@ -10,6 +10,7 @@ using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using System.Windows.Media.Animation;
 using LanleVan.OrthogonalAxialCheck.Report;
+using Dalnoro.FeatureKit.Ui;
 using WinForms = System.Windows.Forms;
 
 namespace LanleVan.OrthogonalAxialCheck.Ui

@@ -72,8 +72,8 @@ namespace LanleVan.OrthogonalAxialCheck.Ui
 
             if (isEd5)
             {
-                RhoXValue = RhoValue.Resolve(store, "V5_RhoX");
-                RhoYValue = RhoValue.Resolve(store, "V5_RhoY");
+                RhoXValue = RhoValue.Resolve(store, "PhroXCbx");
+                RhoYValue = RhoValue.Resolve(store, "PhroYCbx");
                 TorsionLevel = TorsionalLevel.Read(store);
             }
             else

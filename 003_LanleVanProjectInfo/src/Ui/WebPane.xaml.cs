@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
+using Dalnoro.FeatureKit.Ui;
 using LanleVan.ProjectInfo.Web;
 using Application = System.Windows.Application;
 using Stream = System.IO.Stream;

@@ -41,6 +41,7 @@ namespace CynoVo
 		public void FillChart(System.Collections.Generic.List<Dalnoro.BLL.CentersofMassandRigidity.CentersofMassandRigidityTable> mylist)
 		{
 			RadChartView1.Axes.Clear();
+			RadChartView1.Series.Clear();
 			RadChartView1.Area.View.Palette = Telerik.WinControls.UI.KnownPalette.Natural;
 			Telerik.WinControls.UI.CartesianArea cartesianArea = RadChartView1.GetArea<Telerik.WinControls.UI.CartesianArea>();
 			cartesianArea.ShowGrid = true;

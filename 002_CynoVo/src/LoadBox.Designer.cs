@@ -29,6 +29,144 @@ namespace CynoVo
         // Required by the Windows Form Designer
         private IContainer components;
 
+        // NOTE: The following procedure is required by the Windows Form Designer
+        // It can be modified using the Windows Form Designer.
+        // Do not modify it using the code editor.
+        [DebuggerStepThrough()]
+        private void InitializeComponent()
+        {
+            LoadLabel = new Label();
+            SeismicRadioButton = new RadioButton();
+            OtherRadioButton = new RadioButton();
+            PictureBox1 = new PictureBox();
+            RadTextBox1 = new RadTextBox();
+            AddButton = new Button();
+            DeleteButton = new Button();
+            LoadsRadCheckedDropDownList = new RadCheckedDropDownList();
+            RadPopupEditor1 = new RadPopupEditor();
+            RadPopupContainer1 = new RadPopupContainer();
+            Label1 = new Label();
+            ((ISupportInitialize)PictureBox1).BeginInit();
+            RadPopupContainer1.SuspendLayout();
+            SuspendLayout();
+            // 
+            // LoadLabel
+            // 
+            LoadLabel.AutoSize = true;
+            LoadLabel.Location = new System.Drawing.Point(3, 8);
+            LoadLabel.Name = "LoadLabel";
+            LoadLabel.TabIndex = 0;
+            LoadLabel.Text = "LoadLabel";
+            // 
+            // SeismicRadioButton
+            // 
+            SeismicRadioButton.AutoSize = true;
+            SeismicRadioButton.Location = new System.Drawing.Point(160, 6);
+            SeismicRadioButton.Name = "SeismicRadioButton";
+            SeismicRadioButton.TabIndex = 1;
+            SeismicRadioButton.Text = "Seismic";
+            SeismicRadioButton.UseVisualStyleBackColor = true;
+            // 
+            // OtherRadioButton
+            // 
+            OtherRadioButton.AutoSize = true;
+            OtherRadioButton.Location = new System.Drawing.Point(265, 6);
+            OtherRadioButton.Name = "OtherRadioButton";
+            OtherRadioButton.TabIndex = 2;
+            OtherRadioButton.Text = "Other";
+            OtherRadioButton.UseVisualStyleBackColor = true;
+            // 
+            // PictureBox1
+            // 
+            PictureBox1.Cursor = Cursors.Hand;
+            PictureBox1.Location = new System.Drawing.Point(392, 6);
+            PictureBox1.Name = "PictureBox1";
+            PictureBox1.Size = new System.Drawing.Size(20, 20);
+            PictureBox1.SizeMode = PictureBoxSizeMode.Zoom;
+            PictureBox1.TabIndex = 3;
+            PictureBox1.TabStop = false;
+            // 
+            // RadTextBox1
+            // 
+            RadTextBox1.Location = new System.Drawing.Point(3, 34);
+            RadTextBox1.Name = "RadTextBox1";
+            RadTextBox1.Size = new System.Drawing.Size(150, 20);
+            RadTextBox1.TabIndex = 4;
+            // 
+            // AddButton
+            // 
+            AddButton.Enabled = false;
+            AddButton.Location = new System.Drawing.Point(160, 32);
+            AddButton.Name = "AddButton";
+            AddButton.Size = new System.Drawing.Size(70, 24);
+            AddButton.TabIndex = 5;
+            AddButton.Text = "Add";
+            AddButton.UseVisualStyleBackColor = true;
+            // 
+            // DeleteButton
+            // 
+            DeleteButton.Enabled = false;
+            DeleteButton.Location = new System.Drawing.Point(236, 32);
+            DeleteButton.Name = "DeleteButton";
+            DeleteButton.Size = new System.Drawing.Size(70, 24);
+            DeleteButton.TabIndex = 6;
+            DeleteButton.Text = "Delete";
+            DeleteButton.UseVisualStyleBackColor = true;
+            // 
+            // LoadsRadCheckedDropDownList
+            // 
+            LoadsRadCheckedDropDownList.Location = new System.Drawing.Point(3, 62);
+            LoadsRadCheckedDropDownList.Name = "LoadsRadCheckedDropDownList";
+            LoadsRadCheckedDropDownList.Size = new System.Drawing.Size(303, 22);
+            LoadsRadCheckedDropDownList.TabIndex = 7;
+            // 
+            // Label1
+            // 
+            Label1.Dock = DockStyle.Fill;
+            Label1.Location = new System.Drawing.Point(0, 0);
+            Label1.Name = "Label1";
+            Label1.Size = new System.Drawing.Size(250, 60);
+            Label1.TabIndex = 0;
+            Label1.Text = "Type a load pattern name and press Add or Enter; check the patterns in the list.";
+            // 
+            // RadPopupContainer1
+            // 
+            RadPopupContainer1.Controls.Add(Label1);
+            RadPopupContainer1.Location = new System.Drawing.Point(3, 90);
+            RadPopupContainer1.Name = "RadPopupContainer1";
+            RadPopupContainer1.Size = new System.Drawing.Size(250, 60);
+            RadPopupContainer1.TabIndex = 9;
+            // 
+            // RadPopupEditor1
+            // 
+            RadPopupEditor1.AssociatedControl = RadPopupContainer1;
+            RadPopupEditor1.Location = new System.Drawing.Point(312, 62);
+            RadPopupEditor1.Name = "RadPopupEditor1";
+            RadPopupEditor1.Size = new System.Drawing.Size(100, 22);
+            RadPopupEditor1.TabIndex = 8;
+            // 
+            // LoadBox
+            // 
+            AutoScaleDimensions = new System.Drawing.SizeF(6.0F, 13.0F);
+            AutoScaleMode = AutoScaleMode.Font;
+            Controls.Add(LoadLabel);
+            Controls.Add(SeismicRadioButton);
+            Controls.Add(OtherRadioButton);
+            Controls.Add(PictureBox1);
+            Controls.Add(RadTextBox1);
+            Controls.Add(AddButton);
+            Controls.Add(DeleteButton);
+            Controls.Add(LoadsRadCheckedDropDownList);
+            Controls.Add(RadPopupEditor1);
+            Controls.Add(RadPopupContainer1);
+            Name = "LoadBox";
+            Size = new System.Drawing.Size(420, 92);
+            ((ISupportInitialize)PictureBox1).EndInit();
+            RadPopupContainer1.ResumeLayout(false);
+            ResumeLayout(false);
+            PerformLayout();
+        }
+
         internal virtual RadTextBox RadTextBox1
         {
             get

@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Dalnoro.BLL
+{
+    /// <summary>The storeys of the current model, top first as ETABS lists them.</summary>
+    public static class GetListOfStories
+    {
+        public class Story
+        {
+            public string storyName { get; set; }
+        }
+
+        public static List<Story> Read()
+        {
+            int n = 0;
+            string[] names = null, similar = null;
+            double[] elevations = null, heights = null, spliceHeights = null;
+            bool[] master = null, splice = null;
+            CurrentModel.SapModel.Story.GetStories(ref n, ref names, ref elevations, ref heights, ref master, ref similar, ref splice, ref spliceHeights);
+            return Enumerable.Range(0, n).OrderByDescending(i => elevations[i]).Select(i => new Story { storyName = names[i] }).ToList();
+        }
+    }
+}

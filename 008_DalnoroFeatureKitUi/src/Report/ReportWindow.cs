@@ -45,7 +45,6 @@ namespace Dalnoro.FeatureKit.Report
         {
             _html = html; _htmlPath = htmlPath; _pdfPath = pdfPath; _proofDir = proofDir; _printOnly = printOnly;
             Text = caption;
-            RightToLeft = RightToLeft.Yes;
             Ui.DalnoroLogo.Apply(this);
             ClientSize = new Size(1150, 1000);
             if (printOnly)
@@ -77,7 +76,7 @@ namespace Dalnoro.FeatureKit.Report
                 // The footer's save: no dialog, the PDF goes where the caller said.
                 _save = new Button { Text = "ذخیره PDF", AutoSize = true, Enabled = false, Dock = DockStyle.Left };
                 _save.Click += async (s, e) => await SaveAsync();
-                var footer = new Panel { Dock = DockStyle.Bottom, Height = 40, Padding = new Padding(8, 6, 8, 6) };
+                var footer = new Panel { Dock = DockStyle.Bottom, Height = 40, Padding = new Padding(8, 6, 8, 6), RightToLeft = RightToLeft.Yes };
                 footer.Controls.Add(_save);
                 Controls.Add(footer);
             }

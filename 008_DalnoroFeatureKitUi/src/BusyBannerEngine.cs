@@ -52,6 +52,8 @@ namespace Dalnoro.FeatureKit.Ui
         internal System.Drawing.Rectangle? Placement { get; }
         /// <summary>The DPI awareness the banner thread had before it was pinned unaware.</summary>
         internal int ThreadStartAwareness { get; set; }
+        /// <summary>True when the view could not be built (no WPF or user32 here).</summary>
+        internal bool Broken => _view == null;
 
         /// <summary>Logs and never throws.</summary>
         internal void SafeLog(Exception ex, string context)
@@ -69,15 +71,18 @@ namespace Dalnoro.FeatureKit.Ui
         public void Dispose()
         {
             if (_dispatcher == null) return;
+            try { Close(); }
+            catch (Exception ex) { SafeLog(ex, "dispose"); }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void Close()
+        {
             var d = _dispatcher;
             _dispatcher = null;
-            try
-            {
-                if (_view != null) d.Invoke(new Action(() => _view.CloseNow()));
-                d.InvokeShutdown();
-                _thread.Join(2000);
-            }
-            catch (Exception ex) { SafeLog(ex, "dispose"); }
+            if (_view != null) d.Invoke(new Action(() => _view.CloseNow()));
+            d.InvokeShutdown();
+            _thread.Join(2000);
         }
 
         private void Post(Action work, string context)
@@ -125,6 +130,8 @@ namespace Dalnoro.FeatureKit.Ui
         private readonly BusyBannerVariant _variant;
         private BusyBannerEngine _engine;
         private string _style, _engineStyle;
+        // Once a banner could not be built it is not tried again, so the log says it once.
+        private bool _unavailable;
 
         /// <param name="styleId">One of <see cref="BusyBannerStyles.Ids"/>; unknown gives the default look.</param>
         public BusyBanner(string styleId, Action<Exception, string> log = null,
@@ -147,6 +154,7 @@ namespace Dalnoro.FeatureKit.Ui
         /// banner; the same one only re-shows.</summary>
         public void Show(string text, IntPtr anchor)
         {
+            if (_unavailable) return;
             try
             {
                 if (_engine == null || _engine.Text != (text ?? "") || _engineStyle != _style)
@@ -154,6 +162,7 @@ namespace Dalnoro.FeatureKit.Ui
                     _engine?.Dispose();
                     _engine = new BusyBannerEngine(text, _style, _variant, null, _log);
                     _engineStyle = _style;
+                    if (_engine.Broken) { _unavailable = true; return; }
                 }
                 _engine.Show(anchor);
             }

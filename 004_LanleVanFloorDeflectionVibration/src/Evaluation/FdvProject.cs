@@ -17,7 +17,7 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
         public const string DurationKey = "FDV_Duration";
         public const string FromModelValue = "FromModel";
         public const double DefaultPsi = 0.25;
-        public const Occupancy DefaultOccupancy = Occupancy.Educational;
+        public const Occupancy DefaultOccupancy = Occupancy.Residential;
         public const string ConstructionKey = "FDV_ConstructionKPa";
         public const string UnitsKey = "FDV_Units";
         public const double DefaultFyMpa = 400.0;
@@ -58,9 +58,9 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
             if (Enum.TryParse(F("Occupancy") ?? "", out Occupancy oc)) s.Occupancy = oc;
             else { s.Occupancy = DefaultOccupancy; defaulted.Add("Occupancy"); }
             string cont = F("Continuity");
-            // FromModel sets Interior as a placeholder condition. The flag shows that the map
-            // decides the real one.
-            if (cont == FromModelValue) { s.ContinuityFromModel = true; s.Continuity = Continuity.Interior; }
+            // FromModel sets SimpleSimple as the base condition, as the window does. The flag shows
+            // that the map decides the real one.
+            if (cont == FromModelValue) { s.ContinuityFromModel = true; s.Continuity = Continuity.SimpleSimple; }
             else if (Enum.TryParse(cont ?? "", out Continuity ct)) s.Continuity = ct;
             else defaulted.Add("Continuity");
             if (Enum.TryParse(F("Attachment") ?? "", out Attachment at)) s.Attachment = at;

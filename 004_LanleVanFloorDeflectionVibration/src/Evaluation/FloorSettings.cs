@@ -27,20 +27,20 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
         /// Null means no occupancy is chosen.
         /// </summary>
         public Occupancy? Occupancy { get; set; }
-        public SustainedDuration Duration { get; set; } = SustainedDuration.ThreeYears;
+        public SustainedDuration Duration { get; set; } = SustainedDuration.Over5Years;
         /// <summary>
         /// When true, continuity comes from the model rather than from Continuity below.
         /// </summary>
         public bool ContinuityFromModel { get; set; }
         public Continuity Continuity { get; set; } = default(Continuity);
 
-        public Attachment Attachment { get; set; } = Attachment.Attached;
+        public Attachment Attachment { get; set; } = Attachment.NonStructural;
 
         public bool OrdinaryBuildingShortcut { get; set; } = true;
 
         public bool FullHeightPartitions { get; set; }
 
-        public MemberKind MemberKind { get; set; } = MemberKind.Girder;
+        public MemberKind MemberKind { get; set; } = MemberKind.GeneralFloor;
         public double ConcreteFcMpa { get; set; }
         public double ConcreteUnitWeightKgM3 { get; set; } = 2400;
 

@@ -81,7 +81,7 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
                 bool joist = IsJoistLike(rd, rs) && wt > 0;
                 p.Kind = dt == eDeckType.Filled ? (joist ? FloorKind.FilledJoistLike : FloorKind.FilledGeneral)
                        : dt == eDeckType.Unfilled ? (joist ? FloorKind.UnfilledJoistLike : FloorKind.UnfilledGeneral)
-                       : FloorKind.Unknown;
+                       : FloorKind.DeckSolid;
                 if (!joist)
                 {
                     // A ribbed deck whose deck material could not be read is stopped here rather

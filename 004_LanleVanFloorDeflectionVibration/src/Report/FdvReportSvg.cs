@@ -91,6 +91,14 @@ namespace LanleVan.FloorDeflectionVibration.Report
         public static byte[] ChartPng(IReadOnlyList<FdvChartPoint> points, double width, double height, FdvChartPoint only = null)
             => Png(width, height, c => DrawChart(c, Axes(points, width, height), points, width, height, only));
 
+        /// <summary>The window's chart draws through this onto its own canvas, and gets back the plot box and the axis ends.</summary>
+        public static (double L, double T, double W, double H, double X0, double X1, double Y0, double Y1) ChartOn(IFigureCanvas c, IReadOnlyList<FdvChartPoint> points, double width, double height)
+        {
+            var a = Axes(points, width, height);
+            DrawChart(c, a, points, width, height, null);
+            return (a.L, a.T, a.W, a.H, a.X0, a.X1, a.Y0, a.Y1);
+        }
+
         private static void DrawChart(IFigureCanvas c, ChartAxes a, IReadOnlyList<FdvChartPoint> points, double width, double height, FdvChartPoint only)
         {
             // When a single point is given, only it and its limit line are drawn, with a larger
@@ -180,6 +188,14 @@ namespace LanleVan.FloorDeflectionVibration.Report
         {
             var f = PlanFrame(panels, width, maxHeight);
             return (Png(width, f.h, c => DrawPlan(c, panels, f, beams)), width, f.h);
+        }
+
+        /// <summary>The window's plan draws through this; it gets back the drawing's height and the model-to-px mapping.</summary>
+        public static (double h, Func<double, double, (double X, double Y)> at) PlanOn(IFigureCanvas c, IReadOnlyList<PlanPanel> panels, double width, double maxHeight, IReadOnlyList<PlanBeam> beams = null)
+        {
+            var f = PlanFrame(panels, width, maxHeight);
+            DrawPlan(c, panels, f, beams);
+            return (f.h, (x, y) => (f.pad + (x - f.minX) * f.k, f.pad + (f.maxY - y) * f.k));
         }
 
         /// <summary>pale derivative ของ band (ขาว 65%) — สัญญาร่วม SVG/PDF/DOCX</summary>
@@ -384,6 +400,9 @@ namespace LanleVan.FloorDeflectionVibration.Report
             => Svg(width, height, "section", null, D(("data-bf", R(s.Bf)), ("data-h", R(s.H)), ("data-d", R(s.D)), ("data-as", R(s.As))), c => DrawSection(c, s, ribSpacing, width, height));
 
         public static byte[] SectionPng(SketchModel s, double ribSpacing, double width, double height) => Png(width, height, c => DrawSection(c, s, ribSpacing, width, height));
+
+        /// <summary>The property card's sketch draws through this.</summary>
+        public static void SectionOn(IFigureCanvas c, SketchModel s, double ribSpacing, double width, double height) => DrawSection(c, s, ribSpacing, width, height);
 
         private static void DrawSection(IFigureCanvas c, SketchModel s, double ribSpacing, double width, double height)
         {

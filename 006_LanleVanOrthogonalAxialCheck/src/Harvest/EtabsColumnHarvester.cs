@@ -268,7 +268,7 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
         {
             if (s.IsI) return new SteelColumnSection(s.AgMm2, s.FyMpa, s.R22Mm, s.R33Mm,
                 1.0, 1.0, lengthMm, lengthMm, s.DepthMm, s.FlangeWidthMm, s.FlangeThicknessMm, s.WebThicknessMm,
-                s.IxMm4, s.IyMm4, s.JEtabsMm4, 1.0, lengthMm, s.EOverrideMpa, "");
+                s.IxMm4, s.IyMm4, s.JEtabsMm4, 1.0, lengthMm, s.EOverrideMpa, s.CatalogueLabel);
 
             return new SteelColumnSection(s.Shape, s.AgMm2, s.FyMpa, s.R22Mm, s.R33Mm,
                 1.0, 1.0, lengthMm, lengthMm, s.FlatWidthMm, s.ThicknessMm, s.OutsideDiameterMm, s.EOverrideMpa,

@@ -131,7 +131,7 @@ namespace DalnoroMohaseb
 
         public virtual bool Confirm(string title, string question) => host.Confirm(title, question);
 
-        /// <summary>The structure type from the model's frame materials, the storey count and the program's version.</summary>
+        /// <summary>The structure type from the design of the model's frames, the storey count and the program's version.</summary>
         public string ReadFromEtabs(string key, ProjectInfoRecord record, out string note)
         {
             note = "";
@@ -143,8 +143,8 @@ namespace DalnoroMohaseb
             switch (key)
             {
                 case "StrTypeCbx":
-                    var materials = FrameMaterials();
-                    int concrete = materials.Count(m => m == eMatType.Concrete), steel = materials.Count(m => m == eMatType.Steel);
+                    var procedures = DesignProcedures();
+                    int concrete = procedures.Count(p => p == ConcreteDesign), steel = procedures.Count(p => p == SteelDesign);
                     if (concrete == steel) { note = Texts.StructureTypeUnknown; return null; }
                     return concrete > steel ? "بتنی" : "فولادی";
                 case "FloorNoNumericUpDown":
@@ -165,45 +165,22 @@ namespace DalnoroMohaseb
             }
         }
 
-        /// <summary>The material type of each frame's section, where the section names one.</summary>
-        List<eMatType> FrameMaterials()
+        // The frame design procedures of ETABS's API.
+        const int SteelDesign = 1, ConcreteDesign = 2;
+
+        /// <summary>The design procedure of every frame of the model.</summary>
+        List<int> DesignProcedures()
         {
-            var result = new List<eMatType>();
+            var result = new List<int>();
             int count = 0;
             string[] frames = null;
             if (Model.FrameObj.GetNameList(ref count, ref frames) != 0 || frames == null) return result;
             foreach (var frame in frames.Take(count))
             {
-                string section = "", auto = "";
-                if (Model.FrameObj.GetSection(frame, ref section, ref auto) != 0) continue;
-                string material = SectionMaterial(section);
-                eMatType type = 0;
-                int symmetry = 0;
-                if (material != null && Model.PropMaterial.GetTypeOAPI(material, ref type, ref symmetry) == 0) result.Add(type);
+                int procedure = 0;
+                if (Model.FrameObj.GetDesignProcedure(frame, ref procedure) == 0) result.Add(procedure);
             }
             return result;
-        }
-
-        string SectionMaterial(string section)
-        {
-            var p = Model.PropFrame;
-            eFramePropType type = 0;
-            if (p.GetTypeOAPI(section, ref type) != 0) return null;
-            string file = "", mat = "", notes = "", guid = "";
-            double t3 = 0, t2 = 0, tf = 0, tw = 0, t2b = 0, tfb = 0;
-            int color = 0, items = 0, designType = 0;
-            string[] shapes = null;
-            int[] kinds = null;
-            switch (type)
-            {
-                case eFramePropType.I: return p.GetISection(section, ref file, ref mat, ref t3, ref t2, ref tf, ref tw, ref t2b, ref tfb, ref color, ref notes, ref guid) == 0 ? mat : null;
-                case eFramePropType.Box: return p.GetTube(section, ref file, ref mat, ref t3, ref t2, ref tf, ref tw, ref color, ref notes, ref guid) == 0 ? mat : null;
-                case eFramePropType.Pipe: return p.GetPipe(section, ref file, ref mat, ref t3, ref tw, ref color, ref notes, ref guid) == 0 ? mat : null;
-                case eFramePropType.Rectangular: return p.GetRectangle(section, ref file, ref mat, ref t3, ref t2, ref color, ref notes, ref guid) == 0 ? mat : null;
-                case eFramePropType.Circle: return p.GetCircle(section, ref file, ref mat, ref t3, ref color, ref notes, ref guid) == 0 ? mat : null;
-                case eFramePropType.SD: return p.GetSDSection(section, ref mat, ref items, ref shapes, ref kinds, ref designType, ref color, ref notes, ref guid) == 0 ? mat : null;
-                default: return null;
-            }
         }
 
         /// <summary>"v4A": the design acceleration A by the city's hazard zone; "period": the analytical periods into the record.</summary>
@@ -410,13 +387,13 @@ namespace DalnoroMohaseb
             return answer == DialogResult.Yes ? SaveChoice.Save : answer == DialogResult.No ? SaveChoice.Discard : SaveChoice.Stay;
         }
 
-        /// <summary>Warns when the model has frames of the other material than the chosen structure type.</summary>
+        /// <summary>Warns when the model has frames designed in the other material than the chosen structure type.</summary>
         public string StructureTypeWarning(string structureType)
         {
             if (Model == null) return null;
-            var materials = FrameMaterials();
-            if (structureType == "فولادی" && materials.Contains(eMatType.Concrete)) return Texts.StrTypeHasConcrete;
-            if (structureType == "بتنی" && materials.Contains(eMatType.Steel)) return Texts.StrTypeHasSteel;
+            var procedures = DesignProcedures();
+            if (structureType == "فولادی" && procedures.Contains(ConcreteDesign)) return Texts.StrTypeHasConcrete;
+            if (structureType == "بتنی" && procedures.Contains(SteelDesign)) return Texts.StrTypeHasSteel;
             return null;
         }
     }

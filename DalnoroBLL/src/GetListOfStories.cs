@@ -18,7 +18,8 @@ namespace Dalnoro.BLL
             double[] elevations = null, heights = null, spliceHeights = null;
             bool[] master = null, splice = null;
             CurrentModel.SapModel.Story.GetStories(ref n, ref names, ref elevations, ref heights, ref master, ref similar, ref splice, ref spliceHeights);
-            return Enumerable.Range(0, n).OrderByDescending(i => elevations[i]).Select(i => new Story { storyName = names[i] }).ToList();
+            // GetStories lists the base first (index 0), then the storeys from the bottom up.
+            return Enumerable.Range(1, n - 1).OrderByDescending(i => elevations[i]).Select(i => new Story { storyName = names[i] }).ToList();
         }
     }
 }

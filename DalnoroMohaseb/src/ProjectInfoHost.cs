@@ -361,7 +361,7 @@ namespace DalnoroMohaseb
         public bool Save(ProjectInfoRecord record)
         {
             // The classic program refuses a model path with Persian folder names.
-            if (host.ModelPath.Any(c => c >= '\u0600' && c <= '\u06FF'))
+            if ((Path.GetDirectoryName(host.ModelPath) ?? "").Any(c => c >= '\u0600' && c <= '\u06FF'))
             {
                 Notify(Caption, Texts.FarsiPath(host.ModelPath), true);
                 return false;

@@ -240,6 +240,23 @@ namespace Tests.ProjectInfo
         }
 
         [Fact]
+        public void SaveIsRefusedUnderAPersianFolder()
+        {
+            var persian = Path.Combine(dir, "پروژه");
+            Directory.CreateDirectory(persian);
+            File.Copy(ModelPath, Path.Combine(persian, "ThreeStoreyMixed.json"));
+            var model = new SapModelFile();
+            Assert.Equal(0, model.File.OpenFile(Path.Combine(persian, "ThreeStoreyMixed.json")));
+            var host = new Host(new FeatureHost(model, ProjectStore.Open(model.GetModelFilename(true)), new SettingsFile(Path.Combine(dir, "settings.json"))));
+            var vm = new ProjectInfoViewModel(host);
+            vm["ProjectNameTbx"].Text = "برج";
+            Assert.False(vm.Save(false));
+            Assert.True(vm.IsDirty);
+            Assert.StartsWith("نام پوشه", host.Notices.Single());
+            Assert.Empty(Directory.GetFiles(persian, "*" + ProjectStore.Extension));
+        }
+
+        [Fact]
         public void DeleteClearsTheRecordOnlyAfterConfirmation()
         {
             var host = Open(("ProjectNameTbx", "برج"));

@@ -45,8 +45,9 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
                     {
                         var b = ReadBeam(sap, f.Name, f);
                         if (b == null) continue;
-                        Place(b, onStory);
-                        if (b.PanelsOn.Count + b.PanelsIn.Count == 0) continue;
+                        var (on, inside) = Place(f, onStory);
+                        if (on.Count + inside.Count == 0) continue;
+                        b.PanelsOn.AddRange(on); b.PanelsIn.AddRange(inside);
                         beams.Add(b); ends[b] = (f.I, f.J);
                     }
                     foreach (var b in beams) Relate(b, beams, frames, onStory);
@@ -123,21 +124,23 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
             return b;
         }
 
-        /// <summary>Panels whose edge the beam lies on, and panels it runs inside.</summary>
-        static void Place(SteelBeam b, List<FloorPanel> panels)
+        /// <summary>Panels whose edge the frame lies on, and panels it runs inside.</summary>
+        static (List<string> On, List<string> In) Place(Frame b, List<FloorPanel> panels)
         {
+            var on = new List<string>(); var inside = new List<string>();
             double mx = (b.Xi + b.Xj) / 2, my = (b.Yi + b.Yj) / 2;
             foreach (var p in panels)
             {
                 double[] U = p.CornersX.ToArray(), V = p.CornersY.ToArray();
                 int n = U.Length;
-                bool on = Enumerable.Range(0, n).Any(e =>
+                bool edge = Enumerable.Range(0, n).Any(e =>
                     Geometry.OnSegmentLine(b.Xi, b.Yi, U[e], V[e], U[(e + 1) % n], V[(e + 1) % n], Tol)
                     && Geometry.OnSegmentLine(b.Xj, b.Yj, U[e], V[e], U[(e + 1) % n], V[(e + 1) % n], Tol)
                     && Geometry.Overlap(b.Xi, b.Yi, b.Xj, b.Yj, U[e], V[e], U[(e + 1) % n], V[(e + 1) % n]) > Tol);
-                if (on) b.PanelsOn.Add(p.Name);
-                else if (Inside(mx, my, U, V) && !Geometry.OnBoundary(mx, my, U, V, Tol)) b.PanelsIn.Add(p.Name);
+                if (edge) on.Add(p.Name);
+                else if (Inside(mx, my, U, V) && !Geometry.OnBoundary(mx, my, U, V, Tol)) inside.Add(p.Name);
             }
+            return (on, inside);
         }
 
         /// <summary>Beams framing into it, supports along it, the cantilever end, the nearest parallel
@@ -172,8 +175,11 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
 
             var mine = new HashSet<string>(b.PanelsOn.Concat(b.PanelsIn), StringComparer.Ordinal);
             double mx = (b.Xi + b.Xj) / 2, my = (b.Yi + b.Yj) / 2;
-            foreach (var o in beams.Where(o => o != b && o.PanelsOn.Concat(o.PanelsIn).Any(mine.Contains)))
+            // Any beam of the slab beside it counts, of whatever material.
+            foreach (var o in frames.Where(o => o.Beam && o.Name != b.Name))
             {
+                var (oOn, oIn) = Place(o, panels);
+                if (!oOn.Concat(oIn).Any(mine.Contains)) continue;
                 double ox = o.Xj - o.Xi, oy = o.Yj - o.Yi, ol = Math.Sqrt(ox * ox + oy * oy);
                 if (!(ol > Tol) || Math.Abs(ux * oy - uy * ox) / ol > 0.05
                     || Geometry.Overlap(o.Xi, o.Yi, o.Xj, o.Yj, b.Xi, b.Yi, b.Xj, b.Yj) <= Tol) continue;

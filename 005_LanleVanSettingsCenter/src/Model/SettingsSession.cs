@@ -65,7 +65,7 @@ namespace LanleVan.SettingsCenter.Model
 
         /// <summary>
         /// Writes every changed store key and saves once. On a refused write or a failed save
-        /// the keys written so far get their stored values back and nothing is saved.
+        /// the keys written so far get their former values back and nothing is saved.
         /// </summary>
         public IReadOnlyList<SettingWrite> Apply()
         {
@@ -79,7 +79,8 @@ namespace LanleVan.SettingsCenter.Model
                     if (!Equals(kv.Value, before[kv.Key]) || !store.Contains(kv.Key))
                     {
                         writes.Add(new SettingWrite(def.Key, kv.Key, kv.Value));
-                        undo.Add(new SettingWrite(def.Key, kv.Key, before[kv.Key]));
+                        // The undo puts back what the store held, or the stored value where it held nothing.
+                        undo.Add(new SettingWrite(def.Key, kv.Key, store.Contains(kv.Key) ? store.Get(kv.Key) : before[kv.Key]));
                     }
             }
             int done = 0;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using DocumentFormat.OpenXml.Packaging;
 using Dalnoro.FeatureKit.Host;
+using DalnoroMohaseb;
 using ETABSv1;
 using LanleVan.OrthogonalAxialCheck;
 using LanleVan.OrthogonalAxialCheck.Engine;
@@ -194,6 +195,29 @@ namespace Tests.Oac
             Assert.Empty(EtabsGroupWriter.Members(_sap));
 
             Assert.Equal(-1, OacFeature.WriteGroup(vm, new Host()));
+        }
+
+        [Fact]
+        public void WithTheStartsHostTheRecordBesideTheModelCarriesRhoEditionAndVerdict()
+        {
+            // The keys 003 writes for ρ, in the one project record.
+            var store = ProjectStore.Open(_model);
+            store.SetValue("PhroXCbx", "1");
+            store.SetValue("PhroYCbx", "1.2");
+            var host = new FeatureHost(_sap, store, new SettingsFile(Path.Combine(_dir, "settings.json")));
+            var vm = OacFeature.CreateViewModel(host);
+            Assert.True(vm.IsEd5);
+            Assert.Equal(RhoSource.Project, vm.RhoYValue.Source);
+            OacFeature.Harvest(vm, host);
+            Assert.Equal(1.2, vm.RhoYValue.Value);
+
+            // The verdict was flushed to the record's file and reads back as the status line.
+            var line = OacVerdictLine.From(ProjectStore.Open(_model).GetValue("V5_OAC_Verdict"));
+            Assert.Equal("fail", line.Kind);
+            Assert.Contains("برای 1 ستون الزامی است", line.Text);
+
+            store.SetValue("Eq2800RevisionNoCbx", "استاندارد 2800 - ویرایش 4");
+            Assert.False(OacFeature.CreateViewModel(host).IsEd5);
         }
     }
 }

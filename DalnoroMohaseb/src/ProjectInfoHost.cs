@@ -83,7 +83,8 @@ namespace DalnoroMohaseb
         // Site coefficients by soil class I to V (rows) at Ss = 0.25, 0.5, 0.75, 1.0, 1.25 and at
         // S1 = 0.1, 0.2, 0.3, 0.4, 0.5 (columns), straight-line between columns and constant outside them.
         // The values (and the group limits below) are those of ASCE 7-10 tables 11.4-1/2 and 11.6-1/2 for
-        // site classes A to E, which the standard's tables follow; check them against Standard 2800 ed. 5.
+        // site classes A to E, used here because the standard's own tables were not at hand; check them against
+        // Standard 2800 ed. 5.
         static readonly double[,] Fa =
         {
             { 0.8, 0.8, 0.8, 0.8, 0.8 },

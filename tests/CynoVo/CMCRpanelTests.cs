@@ -11,7 +11,8 @@ using Row = Dalnoro.BLL.CentersofMassandRigidity.CentersofMassandRigidityTable;
 
 namespace Tests.Cyno
 {
-    [Collection("WinForms")]
+    // FillChart reads Dalnoro.BLL.CurrentModel, which the start's tests set too.
+    [Collection("update settings")]
     public class CMCRpanelTests
     {
         private static readonly List<Row> Rows = new List<Row>

@@ -72,7 +72,7 @@ namespace Tests.Cyno
         {
             text.Text = "DL";
             add.PerformClick();
-            ((RadCheckedListDataItem)box.MyLoadRadCheckedDropDownList.Items[0]).Checked = true;
+            ((RadCheckedListDataItem)box.MyLoadRadCheckedDropDownList.Items.First()).Checked = true;
             Assert.Equal(1, changes);
 
             Assert.Equal(1, Answering(DialogResult.No, () => box.MyDeleteButton.PerformClick()));

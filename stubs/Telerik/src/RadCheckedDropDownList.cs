@@ -56,7 +56,6 @@ namespace Telerik.WinControls.UI
         internal RadListDataItemCollection(RadCheckedDropDownList owner) => this.owner = owner;
 
         public int Count => items.Count;
-        public RadListDataItem this[int index] => items[index];
 
         public RadListDataItem Add(string text)
         {

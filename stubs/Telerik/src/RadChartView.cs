@@ -50,7 +50,7 @@ namespace Telerik.WinControls.UI
                 for (int t = 0; t <= 4; t++)
                 {
                     int v = (int)(plot.Width * t / 4.0);
-                    if (horizontal) g.DrawLine(pen, plot.Left + v, plot.Top, plot.Left + v, plot.Bottom);
+                    if (horizontal && area.ShowGrid) g.DrawLine(pen, plot.Left + v, plot.Top, plot.Left + v, plot.Bottom);
                     string tick = (max * t / 4).ToString("0.##");
                     g.DrawString(tick, Font, Brushes.Black, horizontal ? plot.Left + v - 10 : 5, horizontal ? plot.Bottom + 2 : plot.Bottom - (int)(plot.Height * t / 4.0));
                 }

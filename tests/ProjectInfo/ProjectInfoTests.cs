@@ -42,6 +42,9 @@ namespace Tests.ProjectInfo
             public override void Notify(string title, string text, bool isError) => Notices.Add(text);
             public override bool Confirm(string title, string question) => Answer;
             public override SaveChoice AskSaveChanges() => Choice;
+            public Func<string[], string[]> Answers = labels => null;
+            protected override string[] Ask(string title, string[] labels, string[] values, string[] choices) =>
+                Answers(choices ?? labels);
         }
 
         /// <summary>Opens the model and its record as the program does at start; the seed is saved into the record first.</summary>
@@ -170,6 +173,30 @@ namespace Tests.ProjectInfo
             vm["V5_Soil_Cbx"].Text = "VI";
             Assert.Equal(new[] { "—", "—", "—" }, card.Derived.Select(d => d.Value));
             Assert.StartsWith("زمین نوع VI", card.StripNote);
+        }
+
+        [Fact]
+        public void SubWindowsGiveTheAValueAndThePeriods()
+        {
+            var host = Open();
+            var vm = new ProjectInfoViewModel(host);
+            vm.SetEditionV4Command.Execute(null);
+            host.Answers = choices => new[] { choices[1] };
+            vm["A_Cbx"].PickerCommand.Execute(null);
+            Assert.Equal("0.30", vm["A_Cbx"].Text);
+
+            // The periods are read only after a save; the window then reloads from the record.
+            var period = Card(vm, "AnalyticalTxTbx").Rows.Single(r => r.IsPeriod);
+            host.Answers = labels => new[] { "0.62", "0.71" };
+            host.Answer = false;
+            period.PeriodCommand.Execute(null);
+            Assert.Equal("", vm["AnalyticalTxTbx"].Text);
+            host.Answer = true;
+            period.PeriodCommand.Execute(null);
+            Assert.Equal("0.62", vm["AnalyticalTxTbx"].Text);
+            Assert.Equal("0.71", vm["AnalyticalTyTbx"].Text);
+            Assert.Equal("0.30", vm["A_Cbx"].Text);
+            Assert.Equal("0.71", Open().Store.FIND("AnalyticalTyTbx").value);
         }
 
         [Fact]

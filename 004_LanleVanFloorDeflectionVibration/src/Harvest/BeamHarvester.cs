@@ -43,11 +43,11 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
                     var beams = new List<SteelBeam>();
                     foreach (var f in frames.Where(f => f.Beam))
                     {
+                        (f.On, f.In) = Place(f, onStory);
+                        if (f.On.Count + f.In.Count == 0) continue;
                         var b = ReadBeam(sap, f.Name, f);
                         if (b == null) continue;
-                        var (on, inside) = Place(f, onStory);
-                        if (on.Count + inside.Count == 0) continue;
-                        b.PanelsOn.AddRange(on); b.PanelsIn.AddRange(inside);
+                        b.PanelsOn.AddRange(f.On); b.PanelsIn.AddRange(f.In);
                         beams.Add(b); ends[b] = (f.I, f.J);
                     }
                     foreach (var b in beams) Relate(b, beams, frames, onStory);
@@ -65,6 +65,8 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
         {
             public string Name, I, J; public bool Beam, Support;
             public double Xi, Yi, Zi, Xj, Yj, Zj;
+            /// <summary>Panels the beam lies on the edge of, or inside.</summary>
+            public List<string> On, In;
         }
 
         static List<Frame> StoryFrames(cSapModel sap, string story)
@@ -176,10 +178,8 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
             var mine = new HashSet<string>(b.PanelsOn.Concat(b.PanelsIn), StringComparer.Ordinal);
             double mx = (b.Xi + b.Xj) / 2, my = (b.Yi + b.Yj) / 2;
             // Any beam of the slab beside it counts, of whatever material.
-            foreach (var o in frames.Where(o => o.Beam && o.Name != b.Name))
+            foreach (var o in frames.Where(o => o.Beam && o.Name != b.Name && o.On.Concat(o.In).Any(mine.Contains)))
             {
-                var (oOn, oIn) = Place(o, panels);
-                if (!oOn.Concat(oIn).Any(mine.Contains)) continue;
                 double ox = o.Xj - o.Xi, oy = o.Yj - o.Yi, ol = Math.Sqrt(ox * ox + oy * oy);
                 if (!(ol > Tol) || Math.Abs(ux * oy - uy * ox) / ol > 0.05
                     || Geometry.Overlap(o.Xi, o.Yi, o.Xj, o.Yj, b.Xi, b.Yi, b.Xj, b.Yj) <= Tol) continue;

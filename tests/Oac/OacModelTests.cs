@@ -29,6 +29,10 @@ namespace Tests.Oac
             _model = Path.Combine(_dir, "oac-model.json");
             File.Copy(ModelFile(), _model);
             Assert.Equal(0, _sap.File.OpenFile(_model));
+            // The section catalogue goes where the harvest looks for it: beside the ETABSv1 assembly as loaded.
+            var lib = Path.Combine(Path.GetDirectoryName(typeof(cSapModel).Assembly.Location), "Property Libraries");
+            Directory.CreateDirectory(lib);
+            File.Copy(Path.Combine(Path.GetDirectoryName(ModelFile()), "Property Libraries", "oac-sections.xml"), Path.Combine(lib, "oac-sections.xml"), true);
         }
 
         public void Dispose() { try { Directory.Delete(_dir, true); } catch (IOException) { } }
@@ -96,9 +100,15 @@ namespace Tests.Oac
             Assert.Equal(SteelShape.RectTube, box.Shape);
             Assert.Equal(230, box.FlatWidthMm, 6);
             Assert.Equal(10, box.ThicknessMm, 6);
-            // No section catalogue here, so the I-shape is not taken as rolled.
-            Assert.Null(cols["C3-1"].Steel);
-            Assert.Contains("کاتالوگ", cols["C3-1"].CapacityProblem);
+            // The I-shape is found in the catalogue beside the ETABSv1 assembly and keeps its label;
+            // the one above it has unequal flanges and is not checked.
+            var i = cols["C3-1"].Steel;
+            Assert.True(i.IsI);
+            Assert.Equal("IPE300 (oac-sections.xml)", i.CatalogueLabel);
+            Assert.Equal(3000, i.LzMm, 6);
+            Assert.Equal(201200, i.JEtabsMm4, 0);
+            Assert.Null(cols["C3-2"].Steel);
+            Assert.Contains("بال\u200Cهای نامساوی", cols["C3-2"].CapacityProblem);
 
             Assert.Equal(-700, cols["C2-1"].ExtremePByCaseKn["EX"], 6);
             Assert.Equal(-900, cols["C2-1"].DeadExtremePKn.Value, 6);

@@ -228,6 +228,11 @@ namespace Tests.Oac
 
             store.SetValue("Eq2800RevisionNoCbx", "استاندارد 2800 - ویرایش 4");
             Assert.False(OacFeature.CreateViewModel(host).IsEd5);
+
+            // The start's menu command for the check opens this feature.
+            var command = Commands.All.Single(c => c.Id == "oac");
+            Assert.Equal(OacFeature.Caption, command.Caption);
+            Assert.IsType<OacFeature>(command.Create());
         }
     }
 }

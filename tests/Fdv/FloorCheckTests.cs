@@ -145,6 +145,9 @@ namespace Tests.Fdv
             Assert.Equal(bending + shear, r1.DeltaDead, 2);
             Assert.Equal(0.18 * Math.Sqrt(9810 / r1.DeltaIs), r1.Frequency, 9);
             Assert.True(r1.Passes);
+            // Under the solid-slab deck the beam acts with the whole slab, no ribs below it.
+            Assert.True(beams["S4"].Input.Composite && beams["S4"].Composite.SolidSlab);
+            Assert.Equal(0, beams["S4"].Composite.Gap);
             var g1 = SteelBeamCheck.Run(beams["G1"].Input);
             Assert.Equal(new[] { SteelCheck.Total, SteelCheck.Live }, g1.Rows.Select(r => r.Check).ToArray());
             Assert.True(g1.Passes);

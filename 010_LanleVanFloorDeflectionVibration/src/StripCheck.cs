@@ -13,7 +13,8 @@ namespace LanleVan.FloorDeflectionVibration.Engine
         /// <summary>f = 18/√Δ, Δ in mm.</summary>
         public static double Concrete(double deltaMm) => 18.0 / Math.Sqrt(deltaMm);
 
-        /// <summary>Minimum natural frequency of the floor for an occupancy, Hz.</summary>
+        /// <summary>Minimum natural frequency of the floor for an occupancy, Hz. The project's files do
+        /// not print the table; check these values against Table 9-19-4 (and 10-2-10-1).</summary>
         public static double MinimumHz(Occupancy o)
         {
             switch (o)

@@ -100,6 +100,12 @@ namespace Tests.Oac
             Assert.Equal(SteelShape.RectTube, box.Shape);
             Assert.Equal(230, box.FlatWidthMm, 6);
             Assert.Equal(10, box.ThicknessMm, 6);
+            // The same box with a 200 × 8 cover plate on its top and bottom faces.
+            var covered = cols["C5-2"].Steel;
+            Assert.True(covered.HasCover);
+            Assert.Equal(200, covered.CoverWidthMm, 6);
+            Assert.Equal(8, covered.CoverThicknessMm, 6);
+            Assert.Equal(12800, covered.AgMm2, 3);
             // The I-shape is found in the catalogue beside the ETABSv1 assembly and keeps its label;
             // the one above it has unequal flanges and is not checked.
             var i = cols["C3-1"].Steel;

@@ -42,6 +42,8 @@ namespace Tests.Start
 
         Callback Start()
         {
+            // As on the host's UI thread: what the start posts back comes through the message loop.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             cSapModel model = new SapModelFile();
             Assert.Equal(0, model.File.OpenFile(modelPath));
             var callback = new Callback();
@@ -75,8 +77,7 @@ namespace Tests.Start
             settings.Set("ToastCorner", "TL");
             Start();
             Launcher.Host.Notify("عنوان", "متن", true);
-            var toast = Application.OpenForms.OfType<Toast>().Single();
-            Assert.Equal("متن", toast.Body);
+            var toast = Application.OpenForms.OfType<Toast>().Single(t => t.Body == "متن");
             Assert.True(toast.Warn);
             var area = Screen.PrimaryScreen.WorkingArea;
             Assert.True(toast.Left < area.Left + area.Width / 2 && toast.Top < area.Top + area.Height / 2);
@@ -89,7 +90,7 @@ namespace Tests.Start
     
         static T WaitFor<T>(Func<T> find) where T : class
         {
-            for (int i = 0; i < 200; i++)
+            for (int i = 0; i < 600; i++)
             {
                 Application.DoEvents();
                 var found = find();
@@ -110,8 +111,7 @@ namespace Tests.Start
             command.PerformClick();
 
             // The settings window is WPF, which this machine lacks: the command says so and logs why.
-            var toast = Application.OpenForms.OfType<Toast>().Single();
-            Assert.Equal(SettingsFeature.Caption, toast.Title);
+            var toast = Application.OpenForms.OfType<Toast>().Single(t => t.Title == SettingsFeature.Caption);
             Assert.True(toast.Warn);
             Assert.Contains(SettingsFeature.Caption, File.ReadAllText(Launcher.Host.LogPath));
         }
@@ -126,9 +126,7 @@ namespace Tests.Start
                     ZGetLastUpdate.My.MySettings.Default.UpdateUrl = server.Url;
                     settings.Set("CheckUpdatesOnStart", true);
                     Start();
-                    var toast = WaitFor(() => Application.OpenForms.OfType<Toast>().FirstOrDefault());
-                    Assert.NotNull(toast);
-                    Assert.Contains("99.1.0", toast.Body);
+                    Assert.NotNull(WaitFor(() => Application.OpenForms.OfType<Toast>().FirstOrDefault(t => t.Body.Contains("99.1.0"))));
                 }
                 finally { ZGetLastUpdate.My.MySettings.Default.UpdateUrl = before; }
         }

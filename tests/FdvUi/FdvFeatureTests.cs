@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
+using Dalnoro.FeatureKit.Report.Word;
 using DalnoroMohaseb;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
@@ -199,6 +200,8 @@ namespace Tests.FdvUi
         {
             var host = Host();
             var vm = Read(host);
+            vm.Apply("P:Slab150:As=523.6");
+            vm.Apply("P:Joist300:As=226.2");
             string path = FdvFeature.SaveWord(vm, host, open: false);
 
             Assert.Equal(Path.Combine(dir, "Tower (Reports)", "Tower (FloorDeflectionVibration)"), Path.GetDirectoryName(path));
@@ -211,6 +214,13 @@ namespace Tests.FdvUi
                     Assert.Contains(rows, cells => cells.Contains(r.Label) && cells.Contains(r.Verdict));
                 foreach (var b in vm.BeamRows)
                     Assert.Contains(rows, cells => cells.Contains(b.Label) && cells.Contains(b.Section) && cells.Contains(b.Verdict));
+
+                // The step blocks of the slab F1 and the joist deck F2, in table order, cite the minimum
+                // thickness of slabs (9-9-3-1) and of joists (9-11-2-6).
+                var hmin = rows.Where(cells => cells.Count == 3 && cells[0] == "حداقل ضخامت").Select(cells => cells[2]).ToList();
+                Assert.Equal(2, hmin.Count);
+                Assert.Contains(WordKit.PersianDigits("9931"), hmin[0]);
+                Assert.Contains(WordKit.PersianDigits("91126"), hmin[1]);
             }
         }
 

@@ -37,10 +37,10 @@ namespace LanleVan.FloorDeflectionVibration.Report
                 uint pic = 0;
                 string brand = theme.Shade(2);
                 // پس‌زمینهٔ نوار سربرگ جدول‌ها: روشنِ همان رنگ، که جدول‌ها بتوانند هم‌نام باشند.
-                string tint = theme.Shade(1);
+                string tint = theme.Shade(4);
                 string line = theme.Shade(5);
 
-                body.Append(WordKit.Band(WordKit.MixedRuns("گزارش کنترل خیز و ارتعاش سقف", 28, false, "FFFFFF", "B Titr"), tint, 9638, WordKit.Align.Center, 80));
+                body.Append(WordKit.Band(WordKit.MixedRuns("گزارش کنترل خیز و ارتعاش سقف", 28, false, "FFFFFF", "B Titr"), theme.Shade(1), 9638, WordKit.Align.Center, 80));
                 body.Append(WordKit.Fa(vm.Subtitle, Small, false, "5F6B7A", WordKit.Align.Left, 80));
                 body.Append(Kv(new[] { ("مدل", new Mixed().L(vm.ModelName)),
                                        ("تاریخ", new Mixed().L(now.ToString("yyyy-MM-dd HH:mm", IC))) }, line, 6000, true));
@@ -592,7 +592,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
                         : new Mixed().L("Ec,dyn = " + res.EcDynamic.ToString("0", IC) + " MPa, Ie = " + (res.IeVibration / 1e6).ToString("0.00", IC) + " ×10⁶ mm⁴, Δis = " + res.DeltaIs.ToString("0.00", IC) + " mm, f = " + res.FrequencyOwn.ToString("0.00", IC) + " Hz").T(" (دهانه ساده)\nاین کمترین فرکانس پانل‌های خط تیرچه است؛ ").L("f_min = " + res.FrequencyMinimum.ToString("0.0", IC) + " Hz"))
                       .T(res.FrequencyStatus == Engine.FrequencyStatus.Pass ? " قبول" : res.FrequencyStatus == Engine.FrequencyStatus.Fail ? " مردود" : " خارج از محدوده کاربرد بند"), Cl.Vibration));
             else rows.Add(("ارتعاش", new Mixed().T("بررسی نشد: کاربری تعیین نشده"), Cl.Vibration));
-            var forP = input.MemberRow == Engine.ShortcutMemberRow.Panel;
+            var forP = input.MemberRow == Engine.ShortcutMemberRow.Joist;
             rows.Add(("حداقل ضخامت", new Mixed().L("h_min = " + res.HMin.ToString("0", IC) + " mm, h = " + input.Section.Height.ToString("0", IC) + " mm")
                                                  .T(res.HMinMet ? "" : " (کمتر از حداقل: محاسبه خیز لازم است)"), forP ? Cl.HminJoist : Cl.HminSlab));
             rows.Add(("حداقل آرماتور کششی", new Mixed().L("As,min = " + res.AsMin.ToString("0", IC) + " mm², As = " + input.AsBottom.ToString("0.#", IC) + " mm²")

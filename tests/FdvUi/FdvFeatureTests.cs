@@ -105,10 +105,19 @@ namespace Tests.FdvUi
             vm.Apply("Psi=0.5");
             Assert.True(double.Parse(Row(vm, "Story1 F1").DeltaAfter, System.Globalization.CultureInfo.InvariantCulture) > after);
 
+            // The unshored composite beams under the decks wait for the construction load; given, they are checked.
+            Assert.True(vm.ConstructionNeeded);
+            Assert.Equal("attention", Row(vm, "Story1 F3").VerdictKind);
+            vm.Apply("Construction=1");
+            Assert.False(vm.ConstructionNeeded);
+            Assert.Equal("pass", Row(vm, "Story1 F3").VerdictKind);
+            Assert.DoesNotContain(vm.BeamRows, b => b.Label.StartsWith("S") && b.Stage1 == FdvBeamRow.Dash);
+
             // The answers went to the record beside the model: the next opening starts from them.
             var again = Read(Host());
             Assert.Equal("523.6", again.Properties.Single(p => p.Name == "Slab150").AsText);
             Assert.Equal(0.5, again.PsiValue);
+            Assert.Equal("1", again.ConstructionText);
             Assert.Equal(Row(vm, "Story1 F1").DeltaAfter, Row(again, "Story1 F1").DeltaAfter);
         }
 

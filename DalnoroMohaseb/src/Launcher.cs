@@ -141,7 +141,7 @@ namespace DalnoroMohaseb
 
         static void ShowBanner(string text)
         {
-            if (banner == null) banner = new BusyBanner(Host.Settings.Read("BusyBannerStyle", "light"));
+            if (banner == null) banner = new BusyBanner(Host.Settings.Read("BusyBannerStyle", "light"), Host.LogError);
             banner.Show(text, Owner?.Handle ?? IntPtr.Zero);
         }
 

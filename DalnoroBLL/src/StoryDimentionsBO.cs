@@ -12,5 +12,11 @@ namespace Dalnoro.BO
         public StoryDimentionsBO()
         {
         }
+
+        // Optional, so that records whose storey lists were saved with other members still load.
+        [System.Runtime.Serialization.OptionalField] public string StoryName;
+        /// <summary>The storey's plan dimensions along X and Y, in metres.</summary>
+        [System.Runtime.Serialization.OptionalField] public double DimensionX;
+        [System.Runtime.Serialization.OptionalField] public double DimensionY;
     }
 }

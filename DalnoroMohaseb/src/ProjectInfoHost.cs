@@ -206,6 +206,24 @@ namespace DalnoroMohaseb
                     host.Store.SetValue("AnalyticalTyTbx", periods[1]);
                     host.Flush(Caption);
                     return SubWindowResult.StoreChanged;
+                case "storeyDimensions":
+                    // Every storey but the base, top first, with the dimensions kept for it.
+                    var storeys = Storeys(Model).ToList();
+                    storeys.RemoveAt(storeys.Count - 1);
+                    var kept = Store.ListOfUserStoryDimentionsBO ?? new List<Dalnoro.BO.StoryDimentionsBO>();
+                    string Kept(string storey, bool x) =>
+                        kept.Where(d => d.StoryName == storey).Select(d => (x ? d.DimensionX : d.DimensionY).ToString(CultureInfo.InvariantCulture)).FirstOrDefault() ?? "";
+                    var dims = Ask("ابعاد طبقات", storeys.SelectMany(n => new[] { n + " — X (m)", n + " — Y (m)" }).ToArray(),
+                        storeys.SelectMany(n => new[] { Kept(n, true), Kept(n, false) }).ToArray(), null);
+                    if (dims == null) return SubWindowResult.None;
+                    var list = new List<Dalnoro.BO.StoryDimentionsBO>();
+                    for (int i = 0; i < storeys.Count; i++)
+                        if (double.TryParse(dims[2 * i], NumberStyles.Float, CultureInfo.InvariantCulture, out double dx)
+                            && double.TryParse(dims[2 * i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out double dy))
+                            list.Add(new Dalnoro.BO.StoryDimentionsBO { StoryName = storeys[i], DimensionX = dx, DimensionY = dy });
+                    Store.ListOfUserStoryDimentionsBO = list;
+                    host.Flush(Caption);
+                    return SubWindowResult.StoreChanged;
                 default:
                     Notify(Caption, Texts.NotYetHere, false);
                     return SubWindowResult.None;

@@ -197,6 +197,15 @@ namespace Tests.ProjectInfo
             Assert.Equal("0.71", vm["AnalyticalTyTbx"].Text);
             Assert.Equal("0.30", vm["A_Cbx"].Text);
             Assert.Equal("0.71", Open().Store.FIND("AnalyticalTyTbx").value);
+
+            // The storey dimensions: a pair a storey, top first, kept in the record beside the model.
+            string[] asked = null;
+            host.Answers = labels => (asked = labels).Select((l, i) => i == 0 ? "12.5" : i == 1 ? "13.5" : "").ToArray();
+            Assert.Equal(SubWindowResult.StoreChanged, host.OpenSubWindow("storeyDimensions", out _));
+            Assert.Equal(6, asked.Length);
+            Assert.StartsWith("Story3", asked[0]);
+            var kept = Open().Store.ListOfUserStoryDimentionsBO.Single();
+            Assert.Equal(("Story3", 12.5, 13.5), (kept.StoryName, kept.DimensionX, kept.DimensionY));
         }
 
         [Fact]

@@ -95,23 +95,43 @@ namespace LanleVan.OrthogonalAxialCheck
         }
 
         // Beside the model under the report folder pattern; without a saved model, as if a model
-        // called model.EDB sat in the host's report folder; when that path is too long, under the temp folder.
-        internal static string Target(IFeatureHost host, string ext, DateTime now)
+        // called model.EDB sat in the host's report folder. When that path is too long, as in
+        // FdvFeature: the engineer is asked where the Word report goes (null: cancelled), and the
+        // HTML goes under the temp folder.
+        internal static string Target(IFeatureHost host, string ext, DateTime now, Func<string, string, string> askPath = null)
         {
             var edb = string.IsNullOrEmpty(host.ModelPath)
                 ? Path.Combine(host.ReportFolder, "model.EDB") : host.ModelPath;
-            var path = ReportPath.TryBuild(edb, ReportTag, ext, now)
-                ?? Path.Combine(Path.GetTempPath(), "DalnoroReport", now.ToString("yyyyMMdd-HHmmss", IC), ReportTag + "." + ext);
+            var path = ReportPath.TryBuild(edb, ReportTag, ext, now);
+            if (path != null) return path;
+            if (ext != "html")
+                return (askPath ?? AskPath)(Path.GetFileNameWithoutExtension(edb) + "_" +
+                    now.ToString("yyyy-MM-dd_HH-mm-ss", IC) + "_" + ReportTag + "." + ext, ext);
+            path = Path.Combine(Path.GetTempPath(), "DalnoroReport", now.ToString("yyyyMMdd-HHmmss", IC), ReportTag + "." + ext);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             return path;
         }
 
-        public static string SaveWord(OacViewModel vm, IFeatureHost host, WordTheme theme = null, bool open = true)
+        static string AskPath(string suggested, string ext)
+        {
+            using (var dialog = new SaveFileDialog
+            {
+                Title = "مسیر پوشه مدل برای ویندوز بیش از حد طولانی است؛ گزارش را کجا ذخیره کنیم؟",
+                FileName = suggested, DefaultExt = ext, AddExtension = true,
+                Filter = "Word (*.docx)|*.docx", RestoreDirectory = true
+            })
+                return dialog.ShowDialog() == DialogResult.OK ? dialog.FileName : null;
+        }
+
+        public static string SaveWord(OacViewModel vm, IFeatureHost host, WordTheme theme = null, bool open = true,
+            Func<string, string, string> askPath = null)
         {
             try
             {
                 var now = DateTime.Now;
-                var target = Target(host, "docx", now);
+                var target = Target(host, "docx", now, askPath);
+                // The engineer closed the dialog: nothing is saved and nothing said.
+                if (target == null) return null;
                 OacWordReport.Save(vm, now, theme ?? new WordTheme(), target);
                 host.Notify(ReportCaption, "گزارش Word ذخیره شد: " + target, false);
                 if (open) Process.Start(new ProcessStartInfo(target) { UseShellExecute = true });

@@ -196,6 +196,17 @@ namespace Tests.Oac
             // An unsaved model's report goes under the host's report folder as model.EDB's would.
             host.ModelPath = "";
             Assert.StartsWith(Path.Combine(_dir, "model (Reports)"), OacFeature.SaveWord(vm, host, open: false));
+
+            // A model folder too long for the report folder: the engineer is asked, as in FdvFeature; closing
+            // the dialog saves nothing.
+            host.ModelPath = Path.Combine(_dir, new string('d', 250), "Tower.EDB");
+            string asked = null;
+            var chosen = OacFeature.SaveWord(vm, host, open: false, askPath: (name, ext) => Path.Combine(_dir, asked = name));
+            Assert.Matches(@"^Tower_\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d_OrthogonalAxialCheck\.docx$", asked);
+            Assert.True(File.Exists(chosen));
+            int notices = host.Notices.Count;
+            Assert.Null(OacFeature.SaveWord(vm, host, open: false, askPath: (name, ext) => null));
+            Assert.Equal(notices, host.Notices.Count);
         }
 
         [Fact]

@@ -209,6 +209,11 @@ namespace DalnoroMohaseb
                 case "storeyDimensions":
                     // Every storey but the base, top first, with the dimensions kept for it.
                     var storeys = Storeys(Model).ToList();
+                    if (storeys.Count == 0)
+                    {
+                        Notify(Caption, Texts.NoModel, true);
+                        return SubWindowResult.None;
+                    }
                     storeys.RemoveAt(storeys.Count - 1);
                     var kept = Store.ListOfUserStoryDimentionsBO ?? new List<Dalnoro.BO.StoryDimentionsBO>();
                     string Kept(string storey, bool x) =>
@@ -223,7 +228,8 @@ namespace DalnoroMohaseb
                             list.Add(new Dalnoro.BO.StoryDimentionsBO { StoryName = storeys[i], DimensionX = dx, DimensionY = dy });
                     Store.ListOfUserStoryDimentionsBO = list;
                     host.Flush(Caption);
-                    return SubWindowResult.StoreChanged;
+                    // No field of the window shows the list, so the window is not reloaded and keeps its unsaved edits.
+                    return SubWindowResult.None;
                 default:
                     Notify(Caption, Texts.NotYetHere, false);
                     return SubWindowResult.None;

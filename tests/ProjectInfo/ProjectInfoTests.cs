@@ -198,10 +198,13 @@ namespace Tests.ProjectInfo
             Assert.Equal("0.30", vm["A_Cbx"].Text);
             Assert.Equal("0.71", Open().Store.FIND("AnalyticalTyTbx").value);
 
-            // The storey dimensions: a pair a storey, top first, kept in the record beside the model.
+            // The storey dimensions: a pair a storey, top first, kept in the record beside the model; the
+            // window keeps its unsaved edits.
             string[] asked = null;
             host.Answers = labels => (asked = labels).Select((l, i) => i == 0 ? "12.5" : i == 1 ? "13.5" : "").ToArray();
-            Assert.Equal(SubWindowResult.StoreChanged, host.OpenSubWindow("storeyDimensions", out _));
+            vm["ProjectNameTbx"].Text = "برج";
+            vm.Sections.SelectMany(s => s.Cards).Single(c => c.HasAction).ActionCommand.Execute(null);
+            Assert.Equal("برج", vm["ProjectNameTbx"].Text);
             Assert.Equal(6, asked.Length);
             Assert.StartsWith("Story3", asked[0]);
             var kept = Open().Store.ListOfUserStoryDimentionsBO.Single();

@@ -8,7 +8,6 @@ namespace LanleVan.ModernMenu.Hosting
     {
         internal const int GWL_STYLE = -16;
         internal const int WS_CHILD = 0x40000000;
-        internal const int WS_POPUP = unchecked((int)0x80000000);
         internal const int WS_CLIPSIBLINGS = 0x04000000;
         internal const uint GA_PARENT = 1;
         internal const uint GW_OWNER = 4;
@@ -31,7 +30,6 @@ namespace LanleVan.ModernMenu.Hosting
         [DllImport("user32.dll")] internal static extern IntPtr GetAncestor(IntPtr h, uint flags);
         [DllImport("user32.dll")] internal static extern IntPtr GetWindow(IntPtr h, uint cmd);
         [DllImport("user32.dll")] internal static extern bool IsWindow(IntPtr h);
-        [DllImport("user32.dll")] internal static extern bool IsWindowVisible(IntPtr h);
         [DllImport("user32.dll")] internal static extern int GetWindowLong(IntPtr h, int index);
         [DllImport("user32.dll")] internal static extern int SetWindowLong(IntPtr h, int index, int value);
         [DllImport("user32.dll")] internal static extern bool SetWindowPos(IntPtr h, IntPtr after, int x, int y, int cx, int cy, uint flags);

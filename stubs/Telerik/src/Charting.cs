@@ -16,7 +16,7 @@ namespace Telerik.Charting
             Category = category;
         }
 
-        public double Value { get; set; }
-        public object Category { get; set; }
+        public double Value { get; }
+        public object Category { get; }
     }
 }

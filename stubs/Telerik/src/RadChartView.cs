@@ -176,14 +176,9 @@ namespace Telerik.WinControls.UI
 
     public class BarSeries : ChartSeries
     {
-        public BarSeries(string valueMember, string categoryMember)
-        {
-            ValueMember = valueMember;
-            CategoryMember = categoryMember;
-        }
+        // 002 passes display text here, not bound members; nothing reads them back.
+        public BarSeries(string valueMember, string categoryMember) { }
 
-        public string ValueMember { get; set; }
-        public string CategoryMember { get; set; }
         public ChartSeriesCombineMode CombineMode { get; set; }
     }
 }

@@ -13,12 +13,7 @@ namespace Telerik.WinControls.UI
 
     public delegate void RadPopupClosedEventHandler(object sender, RadPopupClosedEventArgs args);
 
-    public class RadCheckedListDataItemEventArgs : EventArgs
-    {
-        public RadCheckedListDataItemEventArgs(RadCheckedListDataItem item) => Item = item;
-
-        public RadCheckedListDataItem Item { get; }
-    }
+    public class RadCheckedListDataItemEventArgs : EventArgs { }
 
     public class RadPopupClosedEventArgs : EventArgs { }
 
@@ -26,7 +21,7 @@ namespace Telerik.WinControls.UI
     {
         public RadListDataItem(string text) => Text = text;
 
-        public string Text { get; set; }
+        public string Text { get; }
         internal RadCheckedDropDownList Owner { get; set; }
     }
 
@@ -43,7 +38,7 @@ namespace Telerik.WinControls.UI
             {
                 if (isChecked == value) return;
                 isChecked = value;
-                Owner?.OnItemCheckedChanged(this);
+                Owner?.OnItemCheckedChanged();
             }
         }
     }
@@ -64,7 +59,7 @@ namespace Telerik.WinControls.UI
             return item;
         }
 
-        public void Add(RadListDataItem item)
+        private void Add(RadListDataItem item)
         {
             item.Owner = owner;
             items.Add(item);
@@ -105,10 +100,10 @@ namespace Telerik.WinControls.UI
         protected override string BoxText =>
             string.Join("; ", Items.OfType<RadCheckedListDataItem>().Where(i => i.Checked).Select(i => i.Text));
 
-        internal void OnItemCheckedChanged(RadCheckedListDataItem item)
+        internal void OnItemCheckedChanged()
         {
             Invalidate();
-            ItemCheckedChanged?.Invoke(this, new RadCheckedListDataItemEventArgs(item));
+            ItemCheckedChanged?.Invoke(this, new RadCheckedListDataItemEventArgs());
         }
 
         protected override void OpenPopup()

@@ -79,7 +79,7 @@ namespace Telerik.WinControls.UI
 
         internal RadPopupEditorElement(RadPopupEditor owner) => this.owner = owner;
 
-        public bool IsPopupOpen => popup != null && popup.Visible;
+        private bool IsPopupOpen => popup != null && popup.Visible;
 
         public void ShowPopup()
         {

@@ -15,16 +15,24 @@ namespace DalnoroMohaseb
         public void Open(IFeatureHost host, IWin32Window owner)
         {
             var featureHost = (FeatureHost)host;
-            var vm = new ProjectInfoViewModel(new ProjectInfoHost(featureHost));
+            var projectHost = new ProjectInfoHost(featureHost);
+            var vm = new ProjectInfoViewModel(projectHost);
             var body = new ProjectInfoBody { ViewModel = vm };
             var shell = new HostShell(body, Texts.WindowTitle, new System.Drawing.Size(1400, 820));
             // The view model closes the window after OK, Cancel or a save; closing the window itself asks the
             // view model first, which may keep it open (unsaved changes, "بازگشت").
             bool closing = false, asking = false;
-            vm.CloseRequested += (s, saved) => { closing = true; if (!asking) shell.Close(); };
+            // Deleting and importing change the shared record at once; when the window closes with them
+            // unsaved, the record kept beside the model is read back, so no other part saves them later.
+            void Discard()
+            {
+                if (vm.IsDirty && featureHost.Store.FilePath.Length > 0) projectHost.ReloadFromModel();
+            }
+            vm.CloseRequested += (s, saved) => { closing = true; Discard(); if (!asking) shell.Close(); };
             vm.ClassicRequested += (s, e) =>
             {
                 closing = true;
+                Discard();
                 shell.Close();
                 featureHost.Notify(Texts.WindowTitle, "پنجره کلاسیک اطلاعات پروژه بخشی از این برنامه نیست.", false);
             };

@@ -12,7 +12,7 @@ namespace DalnoroMohaseb
     /// </summary>
     public sealed class SettingsFile : ISettingsStore
     {
-        static readonly JsonSerializerSettings Json = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, Formatting = Formatting.Indented };
+        static readonly JsonSerializerSettings Json = new JsonSerializerSettings { Formatting = Formatting.Indented };
 
         readonly Dictionary<string, object> values;
 

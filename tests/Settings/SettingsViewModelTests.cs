@@ -127,6 +127,17 @@ namespace Tests.Settings
         }
 
         [Fact]
+        public void AStoredChoiceTheCatalogueDoesNotListReadsAsTheDefault()
+        {
+            var store = new InMemorySettingsStore();
+            store.Seed("ToastCorner", typeof(string), "XX");
+            var vm = Vm(store);
+            Assert.Equal("BR", vm.Session.Get("ToastCorner"));
+            vm.Set("ToastCorner", "TL");
+            Assert.Equal("پایین، راست", vm.Describe(Row("ToastCorner"), true));
+        }
+
+        [Fact]
         public void ResetPageAndResetAllGoBackToTheDefaultsWithoutSaving()
         {
             var store = new InMemorySettingsStore();

@@ -129,7 +129,8 @@ namespace LanleVan.SettingsCenter.Model
                     case SettingKind.ColourRgb:
                         return (raw is Color c ? ColourHex.FromColor(c) : ColourHex.Normalise(raw as string)) ?? def.UiDefault;
                     default:
-                        return raw as string ?? def.UiDefault;
+                        // A choice the catalogue does not list (an older or edited file) is the default too.
+                        return raw is string text && (def.Choices.Count == 0 || def.Choices.Contains(text)) ? text : def.UiDefault;
                 }
             }
             catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)

@@ -284,7 +284,7 @@ namespace LanleVan.ModernMenu
                 if (morph)
                 {
                     // The last argument gives the direction of the morph: true when the new entry
-                    // lies right of the one shown.
+                    // lies left of the one shown (the strip runs right to left).
                     _mega.MorphTo(content, centerX, index > _megaIndex);
                 }
                 else

@@ -247,7 +247,7 @@ namespace CynoVo
         /// </summary>
         private void Button2_Click(object sender, EventArgs e)
         {
-            var mMsg = MessageBox.Show(string.Format("آیا مایل به حذف تمام آیتم های مربوط به الگول بار {0} هستید؟", LoadLabelText), "DalnoroMohaseb", MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
+            var mMsg = MessageBox.Show(string.Format("آیا مایل به حذف تمام آیتم های مربوط به الگوی بار {0} هستید؟", LoadLabelText), "DalnoroMohaseb", MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
             if (mMsg == DialogResult.Yes)
             {
                 if (LoadsRadCheckedDropDownList.Items.Count != 0)

@@ -134,7 +134,7 @@ namespace DalnoroMohaseb
 
         public virtual bool Confirm(string title, string question) => host.Confirm(title, question);
 
-        /// <summary>The structure type from the design of the model's frames, the storey count and the program's version.</summary>
+        /// <summary>The structure type from the design of the model's frames, the storey count, the program's version and the design code.</summary>
         public string ReadFromEtabs(string key, ProjectInfoRecord record, out string note)
         {
             note = "";
@@ -161,8 +161,15 @@ namespace DalnoroMohaseb
                     double number = 0;
                     return Model.GetVersion(ref version, ref number) == 0 ? "ETABS " + version : null;
                 case "DesignCodeTxb":
-                    note = Texts.DesignCodeNotFound;
-                    return null;
+                    // The frame design code of the chosen structure type; with none chosen, every code the model sets.
+                    string steelCode = "", concreteCode = "";
+                    if (Model.DesignSteel.GetCode(ref steelCode) != 0) steelCode = "";
+                    if (Model.DesignConcrete.GetCode(ref concreteCode) != 0) concreteCode = "";
+                    string type = record["StrTypeCbx"].Text;
+                    string code = type == "فولادی" ? steelCode : type == "بتنی" ? concreteCode
+                        : string.Join(" / ", new[] { steelCode, concreteCode }.Where(c => !string.IsNullOrWhiteSpace(c)));
+                    if (string.IsNullOrWhiteSpace(code)) note = Texts.DesignCodeNotFound;
+                    return string.IsNullOrWhiteSpace(code) ? null : code;
                 default:
                     return null;
             }

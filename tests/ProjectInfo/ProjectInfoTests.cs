@@ -90,6 +90,10 @@ namespace Tests.ProjectInfo
         [Fact]
         public void EditsFollowTheClassicRulesAndTheReview()
         {
+            var model = JObject.Parse(File.ReadAllText(ModelPath));
+            model["steelCode"] = "AISC 360-16";
+            model["concreteCode"] = "ACI 318-19";
+            File.WriteAllText(ModelPath, model.ToString());
             var host = Open();
             var vm = new ProjectInfoViewModel(host);
 
@@ -115,6 +119,9 @@ namespace Tests.ProjectInfo
             vm["StrTypeCbx"].ReadEtabsCommand.Execute(null);
             Assert.Equal("فولادی", vm["StrTypeCbx"].Text);
             Assert.Empty(host.Notices);
+            // The design code read is the one of the structure type.
+            vm["DesignCodeTxb"].ReadEtabsCommand.Execute(null);
+            Assert.Equal("AISC 360-16", vm["DesignCodeTxb"].Text);
 
             // Floors are the storeys above the base less the penthouses, which must be fewer.
             vm["FloorNoNumericUpDown"].ReadEtabsCommand.Execute(null);

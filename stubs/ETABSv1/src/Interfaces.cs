@@ -29,6 +29,8 @@ namespace ETABSv1
         cCombo RespCombo { get; }
         cAnalysisResults Results { get; }
         cGroup GroupDef { get; }
+        cDesignSteel DesignSteel { get; }
+        cDesignConcrete DesignConcrete { get; }
 
         string GetModelFilename(bool IncludePath = true);
         int GetVersion(ref string Version, ref double MyVersionNumber);
@@ -36,6 +38,16 @@ namespace ETABSv1
         int SetPresentUnits(eUnits Units);
         bool GetModelIsLocked();
         int SetModelIsLocked(bool Lockit = true);
+    }
+
+    public interface cDesignSteel
+    {
+        int GetCode(ref string CodeName);
+    }
+
+    public interface cDesignConcrete
+    {
+        int GetCode(ref string CodeName);
     }
 
     public interface cFile

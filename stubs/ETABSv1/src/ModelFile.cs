@@ -6,6 +6,8 @@
 //
 // {
 //   "version": "22.0.0",                  GetVersion: the program version the model answers with
+//   "steelCode": "AISC 360-16",           DesignSteel.GetCode: the steel frame design code ("" when not given)
+//   "concreteCode": "ACI 318-19",         DesignConcrete.GetCode: the concrete frame design code
 //   "units": "kN_m_C",                    an eUnits name: the units of every number in this file
 //   "locked": false,                      GetModelIsLocked
 //   "analysed": false,                    results (and results tables) answer only when true; RunAnalysis sets it
@@ -72,6 +74,7 @@ namespace ETABSv1
     public sealed class ModelFile
     {
         public string Version = "22.0.0";
+        public string SteelCode = "", ConcreteCode = "";
         public string Units = "kN_m_C";
         public bool Locked;
         public bool Analysed;

@@ -45,6 +45,20 @@ namespace ETABSv1
         public cCombo RespCombo { get; }
         public cAnalysisResults Results { get; }
         public cGroup GroupDef { get; }
+        public cDesignSteel DesignSteel => new DesignCodeOf(() => Data.SteelCode);
+        public cDesignConcrete DesignConcrete => new DesignCodeOf(() => Data.ConcreteCode);
+
+        /// <summary>The steel or the concrete frame design code the file sets.</summary>
+        sealed class DesignCodeOf : cDesignSteel, cDesignConcrete
+        {
+            readonly Func<string> code;
+            public DesignCodeOf(Func<string> code) { this.code = code; }
+            public int GetCode(ref string CodeName)
+            {
+                CodeName = code() ?? "";
+                return 0;
+            }
+        }
 
         /// <summary>Reads the model file; the present units become the file's units. Non-zero when it cannot be read.</summary>
         public int OpenFile(string FileName)

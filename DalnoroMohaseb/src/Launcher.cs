@@ -148,15 +148,17 @@ namespace DalnoroMohaseb
         /// <summary>Asks for the latest version in the background and tells of a newer one.</summary>
         static void CheckForUpdate()
         {
-            var ui = System.Threading.SynchronizationContext.Current;
+            // The answer is told on this, the host's UI thread, through a control made here.
+            var ui = new Control();
+            _ = ui.Handle;
             var host = Host;
-            Task.Run(() => ZGetLastUpdate.GetLastUpdate.GetTxt().Result).ContinueWith(t =>
+            Task.Run(() => ZGetLastUpdate.GetLastUpdate.GetTxt().Result).ContinueWith(t => ui.BeginInvoke((Action)(() =>
             {
+                ui.Dispose();
                 if (t.IsFaulted || !Version.TryParse(t.Result, out var latest)) return;
                 if (latest <= typeof(Launcher).Assembly.GetName().Version) return;
-                void Tell(object _) => host.Notify(Product, "نسخه جدید " + latest + " آماده دریافت است.", false);
-                if (ui != null) ui.Post(Tell, null); else Tell(null);
-            });
+                host.Notify(Product, "نسخه جدید " + latest + " آماده دریافت است.", false);
+            })));
         }
 
         /// <summary>Closes the menu on show; the plug-in call then finishes.</summary>

@@ -42,8 +42,6 @@ namespace Tests.Start
 
         Callback Start()
         {
-            // As on the host's UI thread: what the start posts back comes through the message loop.
-            System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             cSapModel model = new SapModelFile();
             Assert.Equal(0, model.File.OpenFile(modelPath));
             var callback = new Callback();

@@ -395,7 +395,8 @@ namespace DalnoroMohaseb
         public bool Save(ProjectInfoRecord record)
         {
             // The classic program refuses a model path with Persian folder names.
-            if ((Path.GetDirectoryName(host.ModelPath) ?? "").Any(c => c >= '\u0600' && c <= '\u06FF'))
+            // An unsaved model has no path yet (and keeps its record in memory).
+            if (host.ModelPath.Length > 0 && (Path.GetDirectoryName(host.ModelPath) ?? "").Any(c => c >= '\u0600' && c <= '\u06FF'))
             {
                 Notify(Caption, Texts.FarsiPath(host.ModelPath), true);
                 return false;

@@ -303,6 +303,16 @@ namespace Tests.ProjectInfo
         }
 
         [Fact]
+        public void AModelNotSavedYetKeepsTheSavedRecordInMemory()
+        {
+            var host = new Host(new FeatureHost(new SapModelFile(), ProjectStore.Open(""), new SettingsFile(Path.Combine(dir, "settings.json"))));
+            var vm = new ProjectInfoViewModel(host);
+            vm["ProjectNameTbx"].Text = "برج";
+            Assert.True(vm.Save(false));
+            Assert.Equal("برج", host.Store.FIND("ProjectNameTbx").value);
+        }
+
+        [Fact]
         public void DeleteClearsTheRecordOnlyAfterConfirmation()
         {
             var host = Open(("ProjectNameTbx", "برج"));

@@ -26,7 +26,7 @@ namespace DalnoroMohaseb
             // unsaved, the record kept beside the model is read back, so no other part saves them later.
             void Discard()
             {
-                if (vm.IsDirty && featureHost.Store.FilePath.Length > 0) projectHost.ReloadFromModel();
+                if (vm.IsDirty) projectHost.ReloadFromModel();
             }
             vm.CloseRequested += (s, saved) => { closing = true; Discard(); if (!asking) shell.Close(); };
             vm.ClassicRequested += (s, e) =>

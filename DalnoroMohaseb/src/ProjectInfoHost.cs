@@ -266,9 +266,10 @@ namespace DalnoroMohaseb
             }
         }
 
-        /// <summary>Reads the record beside the model again, into the live record that every part shares.</summary>
+        /// <summary>Reads the record beside the model again, into the live record that every part shares; a model not saved yet has none.</summary>
         public bool ReloadFromModel()
         {
+            if (host.Store.FilePath.Length == 0) return false;
             try
             {
                 Copy(ProjectStore.Open(host.ModelPath).Data, Store, ImportScope.All);

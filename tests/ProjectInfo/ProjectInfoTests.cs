@@ -310,6 +310,9 @@ namespace Tests.ProjectInfo
             vm["ProjectNameTbx"].Text = "برج";
             Assert.True(vm.Save(false));
             Assert.Equal("برج", host.Store.FIND("ProjectNameTbx").value);
+            // There is no file to read it back from, so reloading leaves it.
+            vm.ReloadFromModelCommand.Execute(null);
+            Assert.Equal("برج", host.Store.FIND("ProjectNameTbx").value);
         }
 
         [Fact]

@@ -243,10 +243,10 @@ namespace DalnoroMohaseb
             }
         }
 
-        /// <summary>A small dialog: a text box per label, or one list of choices; null when cancelled.</summary>
+        /// <summary>A small dialog: a text box per label (scrolled past 600 px, for tall models), or one list of choices; null when cancelled.</summary>
         protected virtual string[] Ask(string title, string[] labels, string[] values, string[] choices)
         {
-            using (var form = new Form { Text = title, RightToLeft = RightToLeft.Yes, FormBorderStyle = FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent, ClientSize = new System.Drawing.Size(360, 40 + labels.Length * 30) })
+            using (var form = new Form { Text = title, RightToLeft = RightToLeft.Yes, FormBorderStyle = FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent, ClientSize = new System.Drawing.Size(380, Math.Min(600, 40 + labels.Length * 30)), AutoScroll = true })
             {
                 var boxes = new List<Control>();
                 for (int i = 0; i < labels.Length; i++)
@@ -259,7 +259,7 @@ namespace DalnoroMohaseb
                     form.Controls.Add(box);
                     boxes.Add(box);
                 }
-                var ok = new Button { Text = "تأیید", DialogResult = DialogResult.OK, Left = 10, Top = form.ClientSize.Height - 30 };
+                var ok = new Button { Text = "تأیید", DialogResult = DialogResult.OK, Left = 10, Top = 10 + labels.Length * 30 };
                 form.Controls.Add(ok);
                 form.AcceptButton = ok;
                 return form.ShowDialog(host.Owner) == DialogResult.OK ? boxes.Select(b => b.Text).ToArray() : null;

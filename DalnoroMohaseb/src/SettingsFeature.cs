@@ -16,6 +16,8 @@ namespace DalnoroMohaseb
             var featureHost = (FeatureHost)host;
             var body = new SettingsBody(new SettingsViewModel(new SettingsSession(featureHost.Settings), new SettingsHost(featureHost)));
             var shell = new SettingsShell(body);
+            // The window tells the user itself that nothing was saved; the cause goes to the error log.
+            body.ApplyFailed += (s, ex) => featureHost.LogError(ex, Caption);
             shell.FormClosed += (s, e) =>
             {
                 if (shell.DialogResult == DialogResult.OK && body.LastApply.MenuStyleChange is bool modern)

@@ -41,6 +41,12 @@ namespace DalnoroMohaseb
             // A second call while a menu is up closes the old one first, which finishes the old call.
             Close();
             callback = pluginCallback;
+            // The controls on save and analysis are switched off again at every start, as the setting's note says.
+            if (settings.Read("DoControlsOnSaveAndAnalysisCheckBox", false))
+            {
+                settings.Set("DoControlsOnSaveAndAnalysisCheckBox", false);
+                settings.Save();
+            }
             Dalnoro.BLL.CurrentModel.SapModel = sapModel;
             var owner = new HostWindow(MainWindow());
             Owner = owner.Handle == IntPtr.Zero ? null : owner;

@@ -52,7 +52,10 @@ namespace Tests.Start
         [Fact]
         public void TheRecordIsKeptBesideTheModelAndReadAtTheNextStart()
         {
+            settings.Set("DoControlsOnSaveAndAnalysisCheckBox", true);
             var first = Start();
+            // The controls on save are switched off again at every start.
+            Assert.False(new SettingsFile(settings.FilePath).Read("DoControlsOnSaveAndAnalysisCheckBox", true));
             Assert.NotNull(Launcher.Classic);
             Assert.True(Launcher.Host.ProjectBehavesAsEd5);
             Launcher.Host.SetValue("PhroXCbx", "1.2");

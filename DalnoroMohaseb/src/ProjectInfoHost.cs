@@ -193,7 +193,7 @@ namespace DalnoroMohaseb
             return result;
         }
 
-        /// <summary>"v4A": the design acceleration A by the city's hazard zone; "period": the analytical periods into the record.</summary>
+        /// <summary>"v4A": the design acceleration A by the city's hazard zone; "period": the model's modal periods, checked by the user, into the record.</summary>
         public SubWindowResult OpenSubWindow(string which, out string value)
         {
             value = null;
@@ -206,8 +206,13 @@ namespace DalnoroMohaseb
                     value = zone[0].Substring(0, 4);
                     return SubWindowResult.Value;
                 case "period":
-                    var periods = Ask("دوره تناوب تحلیلی", new[] { "امتداد X (ثانیه)", "امتداد Y (ثانیه)" },
-                        new[] { host.Store.GetValue("AnalyticalTxTbx") ?? "", host.Store.GetValue("AnalyticalTyTbx") ?? "" }, null);
+                    var modal = ModalPeriods();
+                    if (modal == null)
+                    {
+                        Notify(Caption, "مدل نتایج تحلیل مودال ندارد؛ مدل را تحلیل کنید و دوباره امتحان کنید.", true);
+                        return SubWindowResult.None;
+                    }
+                    var periods = Ask("دوره تناوب تحلیلی", new[] { "امتداد X (ثانیه)", "امتداد Y (ثانیه)" }, modal, null);
                     if (periods == null) return SubWindowResult.None;
                     host.Store.SetValue("AnalyticalTxTbx", periods[0]);
                     host.Store.SetValue("AnalyticalTyTbx", periods[1]);
@@ -241,6 +246,22 @@ namespace DalnoroMohaseb
                     Notify(Caption, Texts.NotYetHere, false);
                     return SubWindowResult.None;
             }
+        }
+
+        /// <summary>
+        /// The periods of the modes with the largest UX and the largest UY mass ratio, from the model's modal results;
+        /// null when the model has none (not analysed).
+        /// </summary>
+        string[] ModalPeriods()
+        {
+            string[] keys = null, fields = null, data = null;
+            int version = 0, n = 0;
+            if (Model == null || Model.DatabaseTables.GetTableForDisplayArray("Modal Participating Mass Ratios", ref keys, "", ref version, ref fields, ref n, ref data) != 0
+                || n == 0 || fields == null || data == null) return null;
+            string Cell(int row, string key) => data[row * fields.Length + Array.IndexOf(fields, key)];
+            string PeriodOfLargest(string ratio) => Cell(Enumerable.Range(0, n)
+                .OrderByDescending(i => double.Parse(Cell(i, ratio), NumberStyles.Float, CultureInfo.InvariantCulture)).First(), "Period");
+            return new[] { PeriodOfLargest("UX"), PeriodOfLargest("UY") };
         }
 
         /// <summary>A small dialog: a text box per label (scrolled past 600 px, for tall models), or one list of choices; null when cancelled.</summary>
@@ -321,10 +342,15 @@ namespace DalnoroMohaseb
 
         const string FileFilter = "اطلاعات پروژه (*" + ProjectStore.Extension + ")|*" + ProjectStore.Extension;
 
-        /// <summary>The record as the window shows it, with the store's image and report files, in the store's file form.</summary>
+        /// <summary>The record as the window shows it, with the store's image, report files and storey dimensions, in the store's file form.</summary>
         public void WriteFile(string path, ProjectInfoRecord record)
         {
-            var data = new KMData { ListOfObjects = new List<KMData.MyObj>(Store.ListOfObjects ?? new List<KMData.MyObj>()) };
+            var data = new KMData
+            {
+                ListOfObjects = new List<KMData.MyObj>(Store.ListOfObjects ?? new List<KMData.MyObj>()),
+                ListOfUserStoryDimentionsBO = Store.ListOfUserStoryDimentionsBO,
+                ListOfLastSavedStoryDimentionsBO = Store.ListOfLastSavedStoryDimentionsBO,
+            };
             record.SaveInto(data, Store.ImagePath, Store.ListOfReportFiles);
             using (var stream = File.Create(path))
                 new BinaryFormatter().Serialize(stream, data);
@@ -369,6 +395,7 @@ namespace DalnoroMohaseb
                 return false;
             }
             Store.ImagePath = path;
+            host.Flush(Caption);
             return true;
         }
 

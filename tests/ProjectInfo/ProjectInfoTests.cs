@@ -7,6 +7,7 @@ using DalnoroMohaseb;
 using ETABSv1;
 using KMDataBase;
 using LanleVan.ProjectInfo.Host;
+using LanleVan.ProjectInfo.Model;
 using LanleVan.ProjectInfo.ViewModel;
 using LanleVan.ProjectInfo.Web;
 using Newtonsoft.Json.Linq;
@@ -43,8 +44,12 @@ namespace Tests.ProjectInfo
             public override bool Confirm(string title, string question) => Answer;
             public override SaveChoice AskSaveChanges() => Choice;
             public Func<string[], string[]> Answers = labels => null;
-            protected override string[] Ask(string title, string[] labels, string[] values, string[] choices) =>
-                Answers(choices ?? labels);
+            public string[] Offered;
+            protected override string[] Ask(string title, string[] labels, string[] values, string[] choices)
+            {
+                Offered = values;
+                return Answers(choices ?? labels);
+            }
         }
 
         /// <summary>Opens the model and its record as the program does at start; the seed is saved into the record first.</summary>
@@ -192,18 +197,21 @@ namespace Tests.ProjectInfo
             vm["A_Cbx"].PickerCommand.Execute(null);
             Assert.Equal("0.30", vm["A_Cbx"].Text);
 
-            // The periods are read only after a save; the window then reloads from the record.
+            // The periods are read only after a save: the dialog offers those of the modes with the largest UX
+            // and UY mass ratios, and the window then reloads from the record.
             var period = Card(vm, "AnalyticalTxTbx").Rows.Single(r => r.IsPeriod);
-            host.Answers = labels => new[] { "0.62", "0.71" };
+            host.Answers = labels => new[] { "0.612", "0.55" };
             host.Answer = false;
             period.PeriodCommand.Execute(null);
+            Assert.Null(host.Offered);
             Assert.Equal("", vm["AnalyticalTxTbx"].Text);
             host.Answer = true;
             period.PeriodCommand.Execute(null);
-            Assert.Equal("0.62", vm["AnalyticalTxTbx"].Text);
-            Assert.Equal("0.71", vm["AnalyticalTyTbx"].Text);
+            Assert.Equal(new[] { "0.612", "0.548" }, host.Offered);
+            Assert.Equal("0.612", vm["AnalyticalTxTbx"].Text);
+            Assert.Equal("0.55", vm["AnalyticalTyTbx"].Text);
             Assert.Equal("0.30", vm["A_Cbx"].Text);
-            Assert.Equal("0.71", Open().Store.FIND("AnalyticalTyTbx").value);
+            Assert.Equal("0.55", Open().Store.FIND("AnalyticalTyTbx").value);
 
             // The storey dimensions: a pair a storey, top first, kept in the record beside the model; the
             // window keeps its unsaved edits.
@@ -216,6 +224,23 @@ namespace Tests.ProjectInfo
             Assert.StartsWith("Story3", asked[0]);
             var kept = Open().Store.ListOfUserStoryDimentionsBO.Single();
             Assert.Equal(("Story3", 12.5, 13.5), (kept.StoryName, kept.DimensionX, kept.DimensionY));
+
+            // An export and an import of everything give the storey dimensions back.
+            string exported = Path.Combine(dir, "export" + ProjectStore.Extension);
+            host.WriteFile(exported, ProjectInfoRecord.Load(host.Store, host.Lists, host.DesignSpectrum));
+            host.Store.ListOfUserStoryDimentionsBO.Clear();
+            ProjectInfoHost.Copy(ProjectInfoHost.ReadFile(exported), host.Store, ImportScope.All);
+            Assert.Equal("Story3", host.Store.ListOfUserStoryDimentionsBO.Single().StoryName);
+
+            // A model not analysed has no modal results: the user is told, and the periods stay.
+            var model = JObject.Parse(File.ReadAllText(ModelPath));
+            model["analysed"] = false;
+            File.WriteAllText(ModelPath, model.ToString());
+            var notAnalysed = Open();
+            new ProjectInfoViewModel(notAnalysed).OpenSubWindow("period");
+            Assert.Null(notAnalysed.Offered);
+            Assert.StartsWith("مدل نتایج تحلیل مودال ندارد", notAnalysed.Notices.Single());
+            Assert.Equal("0.612", Open().Store.FIND("AnalyticalTxTbx").value);
         }
 
         [Fact]

@@ -109,11 +109,22 @@ namespace DalnoroMohaseb
             file.Save();
         }
 
-        /// <summary>Takes the settings an exported file holds and saves them; the window shows them when opened again.</summary>
+        /// <summary>
+        /// Takes the settings an exported file holds and saves them; the window shows them when opened again. A file
+        /// that cannot be read, or holds no setting, is told and changes nothing.
+        /// </summary>
         public void Import(string path)
         {
-            var file = new SettingsFile(path);
-            foreach (var key in StoreKeys.Where(file.Contains))
+            SettingsFile file = null;
+            try { file = new SettingsFile(path); }
+            catch (Exception ex) { host.LogError(ex, Caption); }
+            var keys = file == null ? new string[0] : StoreKeys.Where(file.Contains).ToArray();
+            if (keys.Length == 0)
+            {
+                host.Notify(Caption, "این فایل تنظیماتی ندارد؛ تنظیمات تغییری نکرد.", true);
+                return;
+            }
+            foreach (var key in keys)
                 host.Settings.Set(key, file.Get(key));
             host.Settings.Save();
             host.Notify(Caption, "تنظیمات وارد شد؛ پنجره تنظیمات را دوباره باز کنید تا آن‌ها را ببینید.", false);

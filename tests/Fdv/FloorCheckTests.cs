@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Dalnoro.FeatureKit.Host;
 using ETABSv1;
 using LanleVan.FloorDeflectionVibration.Engine;
@@ -11,14 +12,17 @@ using Xunit;
 
 namespace Tests.Fdv
 {
-    // fdv-floors.json: one storey with a one-way slab F1 (4 m), a joist deck F2 (5 m), a steel deck F3
+    // examples/models/fdv-floors.json: one storey with a one-way slab F1 (4 m), a joist deck F2 (5 m), a steel deck F3
     // and a solid-slab deck F4 on steel beams S1..S5 (6 m, composite) and girders G1..G4.
     public class FloorCheckTests
     {
+        private static string Example([CallerFilePath] string here = "") =>
+            Path.Combine(Path.GetDirectoryName(here), "..", "..", "examples", "models", "fdv-floors.json");
+
         private static SapModelFile Open(bool analysed = true)
         {
             var sap = new SapModelFile();
-            Assert.Equal(0, sap.File.OpenFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Fdv", "data", "fdv-floors.json")));
+            Assert.Equal(0, sap.File.OpenFile(Example()));
             if (analysed) Assert.Equal(0, sap.Analyze.RunAnalysis());
             return sap;
         }
@@ -37,6 +41,8 @@ namespace Tests.Fdv
             public void Notify(string title, string body, bool warn) { }
             public bool Confirm(string title, string message) => true;
             public void LogError(Exception ex, string context) { }
+            public Dalnoro.FeatureKit.Report.Word.WordTheme ReportTheme => null;
+            public bool OpenWordReportUnasked => false;
         }
 
         private static Store Answered()

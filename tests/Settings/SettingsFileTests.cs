@@ -86,6 +86,15 @@ namespace Tests.Settings
             Assert.Equal("TL", imported.Get("ToastCorner"));
             Assert.Equal("0A141E", imported.Get("Col_Dead"));
             Assert.False(new SettingsFile(exported).Contains("NotASetting"));
+
+            // A file that is not a settings file, text or a model, is told and changes nothing.
+            string before = File.ReadAllText(other), text = Path.Combine(dir, "notes.txt"), model = Path.Combine(dir, "model.json");
+            File.WriteAllText(text, "not settings");
+            File.WriteAllText(model, "{ \"units\": \"kN_m_C\", \"stories\": [] }");
+            host.Import(text);
+            host.Import(model);
+            Assert.Equal(before, File.ReadAllText(other));
+            Assert.Equal(2, Application.OpenForms.OfType<Toast>().Count(t => t.Body == "این فایل تنظیماتی ندارد؛ تنظیمات تغییری نکرد."));
         }
     }
 }

@@ -32,7 +32,7 @@ namespace LanleVan.FloorDeflectionVibration
 
         public void Open(IFeatureHost host, IWin32Window owner)
         {
-            var shell = BuildShell(host, theme: null, afterWordSave: null);
+            var shell = BuildShell(host, theme: host.ReportTheme, afterWordSave: null);
             if (owner != null) shell.Show(owner); else shell.Show();
         }
 
@@ -73,7 +73,8 @@ namespace LanleVan.FloorDeflectionVibration
                 host.Notify(ReportCaption, "گزارش Word ذخیره شد: " + target, false);
                 // The notice is sent before the file is opened, so a failure to open it lands in
                 // the catch below after the engineer has already been told the save succeeded.
-                if (open) Process.Start(new ProcessStartInfo(target) { UseShellExecute = true });
+                if (open && (host.OpenWordReportUnasked || host.Confirm(ReportCaption, "گزارش Word باز شود؟")))
+                    Process.Start(new ProcessStartInfo(target) { UseShellExecute = true });
                 return target;
             }
             catch (Exception ex)

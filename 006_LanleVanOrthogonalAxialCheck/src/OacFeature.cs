@@ -29,7 +29,7 @@ namespace LanleVan.OrthogonalAxialCheck
 
         public void Open(IFeatureHost host, IWin32Window owner)
         {
-            var shell = BuildShell(host, theme: null, owner: owner);
+            var shell = BuildShell(host, theme: host.ReportTheme, owner: owner);
             if (owner != null) shell.Show(owner); else shell.Show();
         }
 
@@ -134,7 +134,8 @@ namespace LanleVan.OrthogonalAxialCheck
                 if (target == null) return null;
                 OacWordReport.Save(vm, now, theme ?? new WordTheme(), target);
                 host.Notify(ReportCaption, "گزارش Word ذخیره شد: " + target, false);
-                if (open) Process.Start(new ProcessStartInfo(target) { UseShellExecute = true });
+                if (open && (host.OpenWordReportUnasked || host.Confirm(ReportCaption, "گزارش Word باز شود؟")))
+                    Process.Start(new ProcessStartInfo(target) { UseShellExecute = true });
                 return target;
             }
             catch (Exception ex)

@@ -1,8 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Dalnoro.FeatureKit.Host;
+using Dalnoro.FeatureKit.Report.Word;
 using ETABSv1;
+using LanleVan.SettingsCenter.Model;
 
 namespace DalnoroMohaseb
 {
@@ -57,6 +60,25 @@ namespace DalnoroMohaseb
         public bool Confirm(string title, string message) =>
             MessageBox.Show(Owner, message, title, MessageBoxButtons.YesNo, MessageBoxIcon.Question,
                 MessageBoxDefaultButton.Button2, MessageBoxOptions.RtlReading | MessageBoxOptions.RightAlign) == DialogResult.Yes;
+
+        /// <summary>Read as the settings window reads the page "گزارش‌ها", so the report shows what the page shows.</summary>
+        public WordTheme ReportTheme
+        {
+            get
+            {
+                var session = new SettingsSession(Settings);
+                return new WordTheme
+                {
+                    Shades = ((PaletteValue)session.Get("palette")).Effective.ToArray(),
+                    ShowHeader = (bool)session.Get("ShowHeader"),
+                    ShowFooter = (bool)session.Get("showFooter"),
+                    FooterText = (string)session.Get("TextBoxFooter"),
+                };
+            }
+        }
+
+        /// <summary>The row "باز شدن خودکار فایل Word": the store keeps whether to ask, the session reads its inverse.</summary>
+        public bool OpenWordReportUnasked => (bool)new SettingsSession(Settings).Get("AskForOpeningMSwodReport");
 
         public void LogError(Exception ex, string context)
         {

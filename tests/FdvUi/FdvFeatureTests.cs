@@ -207,11 +207,20 @@ namespace Tests.FdvUi
         [Fact]
         public void TheWordReportListsThePanelsAndBeams()
         {
+            // The user's report settings: other shades, no header, a footer text, and asking before Word opens.
+            var settings = new SettingsFile(settingsPath);
+            string[] shades = { "102030", "203040", "304050", "405060", "506070" };
+            for (int i = 0; i < 5; i++) settings.Set("ReportShade" + (i + 1), shades[i]);
+            settings.Set("ShowHeader", false);
+            settings.Set("TextBoxFooter", "دفتر فنی نمونه");
+            settings.Set("AskForOpeningMSwodReport", true);
+            settings.Save();
             var host = Host();
+            Assert.False(host.OpenWordReportUnasked);
             var vm = Read(host);
             vm.Apply("P:Slab150:As=523.6");
             vm.Apply("P:Joist300:As=226.2");
-            string path = FdvFeature.SaveWord(vm, host, open: false);
+            string path = FdvFeature.SaveWord(vm, host, host.ReportTheme, open: false);
 
             Assert.Equal(Path.Combine(dir, "Tower (Reports)", "Tower (FloorDeflectionVibration)"), Path.GetDirectoryName(path));
             Assert.Contains("گزارش Word ذخیره شد: " + path, Toasts());
@@ -230,6 +239,11 @@ namespace Tests.FdvUi
                 Assert.Equal(2, hmin.Count);
                 Assert.Contains(WordKit.PersianDigits("9931"), hmin[0]);
                 Assert.Contains(WordKit.PersianDigits("91126"), hmin[1]);
+
+                Assert.Empty(doc.MainDocumentPart.HeaderParts);
+                var footer = doc.MainDocumentPart.FooterParts.Single().Footer;
+                Assert.Contains("دفتر فنی نمونه", footer.InnerText);
+                Assert.Contains(footer.Descendants<Shading>(), sh => sh.Fill == "203040");
             }
         }
 

@@ -55,6 +55,8 @@ namespace Tests.Oac
             public void Notify(string title, string body, bool warn) => Notices.Add((warn ? "! " : "") + body);
             public bool Confirm(string title, string message) => true;
             public void LogError(Exception ex, string context) => Notices.Add("log " + context + ": " + ex);
+            public Dalnoro.FeatureKit.Report.Word.WordTheme ReportTheme => null;
+            public bool OpenWordReportUnasked => false;
         }
 
         private Host NewHost() => new Host

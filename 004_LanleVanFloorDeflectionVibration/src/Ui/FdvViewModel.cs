@@ -946,6 +946,10 @@ namespace LanleVan.FloorDeflectionVibration.Ui
             public void LogError(Exception ex, string context)
             {
             }
+
+            public Dalnoro.FeatureKit.Report.Word.WordTheme ReportTheme => null;
+
+            public bool OpenWordReportUnasked => false;
         }
     }
 }

@@ -30,5 +30,11 @@ namespace Dalnoro.FeatureKit.Host
         bool Confirm(string title, string message);
 
         void LogError(Exception ex, string context);
+
+        /// <summary>The Word reports' shades, header and footer, from the user's settings.</summary>
+        Report.Word.WordTheme ReportTheme { get; }
+
+        /// <summary>A saved Word report opens without asking first.</summary>
+        bool OpenWordReportUnasked { get; }
     }
 }

@@ -90,6 +90,11 @@ namespace Tests.ProjectInfo
             var storeys = Card(vm, "BaseLevelCbx").Storeys;
             Assert.True(storeys.Last().IsLast);
             Assert.Equal(new[] { "پایه X", "پایه Y" }, storeys.Last().Marks.Select(m => m.Text));
+
+            // The name saved over the record's lower-case one is the name read back.
+            vm["ProjectNameTbx"].Text = "ویلا";
+            Assert.True(vm.Save(false));
+            Assert.Equal("ویلا", new ProjectInfoViewModel(Open())["ProjectNameTbx"].Text);
         }
 
         [Fact]

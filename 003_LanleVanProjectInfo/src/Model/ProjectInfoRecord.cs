@@ -312,7 +312,7 @@ namespace LanleVan.ProjectInfo.Model
                 }
                 // The Add both checks and records the name, so each name is written once and the
                 // fresh schema objects win over old ones.
-                if (provided.Add(previous.Name))
+                if (Match(previous.Name) == null && provided.Add(previous.Name))
                 {
                     objects.Add(previous);
                 }

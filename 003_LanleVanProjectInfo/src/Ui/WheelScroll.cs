@@ -131,10 +131,18 @@ namespace LanleVan.ProjectInfo.Ui
             int lines = SystemParameters.WheelScrollLines;
             // A non-positive WheelScrollLines falls back to 90% of the viewport, at least 40 px.
             // With 3 lines, one 120 delta notch gives 3 * 20 = 60 px.
-            double linePixels = lines > 0 ? lines * PixelsPerLine : Math.Max(40.0, sv.ViewportHeight * 0.9);
+            double unit = UnitPixels(sv);
+            double linePixels = lines > 0 ? lines * PixelsPerLine : Math.Max(40.0, sv.ViewportHeight * unit * 0.9);
             // Delta is in units of 120 per notch; positive delta means up, hence the subtraction.
-            // The target is clamped to the scrollable range.
-            m.Target = Math.Max(0.0, Math.Min(sv.ScrollableHeight, m.Target - delta / 120.0 * linePixels));
+            // The pixels are converted to offset units and the target is clamped to the scrollable range.
+            m.Target = Math.Max(0.0, Math.Min(sv.ScrollableHeight, m.Target - delta / 120.0 * linePixels / unit));
+            // A viewer that scrolls by items keeps its offset on whole items, so there is nothing to
+            // ease through: it moves at once, as its native wheel does.
+            if (unit != 1.0)
+            {
+                sv.ScrollToVerticalOffset(m.Target);
+                return;
+            }
             // A running motion picks up the new target on its next frame, so no second Rendering
             // handler is added.
             if (m.Running)
@@ -172,6 +180,18 @@ namespace LanleVan.ProjectInfo.Ui
                 }
             };
             CompositionTarget.Rendering += m.Tick;
+        }
+
+        /// Pixels per offset unit: a stack panel that scrolls its own items counts one wheel line
+        /// per item; any other content, a wrap panel's list too, scrolls in pixels.
+        static double UnitPixels(ScrollViewer sv)
+        {
+            var host = sv.Content is ItemsPresenter ip && VisualTreeHelper.GetChildrenCount(ip) > 0
+                ? VisualTreeHelper.GetChild(ip, 0) : sv.Content as DependencyObject;
+            if (!sv.CanContentScroll || !(host is StackPanel || host is VirtualizingStackPanel))
+                return 1.0;
+            var owner = (DependencyObject)ItemsControl.GetItemsOwner(host) ?? host;
+            return host is VirtualizingStackPanel && VirtualizingPanel.GetScrollUnit(owner) == ScrollUnit.Pixel ? 1.0 : PixelsPerLine;
         }
 
         /// Removes the frame handler and resets the running state.

@@ -215,12 +215,22 @@ namespace LanleVan.FloorDeflectionVibration
 
             // The HTML goes beside the model under the same name and timestamp as the Word and PDF reports;
             // when that folder cannot be named, it goes to a timestamped folder under the temp directory.
-            var html = ReportPath.TryBuild(edb, ReportTag, "html", now)
-                    ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DalnoroReport",
-                          now.ToString("yyyyMMdd-HHmmss", IC), ReportTag + ".html");
+            string html;
             // Both the folder beside the model and the temp fallback may not exist yet, so the
             // directory is created before the window writes the HTML.
-            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(html));
+            try
+            {
+                html = ReportPath.TryBuild(edb, ReportTag, "html", now)
+                    ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DalnoroReport",
+                          now.ToString("yyyyMMdd-HHmmss", IC), ReportTag + ".html");
+                Directory.CreateDirectory(System.IO.Path.GetDirectoryName(html));
+            }
+            catch (Exception ex)
+            {
+                host.LogError(ex, "FloorDeflectionVibration report");
+                host.Notify(ReportCaption, "نمایش گزارش ناموفق بود: " + Why(ex, host), true);
+                return null;
+            }
             // Saving writes the PDF beside the report, so it can never overwrite the HTML that is on screen.
             string pdf = System.IO.Path.ChangeExtension(html, ".pdf");
 

@@ -202,6 +202,13 @@ namespace Tests.FdvUi
                 // WebView2 has no runtime here: the window says it could not show the report.
                 Assert.Contains(Toasts(), t => t.StartsWith("نمایش گزارش ناموفق بود"));
             }
+
+            // A file stands where the report folder goes: no window, and the engineer is told why.
+            string blocked = Path.Combine(dir, "blocked");
+            var other = Host(blocked);
+            File.WriteAllText(Path.Combine(blocked, "Tower (Reports)"), "");
+            Assert.Null(FdvFeature.OpenReport(Read(other), other));
+            Assert.Contains(Toasts(), t => t.StartsWith("نمایش گزارش ناموفق بود: پوشه گزارش"));
         }
 
         [Fact]

@@ -164,8 +164,8 @@ namespace LanleVan.FloorDeflectionVibration.Report
 
         private static (double minX, double maxY, double k, double pad, double h) PlanFrame(IReadOnlyList<PlanPanel> panels, double width, double maxHeight)
         {
-            // Min and Max throw on an empty list. Plan returns "" first when no panel has
-            // vertices, but PlanPng has no such guard.
+            // Min and Max throw on an empty list. Plan and PlanPng return early when no panel
+            // has vertices.
             var xs = panels.SelectMany(p => p.Xs).ToList();
             var ys = panels.SelectMany(p => p.Ys).ToList();
             double minX = xs.Min(), maxX = xs.Max(), minY = ys.Min(), maxY = ys.Max();
@@ -186,6 +186,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
 
         public static (byte[] png, double w, double h) PlanPng(IReadOnlyList<PlanPanel> panels, double width, double maxHeight, IReadOnlyList<PlanBeam> beams = null)
         {
+            if (!panels.Any(p => p.Xs.Length > 0)) return (Array.Empty<byte>(), width, 0);
             var f = PlanFrame(panels, width, maxHeight);
             return (Png(width, f.h, c => DrawPlan(c, panels, f, beams)), width, f.h);
         }

@@ -476,8 +476,8 @@ namespace LanleVan.FloorDeflectionVibration.Ui
             Rows.Clear();
             foreach (var (story, panel, input) in items)
                 Rows.Add(input == null
-                    ? new FdvRow("", story, "", "", panel ?? "")
-                    : new FdvRow("", story, "", "", input, StripCheck.Run(input)));
+                    ? new FdvRow(story, panel ?? "", "", "", "")
+                    : new FdvRow(story, panel ?? "", "", "", input, StripCheck.Run(input)));
             Summarise();
         }
 

@@ -32,7 +32,7 @@ namespace LanleVan.OrthogonalAxialCheck.Ui
             // in the set, including storeys where that column has no object.
             var storeys = StoreyOrder(all.SelectMany(r => r.Stack.Objects));
             var columns = all.Select(r => new OacStoreyColumn(r.Label, r.IsConfirmed,
-                storeys.Select(st => Cell(r.Stack.Objects.Where(o => o.Column.Story == st).ToList(), st, r.IsConfirmed)).ToList())).ToList();
+                storeys.Select(st => Cell(r.Stack.Objects.Where(o => (o.Column.Story ?? "") == st).ToList(), st, r.IsConfirmed)).ToList())).ToList();
             return new OacStoreyMap(storeys, columns);
         }
 
@@ -82,7 +82,7 @@ namespace LanleVan.OrthogonalAxialCheck.Ui
         {
             // Ordinal comparison matches StoreyOrder's dictionary, so a storey name is the same
             // key in both places.
-            var required = new HashSet<string>(stack.Objects.Where(o => o.Trigger.Verdict == Engine.Verdict.Required).Select(o => o.Column.Story), StringComparer.Ordinal);
+            var required = new HashSet<string>(stack.Objects.Where(o => o.Trigger.Verdict == Engine.Verdict.Required).Select(o => o.Column.Story ?? ""), StringComparer.Ordinal);
             return StoreyOrder(stack.Objects).Where(required.Contains).ToList();
         }
     }

@@ -149,7 +149,14 @@ namespace LanleVan.OrthogonalAxialCheck
         public static ReportWindow OpenReport(OacViewModel vm, IFeatureHost host, IWin32Window owner = null)
         {
             var now = DateTime.Now;
-            var html = Target(host, "html", now);
+            string html;
+            try { html = Target(host, "html", now); }
+            catch (Exception ex)
+            {
+                host.LogError(ex, "OrthogonalAxialCheck report");
+                host.Notify(ReportCaption, "نمایش گزارش ناموفق بود: " + ex.Message, true);
+                return null;
+            }
             // The PDF goes beside the report, so it never overwrites the HTML on screen.
             string pdf = Path.ChangeExtension(html, ".pdf");
             var report = new ReportWindow(OacReport.Build(vm, now), html, pdf, ReportCaption);

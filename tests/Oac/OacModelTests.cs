@@ -174,6 +174,12 @@ namespace Tests.Oac
             Assert.Contains("<svg class=\"bars\"", html);
             Assert.Contains("oac-model.json", html);
             Assert.Contains("2026/01/02 03:04", html);
+
+            // A file stands where the report folder goes: no window, and the engineer is told.
+            var host = NewHost();
+            File.WriteAllText(Path.Combine(_dir, "oac-model (Reports)"), "");
+            Assert.Null(OacFeature.OpenReport(vm, host));
+            Assert.Contains(host.Notices, n => n.StartsWith("! نمایش گزارش ناموفق بود"));
         }
 
         [Fact]

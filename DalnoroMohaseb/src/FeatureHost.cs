@@ -15,8 +15,8 @@ namespace DalnoroMohaseb
     /// </summary>
     public sealed class FeatureHost : IFeatureHost
     {
-        // The edition text that 003 stores for Standard 2800 edition 4; anything else, blank included,
-        // is edition 5, as 003 reads it.
+        // The edition text that ProjectInfo stores for Standard 2800 edition 4; anything else, blank included,
+        // is edition 5, as ProjectInfo reads it.
         const string EditionKey = "Eq2800RevisionNoCbx";
         const string Edition4Text = "استاندارد 2800 - ویرایش 4";
 

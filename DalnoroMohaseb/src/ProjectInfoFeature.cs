@@ -6,7 +6,7 @@ using LanleVan.ProjectInfo.ViewModel;
 
 namespace DalnoroMohaseb
 {
-    /// <summary>The project-information window (003) over the project record and the model.</summary>
+    /// <summary>The project-information window (LanleVan.ProjectInfo) over the project record and the model.</summary>
     public sealed class ProjectInfoFeature : IDalnoroFeature
     {
         /// <summary>The new window always opens from this entry, whatever the ModernProjectInfo setting says.</summary>

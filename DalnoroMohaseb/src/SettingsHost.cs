@@ -11,7 +11,7 @@ namespace DalnoroMohaseb
 {
     /// <summary>
     /// What the settings window asks of the program: its version, the folders it uses, the tile cache,
-    /// the lock request (no lock is found here), the update check through 007, settings export and
+    /// the lock request (no lock is found here), the update check through ZGetLastUpdate, settings export and
     /// import, and a sample notice.
     /// </summary>
     public sealed class SettingsHost : ISettingsHost
@@ -72,7 +72,7 @@ namespace DalnoroMohaseb
 
         public void OpenWebsite() => Process.Start(new ProcessStartInfo(Website) { UseShellExecute = true });
 
-        /// <summary>Asks 007 for the latest version and tells whether it is newer than this one.</summary>
+        /// <summary>Asks ZGetLastUpdate for the latest version and tells whether it is newer than this one.</summary>
         public void CheckForUpdate()
         {
             string latest = ZGetLastUpdate.GetLastUpdate.GetTxt().Result;
@@ -136,7 +136,7 @@ namespace DalnoroMohaseb
         /// <summary>Backups are kept beside the model.</summary>
         public FolderFacts BackupFolder => host.ModelPath.Length == 0 ? null : Facts(Path.GetDirectoryName(host.ModelPath));
 
-        /// <summary>The model's reports folder, as 008's ReportPath names it.</summary>
+        /// <summary>The model's reports folder, as the kit's ReportPath names it.</summary>
         public FolderFacts ReportsFolder => host.ModelPath.Length == 0 ? null
             : Facts(Path.Combine(Path.GetDirectoryName(host.ModelPath), Path.GetFileNameWithoutExtension(host.ModelPath) + " (Reports)"));
 

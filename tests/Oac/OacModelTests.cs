@@ -235,7 +235,7 @@ namespace Tests.Oac
         [Fact]
         public void WithTheStartsHostTheRecordBesideTheModelCarriesRhoEditionAndVerdict()
         {
-            // The keys 003 writes for ρ, in the one project record.
+            // The keys ProjectInfo writes for ρ, in the one project record.
             var store = ProjectStore.Open(_model);
             store.SetValue("PhroXCbx", "1");
             store.SetValue("PhroYCbx", "1.2");

@@ -1,5 +1,5 @@
 // Stand-in for Telerik UI for WinForms' chart data types (Telerik.Charting, TelerikCommon):
-// data points, the axis type and the series combine mode that 002 uses.
+// data points, the axis type and the series combine mode that CynoVo uses.
 namespace Telerik.Charting
 {
     public enum AxisType { First, Second }

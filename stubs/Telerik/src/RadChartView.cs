@@ -1,5 +1,5 @@
 // Stand-in for Telerik UI for WinForms' RadChartView (Telerik.WinControls.ChartView): the chart
-// control with its area, grid, palette, axes and bar series that 002 calls. A series added to the
+// control with its area, grid, palette, axes and bar series that CynoVo calls. A series added to the
 // chart gets one DataPointElement child per data point; the control draws the bars plainly.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -176,7 +176,7 @@ namespace Telerik.WinControls.UI
 
     public class BarSeries : ChartSeries
     {
-        // 002 passes display text here, not bound members; nothing reads them back.
+        // CynoVo passes display text here, not bound members; nothing reads them back.
         public BarSeries(string valueMember, string categoryMember) { }
 
         public ChartSeriesCombineMode CombineMode { get; set; }

@@ -1,6 +1,6 @@
 // Stand-in for Telerik UI for WinForms' element shapes and RootRadElement (Telerik.WinControls,
 // Telerik.WinControls.Shapes, Telerik.WinControls.Tests, Telerik.WinControls.UI, .UI.Callout):
-// the types 002's designer code declares; they hold nothing here.
+// the types CynoVo's designer code declares; they hold nothing here.
 using System.ComponentModel;
 
 namespace Telerik.WinControls

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 
-// 006's own report path and mixed text, from OacReport.cs. The kit's ReportPath and Mixed/Seg
+// The check's own report path and mixed text, from OacReport.cs. The kit's ReportPath and Mixed/Seg
 // (Dalnoro.FeatureKit.Report, .Report.Word) stand for them in the build; this file stays out of it.
 namespace LanleVan.OrthogonalAxialCheck.Report
 {

@@ -40,9 +40,9 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
             // Without input or a positive width there are no loads per area to give; the caller
             // gets null.
             if (m.Input == null || !(m.Width > 0)) return null;
-            // Multiplying by 1000 assumes the model values are in kN-based units, which gives
-            // Pa-scaled numbers labelled kPa. Own weight is a line load spread over the width, for
-            // example 3 / 1.5 × 1000 = 2000.
+            // The harvest reads the model in N and mm, so multiplying by 1000 turns N/mm² into kPa.
+            // Own weight is a line load spread over the width, for example 3 N/mm / 1500 mm × 1000
+            // = 2 kPa.
             return new LoadBreakdown(
                 ownKPa: m.SelfWeightLine / m.Width * 1000.0,
                 deadKPa: m.DeadAreaLoad * 1000.0,

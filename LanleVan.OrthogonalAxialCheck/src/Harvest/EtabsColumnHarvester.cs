@@ -317,13 +317,13 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
                             PlanAxis? axis = IntersectionProposer.AxisOf(end.X - start.X, end.Y - start.Y, 1.0);
                             if (axis == null) continue;
 
-                            bool fixedHere = false;
+                            bool releasedHere = false;
                             if (d == eFrameDesignOrientation.Beam)
                             {
                                 bool[] u1 = new bool[6], u2 = new bool[6];
                                 double[] cSt = new double[6], cFnl = new double[6];
                                 if (sm.FrameObj.GetReleases(names[k], ref u1, ref u2, ref cSt, ref cFnl) == 0)
-                                    fixedHere = (p == point ? u1[5] : u2[5]);
+                                    releasedHere = (p == point ? u1[5] : u2[5]);
                             }
 
                             var near = p == point ? start : end;
@@ -331,7 +331,7 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
                             // The plan angle is measured in degrees from this joint toward the
                             // member's far end, so it points away from the column.
                             double angle = Math.Atan2(far.Y - near.Y, far.X - near.X) * 180.0 / Math.PI;
-                            members.Add(new JointMember(names[k], d == eFrameDesignOrientation.Beam ? MemberKind.Beam : MemberKind.Brace, axis.Value, fixedHere, angle));
+                            members.Add(new JointMember(names[k], d == eFrameDesignOrientation.Beam ? MemberKind.Beam : MemberKind.Brace, axis.Value, releasedHere, angle));
                         }
                         else if (types[k] == 5)
                         {

@@ -375,21 +375,21 @@ namespace Dalnoro.FeatureKit.Ui
         {
             // The band never gets smaller than the system minimum tracking size, which the window
             // would enforce anyway.
-            return new System.Drawing.Size(Math.Max(468, GetSystemMetrics(SM_CXMINTRACK)),
-                Math.Max(30, GetSystemMetrics(SM_CYMINTRACK)));
+            return new System.Drawing.Size(Math.Max(BusyBannerView.DesignWidth, GetSystemMetrics(SM_CXMINTRACK)),
+                Math.Max(BusyBannerView.DesignHeight, GetSystemMetrics(SM_CYMINTRACK)));
         }
 
         /// <summary>Pins the calling thread to DPI-unaware, recording on the engine the awareness
         /// the thread had before; a refused pin is logged.</summary>
-        internal static void PinThreadUnaware(BusyBannerEngine log)
+        internal static void PinThreadUnaware(BusyBannerEngine engine)
         {
             try
             {
-                log.ThreadStartAwareness = GetAwarenessFromDpiAwarenessContext(GetThreadDpiAwarenessContext());
+                engine.ThreadStartAwareness = GetAwarenessFromDpiAwarenessContext(GetThreadDpiAwarenessContext());
                 // A zero result means the request was refused; the thread keeps its previous
                 // awareness, which was recorded above.
                 if (SetThreadDpiAwarenessContext(new IntPtr(-1)) == IntPtr.Zero)
-                    log.SafeLog(new InvalidOperationException("SetThreadDpiAwarenessContext(UNAWARE) refused"), "pin");
+                    engine.SafeLog(new InvalidOperationException("SetThreadDpiAwarenessContext(UNAWARE) refused"), "pin");
             }
             catch (EntryPointNotFoundException) { /* Windows without per-thread awareness: nothing to pin */ }
         }

@@ -26,7 +26,7 @@ namespace Dalnoro.FeatureKit.Ui
                 }
                 // HostContainerInternal is not public, so it is read by reflection; any miss
                 // leaves null and ends here without touching the host.
-                object container = typeof(WindowsFormsHost).GetProperty("HostContainerInternal", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(host, null) as Control;
+                Control container = typeof(WindowsFormsHost).GetProperty("HostContainerInternal", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(host, null) as Control;
                 if (container == null)
                 {
                     LastResult = "no container";
@@ -34,7 +34,7 @@ namespace Dalnoro.FeatureKit.Ui
                 }
                 // Once the handle exists its parent and scaling are fixed, so a second call
                 // changes nothing.
-                if (((Control)container).IsHandleCreated)
+                if (container.IsHandleCreated)
                 {
                     LastResult = "already created";
                     return;
@@ -59,7 +59,7 @@ namespace Dalnoro.FeatureKit.Ui
                 // Inserted at the front so it is the list's first entry while the container's
                 // handle is made.
                 parking_list.Insert(0, parking);
-                try { IntPtr container_handle = ((Control)container).Handle; }
+                try { IntPtr container_handle = container.Handle; }
                 finally
                 {
                     // Moved to the end even if creating the handle throws, so the thread's own

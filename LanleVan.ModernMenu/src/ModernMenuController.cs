@@ -190,17 +190,16 @@ namespace LanleVan.ModernMenu
             // The strip is one clean column. ApplyColumn is the only thing that may
             // write it.
             ApplyColumn(BarSampler.Sample(etabs, stripRect, 800));
-            Color middle = _stripBack;
             // A second Attach releases the old strip first, as Reattach does, so the body has one host.
             if (_strip != null) { _strip.DetachBody(_body); if (!_strip.IsDisposed) _strip.Dispose(); }
-            _strip = new StripHost(_body) { BackColor = middle };
+            _strip = new StripHost(_body) { BackColor = _stripBack };
             _strip.AttachTo(etabs, stripRect);
             // A second Attach drops the old keeper, so two keepers never watch the same strip.
             _keeper?.Dispose();
             _keeper = new StripKeeper(
                 () => _target,
                 () => StripHwnd,
-                () => (Rectangle?)_stripRect,
+                () => _stripRect,
                 () => { Guard("Reattach", delegate { Reattach(); }); },
                 () => { Guard("Repaint", delegate { _body.InvalidateVisual(); _body.UpdateLayout(); if (_strip != null) _strip.Invalidate(true); }); },
                 (string text) => { if (_cb.Note != null) _cb.Note(text); },
@@ -309,7 +308,7 @@ namespace LanleVan.ModernMenu
                 CloseAll(true);
                 IReadOnlyList<MenuNode> rows = switches ? SwitchRows() : index < _sections.Count ? _sections[index].Items : Array.Empty<MenuNode>();
                 var popup = MakePopup(rows, 0);
-                popup.ShowAt(_target, /*left*/ entry.Right, /*top*/ entry.Bottom + 6,
+                popup.ShowAt(_target, /*right*/ entry.Right, /*top*/ entry.Bottom + 6,
                     _body.StripScreenRect().Bottom);
                 _body.SetOpen(index);
             }
@@ -457,7 +456,7 @@ namespace LanleVan.ModernMenu
             // Same point the panel positions on.
             var e = new Point(Math.Max(strip.Left, strip.Right - 1), strip.Bottom); var wa = ScreenSpace.WorkAreaAt(e);
             double width = FrameForAll(room).Width;
-            var zone = LanleVan.ModernMenu.Ui.ScreenFit.WindowRoom(wa.Width, 24);
+            var zone = LanleVan.ModernMenu.Ui.ScreenFit.WindowRoom(wa.Width, MegaPanelWindow.Shadow);
             return ScreenFit.ScaleFor(width, 0, zone, double.PositiveInfinity, LanleVan.ModernMenu.Ui.ScreenSpace.UnitRatioAt(e));
         }
 

@@ -22,7 +22,7 @@ namespace Tests.FeatureKit
                 WordKit.AppendStyles(main);
                 body.Append(WordKit.SegPara(new Mixed().T("خیز طبقه ").L("12.5 mm").T(" طبق بند").C("9-3-1"), 20));
                 var w = WordKit.Twips(9638, 36, 64);
-                var table = WordKit.NewTable(w, bordered: true, rtl: true, center: false, halfPt: 16);
+                var table = WordKit.NewTable(w, bordered: true, rtl: true, center: false, padTwips: 16);
                 var head = WordKit.Row(repeatHeader: true);
                 head.Append(WordKit.Cell(w[0], "323C50", WordKit.Fa("گام", 16, true, "FFFFFF", WordKit.Align.Center), brandBackground: "323C50"));
                 head.Append(WordKit.Cell(w[1], null, WordKit.Fa("مقدار", 16), WordKit.Ltr("f = 8.1 Hz", 16)));

@@ -21,13 +21,12 @@ namespace Dalnoro.FeatureKit.Ui.BannerLooks
         public TextBlock        Text { get; protected set; }
 
         /// <summary>
-        /// The element whose reveal the action goes through when that reveal is a colour wipe.
+        /// The element that fades in when the banner enters and fades out when it leaves.
         /// </summary>
         public UIElement EnterTarget { get; protected set; }
 
         /// <summary>
-        /// The offset the window moves along when that reveal is the drop. Every look has one; a
-        /// wiped reveal simply never moves it.
+        /// The sideways offset the entering and leaving element slides along. Every look has one.
         /// </summary>
         public TranslateTransform EnterShift { get; } = new TranslateTransform();
 

@@ -83,7 +83,7 @@ namespace Dalnoro.FeatureKit.Ui.BannerLooks
 
             card.Child = row;
             shell.Children.Add(card);
-            // The card, not the shell, is revealed, so the shadow's margin stays out of the wipe.
+            // The card, not the shell, is revealed, so the shadow's margin stays out of the fade.
             EnterTarget = card;
 
             // From 92 to -38 sweeps the 38 wide capsule fully in from the right and out at the

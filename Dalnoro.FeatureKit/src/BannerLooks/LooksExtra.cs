@@ -21,7 +21,7 @@ namespace Dalnoro.FeatureKit.Ui.BannerLooks
         public override string Id { get { return "neon"; } }
 
         /// <summary>
-        /// Builds the neon layout and starts its looping animations; w and h are not read here.
+        /// Builds the neon layout and registers its looping animations; w and h are not read here.
         /// </summary>
         protected override FrameworkElement Compose(string text, double w, double h)
         {
@@ -72,7 +72,7 @@ namespace Dalnoro.FeatureKit.Ui.BannerLooks
 
             // With right-to-left flow, dot 0 sits at the right end, so the light sweeps leftward
             // across the row.
-            var wordStack = new StackPanel
+            var dotRow = new StackPanel
             {
                 Orientation = Orientation.Horizontal,
                 HorizontalAlignment = HorizontalAlignment.Center,
@@ -107,16 +107,16 @@ namespace Dalnoro.FeatureKit.Ui.BannerLooks
                 pulse.KeyFrames.Add(new EasingDoubleKeyFrame(0.2, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.75)), new SineEase()));
                 pulse.KeyFrames.Add(new LinearDoubleKeyFrame(0.2, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(1.6))));
                 Anim(dot, UIElement.OpacityProperty, pulse);
-                wordStack.Children.Add(dot);
+                dotRow.Children.Add(dot);
             }
-            grid.Children.Add(At(wordStack, 2));
+            grid.Children.Add(At(dotRow, 2));
 
             // Left-to-right flow is restored here so the arc and its rotation are not mirrored by
             // the right-to-left row.
-            var logoWrap = new Grid { Width = 28, Height = 28, FlowDirection = System.Windows.FlowDirection.LeftToRight, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
+            var spinnerWrap = new Grid { Width = 28, Height = 28, FlowDirection = System.Windows.FlowDirection.LeftToRight, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
             // The pivot 13.5 is half of the 27 px dashed ring, so the ring turns in place.
             var orbit = new RotateTransform(0, 13.5, 13.5);
-            logoWrap.Children.Add(new Ellipse
+            spinnerWrap.Children.Add(new Ellipse
             {
                 Width = 27, Height = 27,
                 Stroke = Solid("#3B82F6"),
@@ -125,7 +125,7 @@ namespace Dalnoro.FeatureKit.Ui.BannerLooks
                 Opacity = 0.6,
                 RenderTransform = orbit,
             });
-            logoWrap.Children.Add(new Ellipse
+            spinnerWrap.Children.Add(new Ellipse
             {
                 Width = 19, Height = 19,
                 Stroke = Solid("#1E2B44"),
@@ -136,7 +136,7 @@ namespace Dalnoro.FeatureKit.Ui.BannerLooks
 
             // The pivot 14 is half of the 28 px arc path, so the arc spins about its own centre.
             Turn = new RotateTransform(0, 14, 14);
-            logoWrap.Children.Add(new System.Windows.Shapes.Path
+            spinnerWrap.Children.Add(new System.Windows.Shapes.Path
             {
                 Width = 28, Height = 28,
                 StrokeThickness = 3,
@@ -148,7 +148,7 @@ namespace Dalnoro.FeatureKit.Ui.BannerLooks
                 RenderTransform = Turn,
             });
 
-            grid.Children.Add(At(logoWrap, 3));
+            grid.Children.Add(At(spinnerWrap, 3));
             panel.Child = grid;
             root.Children.Add(panel);
             // The entry animation drives the panel, not the root grid.

@@ -527,7 +527,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
             if (figs.Count > 0)
             {
                 var fw = WordKit.Twips(9638, Enumerable.Repeat(100 / figs.Count, figs.Count).ToArray());
-                var t = WordKit.NewTable(fw, bordered: false, rtl: true, center: false, halfPt: Tiny);
+                var t = WordKit.NewTable(fw, bordered: false, rtl: true, center: false, padTwips: Tiny);
                 var cr = WordKit.Row();
                 for (int i = 0; i < figs.Count; i++)
                     cr.Append(WordKit.Cell(fw[i], null, new DocumentFormat.OpenXml.OpenXmlElement[] {

@@ -221,22 +221,22 @@ namespace LanleVan.ModernMenu.Ui
         public void ShowAt(IntPtr owner, int right, int top, int floor = int.MinValue) => ShowAt(owner, right, top, floor, int.MinValue, false);
         public System.Drawing.Point LastKeepInside { get; private set; }
         public bool OpensRight { get; private set; }
-        // flipLeft: لبهٔ چپ پنل والد؛ اگر int.MinValue باشد کارت به سمت دیگر نمی‌رود.
+        // flipLeft: لبهٔ راست پنل والد؛ اگر int.MinValue باشد کارت به سمت دیگر نمی‌رود.
         public void ShowAt(IntPtr owner, int right, int top, int floor, int flipLeft, bool preferRight)
         {
             if (owner != IntPtr.Zero) new System.Windows.Interop.WindowInteropHelper(this).Owner = owner;
-            var pb = MeasureCard();
+            var cardSize = MeasureCard();
             var m = ShadowMargin;
             var work = ScreenSpace.WorkAreaAt(new System.Drawing.Point(right, top));
             // کوچک‌سازی کارت تا در ناحیهٔ کاری جا شود.
-            var scale = ScreenFit.ScaleFor(pb.Width - 2 * m, pb.Height - 2 * m,
+            var scale = ScreenFit.ScaleFor(cardSize.Width - 2 * m, cardSize.Height - 2 * m,
                 ScreenFit.WindowRoom(work.Width, m), ScreenFit.WindowRoom(work.Height, m),
                 ScreenSpace.UnitRatioAt(new System.Drawing.Point(right, top)));
             ScreenFit.Apply(Card, scale);
             // Remeasure only when shrunk, since the scale changes the desired size.
-            if (scale < 1) pb = MeasureCard();
-            var pw = pb.Width;
-            var ph = pb.Height;
+            if (scale < 1) cardSize = MeasureCard();
+            var pw = cardSize.Width;
+            var ph = cardSize.Height;
             OpensRight = false;
             var anchorX = (double)right;
             if (flipLeft != int.MinValue)
@@ -245,7 +245,7 @@ namespace LanleVan.ModernMenu.Ui
                 // side.
                 var cardW = pw - 2 * m;
                 // Room measured from the anchor toward the work area's left edge; roomL is from
-                // the parent panel's left edge toward the right edge.
+                // the parent panel's right edge toward the work area's right edge.
                 var roomR = right - work.Left;
                 var roomL = work.Right - flipLeft;
                 var fitR = roomR >= cardW;

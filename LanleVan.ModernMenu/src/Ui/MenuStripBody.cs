@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using CMedia = System.Windows.Media.Color;
 
 namespace LanleVan.ModernMenu.Ui
 {
@@ -112,7 +111,6 @@ namespace LanleVan.ModernMenu.Ui
             // draws in the same family.
             FontFamily = (FontFamily)FindResource("PersianFont");
 
-            // Shadow belongs on the floating cards, not a full-width toolbar.
             Frame.Child = null;
 
             // Frame.Child was cleared above so that Entries has no parent. An element can only
@@ -127,7 +125,7 @@ namespace LanleVan.ModernMenu.Ui
                 IsHitTestVisible = false,
                 FlowDirection = FlowDirection.LeftToRight // measure physically
             };
-            _inkBrush = new SolidColorBrush(Color.FromRgb(0x1B, 0xA1, 0xE2));
+            _inkBrush = new SolidColorBrush(Stage.MenuStage.Accent);
             _ink = new Border
             {
                 Height = 2,
@@ -343,12 +341,12 @@ namespace LanleVan.ModernMenu.Ui
         {
             try
             {
-                Color c = _accent ?? Color.FromRgb(0x1B, 0xA1, 0xE2);
+                Color c = _accent ?? Stage.MenuStage.Accent;
 
                 // Before load the layout bounds are meaningless, so the ink just fades out.
                 if (index < 0 || index >= _entries.Count || !IsLoaded)
                 {
-                    Tint.To(_ink, UIElement.OpacityProperty, 0, 120);
+                    Tint.To(_ink, UIElement.OpacityProperty, 0, Tint.InkFadeMs);
                     return;
                 }
 
@@ -379,12 +377,12 @@ namespace LanleVan.ModernMenu.Ui
                 }
                 else
                 {
-                    Tint.To(_ink, Canvas.LeftProperty, left, 180);
-                    Tint.To(_ink, WidthProperty, width, 180);
-                    Tint.ColorTo(_inkBrush, c, 180);
+                    Tint.To(_ink, Canvas.LeftProperty, left, Tint.InkMs);
+                    Tint.To(_ink, WidthProperty, width, Tint.InkMs);
+                    Tint.ColorTo(_inkBrush, c, Tint.InkMs);
                 }
                 // Opacity fades in on both paths, which also completes a reveal after a snap.
-                Tint.To(_ink, UIElement.OpacityProperty, 1, 120);
+                Tint.To(_ink, UIElement.OpacityProperty, 1, Tint.InkFadeMs);
             }
             catch (InvalidOperationException)
             {
@@ -444,7 +442,7 @@ namespace LanleVan.ModernMenu.Ui
         /// </summary>
         public void SetBackground(System.Drawing.Color color)
         {
-            var solid = new SolidColorBrush(CMedia.FromRgb(color.R, color.G, color.B));
+            var solid = new SolidColorBrush(Color.FromRgb(color.R, color.G, color.B));
             solid.Freeze();
             ApplyBackground(solid);
         }
@@ -464,7 +462,7 @@ namespace LanleVan.ModernMenu.Ui
 
             var stops = new GradientStopCollection();
             for (int i = 0; i < rows.Length; i++)
-                stops.Add(new GradientStop(CMedia.FromRgb(rows[i].R, rows[i].G, rows[i].B),
+                stops.Add(new GradientStop(Color.FromRgb(rows[i].R, rows[i].G, rows[i].B),
                                            (i + 0.5) / rows.Length));
             var brush = new LinearGradientBrush(stops, new Point(0, 0), new Point(0, 1))
             {

@@ -586,8 +586,8 @@ public static class ScreenSpace
 			{
 				return null;
 			}
-			double kx = (double)mi.Bounds.Width / (double)screen.Bounds.Width;
-			double ky = (double)mi.Bounds.Height / (double)screen.Bounds.Height;
+			double kx = (double)mi.Bounds.Width / screen.Bounds.Width;
+			double ky = (double)mi.Bounds.Height / screen.Bounds.Height;
 			if (mi.Scale > 0.0 && Math.Abs(mi.Scale - kx) < 0.02)
 			{
 				kx = mi.Scale;

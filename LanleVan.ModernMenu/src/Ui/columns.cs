@@ -44,7 +44,7 @@ namespace LanleVan.ModernMenu.Ui
         private readonly Grid _stage = new Grid { ClipToBounds = false };
         private readonly ScaleTransform _scale = new ScaleTransform(1, 1);
         private readonly TranslateTransform _drop = new TranslateTransform(0, 0);
-        private double _cardTop = MegaPanelWindow.Shadow + 8;
+        private double _cardTop = MegaPanelWindow.Shadow + CaretSpace;
 
         public MegaPanelWindow(Size frame)
         {
@@ -61,7 +61,7 @@ namespace LanleVan.ModernMenu.Ui
                 VerticalAlignment = VerticalAlignment.Top,
                 Margin = new Thickness(Shadow, Shadow + CaretSpace, Shadow, Shadow),
                 Background = Brushes.White, CornerRadius = new CornerRadius(14), BorderThickness = new Thickness(1),
-                BorderBrush = (Brush)Tint.Frozen(Tint.Alpha(Tint.Shadow, 0.08)),
+                BorderBrush = Tint.Frozen(Tint.Alpha(Tint.Shadow, 0.08)),
                 Effect = new System.Windows.Media.Effects.DropShadowEffect
                     { BlurRadius = 40, ShadowDepth = 10, Direction = 270, Opacity = 0.22, Color = Tint.Shadow },
                 RenderTransformOrigin = new Point(1, 0),
@@ -73,7 +73,7 @@ namespace LanleVan.ModernMenu.Ui
             {
                 Data = Geometry.Parse("M0,10 L9,1 L18,10"),
                 Fill = Brushes.White,
-                Stroke = (Brush)Tint.Frozen(Tint.Alpha(Tint.Shadow, 0.10)), StrokeThickness = 1,
+                Stroke = Tint.Frozen(Tint.Alpha(Tint.Shadow, 0.10)), StrokeThickness = 1,
                 HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Top,
                 Width = 18, Height = 11,
             };
@@ -146,11 +146,11 @@ namespace LanleVan.ModernMenu.Ui
             // the new Left.
             LastKeepInside = ScreenSpace.KeepInside(this, CardInWindow(), false);
             if (!LastKeepInside.IsEmpty) { _cardRight = (int)Math.Round(Left + Width - Shadow); PlaceCaret(caretX, false); }
-            Tint.To(_card, UIElement.OpacityProperty, 1, 130, 0);
-            Tint.To(_scale, ScaleTransform.ScaleXProperty, 1, 130, 0);
-            Tint.To(_scale, ScaleTransform.ScaleYProperty, 1, 130, 0);
-            Tint.To(_drop, TranslateTransform.YProperty, 0, 130, 0);
-            Tint.To(_caret, UIElement.OpacityProperty, _caretShown ? 1 : 0, 130, 0);
+            Tint.To(_card, UIElement.OpacityProperty, 1, Tint.OpenMs, 0);
+            Tint.To(_scale, ScaleTransform.ScaleXProperty, 1, Tint.OpenMs, 0);
+            Tint.To(_scale, ScaleTransform.ScaleYProperty, 1, Tint.OpenMs, 0);
+            Tint.To(_drop, TranslateTransform.YProperty, 0, Tint.OpenMs, 0);
+            Tint.To(_caret, UIElement.OpacityProperty, _caretShown ? 1 : 0, Tint.OpenMs, 0);
             page.PlayRise();
         }
 
@@ -167,21 +167,21 @@ namespace LanleVan.ModernMenu.Ui
             _page = page;
             double cw = Math.Ceiling(m.Width) + 2, ch = Math.Ceiling(m.Height) + 2;
             HoldCard(cw);
-            Tint.To(_card, FrameworkElement.WidthProperty, cw, 190, 0);
-            Tint.To(_card, FrameworkElement.HeightProperty, ch, 190, 0);
+            Tint.To(_card, FrameworkElement.WidthProperty, cw, Tint.MorphMs, 0);
+            Tint.To(_card, FrameworkElement.HeightProperty, ch, Tint.MorphMs, 0);
             // The fit check uses the target card size, not the size still animating, so the window
             // is moved once to where the card will end up.
             LastKeepInside = ScreenSpace.KeepInside(this, new Rect(Width - Shadow - cw, _cardTop, cw, ch), false);
             if (!LastKeepInside.IsEmpty) _cardRight = (int)Math.Round(Left + Width - Shadow);
-            Tint.To(page, UIElement.OpacityProperty, 1, 150, 20);
-            Tint.To(t, TranslateTransform.XProperty, 0, 170, 20);
+            Tint.To(page, UIElement.OpacityProperty, 1, Tint.PageInMs, Tint.PageInDelayMs);
+            Tint.To(t, TranslateTransform.XProperty, 0, 170, Tint.PageInDelayMs);
             if (old != null)
             {
                 var o = new TranslateTransform(0, 0);
                 // The outgoing page stops taking input, so clicks during the swap reach only the
                 // new page.
                 old.RenderTransform = o; old.IsHitTestVisible = false;
-                Tint.To(old, UIElement.OpacityProperty, 0, 110, 0);
+                Tint.To(old, UIElement.OpacityProperty, 0, Tint.PageOutMs, 0);
                 Tint.To(o, TranslateTransform.XProperty, fromLeft ? 18 : -18, 130, 0);
                 // The old page is removed only after 190 ms, once its 130 ms slide and 110 ms fade
                 // have finished, so it stays visible while it leaves.
@@ -220,7 +220,7 @@ namespace LanleVan.ModernMenu.Ui
             if (animate)
             {
                 _caret.BeginAnimation(FrameworkElement.MarginProperty,
-                    new ThicknessAnimation(margin, Tint.Ms(190)) { EasingFunction = Tint.Ease });
+                    new ThicknessAnimation(margin, Tint.Ms(Tint.MorphMs)) { EasingFunction = Tint.Ease });
                 Tint.To(_caret, UIElement.OpacityProperty, _caretShown ? 1 : 0, 150, 0);
             }
             else
@@ -243,9 +243,9 @@ namespace LanleVan.ModernMenu.Ui
             if (_closing) return;
             _closing = true; _keep = keep;
             if (instant) { Finish(); return; }
-            Tint.To(_card, UIElement.OpacityProperty, 0, 100, 0);
-            Tint.To(_caret, UIElement.OpacityProperty, 0, 100, 0);
-            Tint.To(_drop, TranslateTransform.YProperty, -6, 100, 0);
+            Tint.To(_card, UIElement.OpacityProperty, 0, Tint.CloseMs, 0);
+            Tint.To(_caret, UIElement.OpacityProperty, 0, Tint.CloseMs, 0);
+            Tint.To(_drop, TranslateTransform.YProperty, -6, Tint.CloseMs, 0);
             After(110, Finish);
         }
 

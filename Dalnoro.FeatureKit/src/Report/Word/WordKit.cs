@@ -509,9 +509,9 @@ namespace Dalnoro.FeatureKit.Report.Word
 
         /// <param name="rtl">راست‌به‌چپ: ستون نخستِ آرایه در راست ورق است.</param>
         /// <param name="center">جدول را در میانهٔ صفحه می‌گذارد.</param>
-        /// <param name="halfPt">حاشیهٔ بالا و پایین سلول (twips).</param>
+        /// <param name="padTwips">حاشیهٔ بالا و پایین سلول (twips).</param>
         public static Table NewTable(int[] widths, bool bordered = true, bool rtl = true, bool center = false,
-            int halfPt = 16)
+            int padTwips = 16)
         {
             var total = widths.Sum();
             var tp = new TableProperties();
@@ -528,9 +528,9 @@ namespace Dalnoro.FeatureKit.Report.Word
             tp.Append(Borders(!bordered));
             tp.Append(new TableLayout { Type = TableLayoutValues.Fixed });
             tp.Append(new TableCellMarginDefault(
-                new TopMargin { Width = halfPt.ToString(CultureInfo.InvariantCulture), Type = TableWidthUnitValues.Dxa },
+                new TopMargin { Width = padTwips.ToString(CultureInfo.InvariantCulture), Type = TableWidthUnitValues.Dxa },
                 new TableCellLeftMargin { Width = 80, Type = TableWidthValues.Dxa },
-                new BottomMargin { Width = halfPt.ToString(CultureInfo.InvariantCulture), Type = TableWidthUnitValues.Dxa },
+                new BottomMargin { Width = padTwips.ToString(CultureInfo.InvariantCulture), Type = TableWidthUnitValues.Dxa },
                 new TableCellRightMargin { Width = 80, Type = TableWidthValues.Dxa }));
             var t = new Table(tp);
             var grid = new TableGrid();

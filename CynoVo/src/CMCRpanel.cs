@@ -45,8 +45,8 @@ namespace CynoVo
 			RadChartView1.Area.View.Palette = Telerik.WinControls.UI.KnownPalette.Natural;
 			Telerik.WinControls.UI.CartesianArea cartesianArea = RadChartView1.GetArea<Telerik.WinControls.UI.CartesianArea>();
 			cartesianArea.ShowGrid = true;
-			Telerik.WinControls.UI.LinearAxis verticalAcix = new Telerik.WinControls.UI.LinearAxis();
-			verticalAcix.AxisType = Telerik.Charting.AxisType.Second;
+			Telerik.WinControls.UI.LinearAxis verticalAxis = new Telerik.WinControls.UI.LinearAxis();
+			verticalAxis.AxisType = Telerik.Charting.AxisType.Second;
 			Telerik.WinControls.UI.CategoricalAxis categoryAxis = new Telerik.WinControls.UI.CategoricalAxis();
 			RadChartView1.ShowTrackBall = true;
 			RadChartView1.ShowSmartLabels = true;
@@ -55,16 +55,16 @@ namespace CynoVo
 			
 			var series2 = new System.Collections.Generic.List<Telerik.WinControls.UI.BarSeries>();
             // Works on a copy, so reversing it leaves the caller's list unchanged.
-            var wtf = mylist.ToList();
-            wtf.Reverse();
-			foreach (var diap in wtf)
+            var reversedRows = mylist.ToList();
+            reversedRows.Reverse();
+			foreach (var diap in reversedRows)
 			{
 				// One series per row, each holding a single point, so every diaphragm of every
 				// storey becomes its own bar; all series share one pair of axes.
 				Telerik.WinControls.UI.BarSeries series = new Telerik.WinControls.UI.BarSeries("فاصله مرکز جرم و سختی", "طبقه");
 				series.Name = "Diaphragm: " + diap.Diaphragm + " - Distance: ";
 				series.HorizontalAxis = categoryAxis;
-				series.VerticalAxis = verticalAcix;
+				series.VerticalAxis = verticalAxis;
 				series.VerticalAxis.Title = "(m) فاصله مرکز جرم و سختی";
 				// Same distance as in the list box, rounded to 2 places instead of 3.
 				series.DataPoints.Add(new Telerik.Charting.CategoricalDataPoint(MyDoubles.Round(Math.Sqrt(Math.Pow((diap.XCM )- diap.XCR, 2) + Math.Pow((diap.YCM ) - diap.YCR, 2)), 2), diap.Story));
@@ -88,17 +88,17 @@ namespace CynoVo
 				var label = LabelStory.Text.Split(':')[1];
 				// True when this bar belongs to the current storey; that bar gets a single border
 				// of width 0, and the others get a border 1% of the chart height thick.
-				var isEven = label.Trim() == ((Telerik.Charting.CategoricalDataPoint)item.DataPoints[0]).Category.ToString().Trim();
-				if (isEven == false)
+				var isCurrentStorey = label.Trim() == ((Telerik.Charting.CategoricalDataPoint)item.DataPoints[0]).Category.ToString().Trim();
+				if (isCurrentStorey == false)
 					item.Children[0].BorderBoxStyle = Telerik.WinControls.BorderBoxStyle.OuterInnerBorders;
-				if (isEven == true)
+				if (isCurrentStorey == true)
 					item.Children[0].BorderBoxStyle = Telerik.WinControls.BorderBoxStyle.SingleBorder;
 
 				foreach (Telerik.WinControls.UI.DataPointElement child in item.Children)
 				{
-					if (isEven == false)
+					if (isCurrentStorey == false)
 						child.BorderWidth = (float)(RadChartView1.Height * 0.01);
-					if (isEven == true)
+					if (isCurrentStorey == true)
 						child.BorderWidth = 0;
 				}
 			}
@@ -143,13 +143,13 @@ namespace CynoVo
 		/// Repeats the opening settings of FillChart. The area is passed by ref so the caller
 		/// receives the area fetched here.
 		/// </summary>
-		private void PreSet(Telerik.WinControls.UI.LinearAxis verticalAcix, ref Telerik.WinControls.UI.CartesianArea cartesianArea)
+		private void PreSet(Telerik.WinControls.UI.LinearAxis verticalAxis, ref Telerik.WinControls.UI.CartesianArea cartesianArea)
 		{
 			RadChartView1.Axes.Clear();
 			RadChartView1.Area.View.Palette = Telerik.WinControls.UI.KnownPalette.Natural;
 			cartesianArea = RadChartView1.GetArea<Telerik.WinControls.UI.CartesianArea>();
 			cartesianArea.ShowGrid = true;
-			verticalAcix.AxisType = Telerik.Charting.AxisType.Second;
+			verticalAxis.AxisType = Telerik.Charting.AxisType.Second;
 			RadChartView1.ShowTrackBall = true;
 			RadChartView1.ShowSmartLabels = true;
 			RadChartView1.ShowPanZoom = true;

@@ -254,7 +254,7 @@ namespace CynoVo
             [MethodImpl(MethodImplOptions.Synchronized)]
             set
             {
-                EventHandler withEventsField__DeleteButton_Click = Button2_Click;
+                EventHandler withEventsField__DeleteButton_Click = DeleteButton_Click;
                 if (_DeleteButton is object)
                 {
                     _DeleteButton.Click -= withEventsField__DeleteButton_Click;

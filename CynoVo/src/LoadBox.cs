@@ -16,7 +16,7 @@ namespace CynoVo
             InitializeComponent();
         }
 
-        public delegate void AddItemValueChangedEventHandler(RadTextBox LoadsRadCheckedDropDownList, RadCheckedDropDownList p1);
+        public delegate void AddItemValueChangedEventHandler(RadTextBox textBox, RadCheckedDropDownList loadsList);
 
         /// <summary>
         /// Combine/Remove produce a new delegate, so the compare-exchange loop retries until no
@@ -52,8 +52,8 @@ namespace CynoVo
         }
 
         /// <summary>
-        /// Raised with true after the list is cleared, after a check change made while the popup is
-        /// closed, and when the popup closes.
+        /// Raised with true after the delete question, whatever the answer, after a check change made
+        /// while the popup is closed, and when the popup closes.
         /// </summary>
         public delegate void ItemsValueChangedEventHandler(bool value);
 
@@ -245,7 +245,7 @@ namespace CynoVo
         /// Asks for confirmation before emptying the list; the confirmation text names the current
         /// LoadLabelText.
         /// </summary>
-        private void Button2_Click(object sender, EventArgs e)
+        private void DeleteButton_Click(object sender, EventArgs e)
         {
             var mMsg = MessageBox.Show(string.Format("آیا مایل به حذف تمام آیتم های مربوط به الگوی بار {0} هستید؟", LoadLabelText), "DalnoroMohaseb", MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
             if (mMsg == DialogResult.Yes)
@@ -262,7 +262,7 @@ namespace CynoVo
                 }
             }
 
-            // adding here to fix clicking YES+then NO anomaly bug
+            // Set whatever the answer, so the button matches the list.
             DeleteButton.Enabled = LoadsRadCheckedDropDownList.Items.Count > 0;
             // Raised whether the user answered Yes or No, so listeners recompute either way.
             var handler = ItemsValueChangedEvent;

@@ -10,15 +10,15 @@ namespace ZGetLastUpdate
     {
         public static Task<string> GetTxt()
         {
-            WebClient g = new WebClient();
+            WebClient client = new WebClient();
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-            byte[] f = null;
+            byte[] data = null;
 
             try
             {
-                Task task = Task.Run(() => f = g.DownloadData(My.MySettings.Default.UpdateUrl));
+                Task task = Task.Run(() => data = client.DownloadData(My.MySettings.Default.UpdateUrl));
                 // Wait blocks the caller, so the returned Task is always already completed.
                 task.Wait();
             }
@@ -27,17 +27,17 @@ namespace ZGetLastUpdate
                 // do nothing if failed
             }
 
-            // A failed download leaves f null and yields an empty string, which differs from the
+            // A failed download leaves data null and yields an empty string, which differs from the
             // "0" returned when the key is missing.
-            if (f == null)
+            if (data == null)
                 return Task.FromResult(string.Empty);
 
-            string c = Encoding.UTF8.GetString(f);
-            string i = GetitemWithoutQuotation(c, "ProductVersion =");
-            return Task.FromResult(i);
+            string text = Encoding.UTF8.GetString(data);
+            string version = GetValueAfter(text, "ProductVersion =");
+            return Task.FromResult(version);
         }
 
-        public static string GetitemWithoutQuotation(string line, string param)
+        public static string GetValueAfter(string line, string param)
         {
             // The parameter is used as a regex pattern, so its own metacharacters are not escaped,
             // and whitespace is required on both sides, so "ProductVersion =" at the very start of

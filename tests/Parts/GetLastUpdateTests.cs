@@ -44,13 +44,13 @@ namespace Tests.Parts
         }
 
         [Fact]
-        public void GetitemWithoutQuotationRules()
+        public void GetValueAfterRules()
         {
-            Assert.Equal("1.2.3", GetLastUpdate.GetitemWithoutQuotation("x\nProductVersion = 1.2.3\nmore", "ProductVersion ="));
+            Assert.Equal("1.2.3", GetLastUpdate.GetValueAfter("x\nProductVersion = 1.2.3\nmore", "ProductVersion ="));
             // Whitespace is needed before the key, so the key at the very start is not found.
-            Assert.Equal("0", GetLastUpdate.GetitemWithoutQuotation("ProductVersion = 1.2.3", "ProductVersion ="));
-            // Quotes stay, despite the name.
-            Assert.Equal("\"2.0\"", GetLastUpdate.GetitemWithoutQuotation("a ProductVersion = \"2.0\" b", "ProductVersion ="));
+            Assert.Equal("0", GetLastUpdate.GetValueAfter("ProductVersion = 1.2.3", "ProductVersion ="));
+            // Quotes stay.
+            Assert.Equal("\"2.0\"", GetLastUpdate.GetValueAfter("a ProductVersion = \"2.0\" b", "ProductVersion ="));
         }
     }
 }

@@ -50,8 +50,8 @@ namespace LanleVan.SettingsCenter.Model
             if (parts.Length == 4 && bytes[0] != 255)
                 return null; // never transparent
             // The offset skips the alpha, so "255,10,20,30" and "10,20,30" give the same "0A141E".
-            int o = parts.Length - 3;
-            return FromColor(Color.FromArgb(255, bytes[o], bytes[o + 1], bytes[o + 2]));
+            int offset = parts.Length - 3;
+            return FromColor(Color.FromArgb(255, bytes[offset], bytes[offset + 1], bytes[offset + 2]));
         }
 
         /// <summary>A canonical six-digit uppercase hex, byte for byte (no trim,

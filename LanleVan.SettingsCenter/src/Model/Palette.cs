@@ -94,7 +94,7 @@ namespace LanleVan.SettingsCenter.Model
 
         /// <summary>The colours the five rows sit on right now.</summary>
         public IReadOnlyList<string> Effective =>
-            Choice == Custom ? (IReadOnlyList<string>)CustomCodes
+            Choice == Custom ? CustomCodes
             : Choice == Mixed ? MixedCodes
             : Palettes.Find(Choice).Codes;
 

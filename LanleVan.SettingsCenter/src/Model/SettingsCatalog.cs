@@ -40,9 +40,9 @@ namespace LanleVan.SettingsCenter.Model
         public static readonly IReadOnlyList<string> CustomShadeKeys =
             new[] { "ReportCustomShade1", "ReportCustomShade2", "ReportCustomShade3", "ReportCustomShade4", "ReportCustomShade5" };
 
-        private static SettingDef D(string key, SettingKind kind, Type store, object uiDefault, string page,
+        private static SettingDef D(string key, SettingKind kind, Type storeType, object uiDefault, string page,
             Tier tier = Tier.A, Effect effect = Effect.Now)
-            => new SettingDef(key, kind, store, uiDefault, page, tier, effect);
+            => new SettingDef(key, kind, storeType, uiDefault, page, tier, effect);
 
         public static readonly IReadOnlyList<SettingDef> All = new[]
         {

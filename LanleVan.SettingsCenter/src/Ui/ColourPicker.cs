@@ -31,8 +31,7 @@ namespace LanleVan.SettingsCenter.Ui
                 var swatch = new Border { Width = 22, Height = 22, Margin = new Thickness(2), CornerRadius = new CornerRadius(4),
                     Background = SettingsBody.Hex(c), BorderBrush = new SolidColorBrush(Color.FromArgb(38, 0, 0, 0)),
                     BorderThickness = new Thickness(1), Cursor = Cursors.Hand, ToolTip = "#" + c };
-                string chosen = c;
-                swatch.MouseLeftButtonUp += (s, e) => Done?.Invoke(this, chosen);
+                swatch.MouseLeftButtonUp += (s, e) => Done?.Invoke(this, c);
                 grid.Children.Add(swatch);
             }
             sample = new Border { Width = 26, Height = 26, CornerRadius = new CornerRadius(5), Margin = new Thickness(0, 0, 6, 0),

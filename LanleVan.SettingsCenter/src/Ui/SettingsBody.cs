@@ -51,7 +51,7 @@ namespace LanleVan.SettingsCenter.Ui
         internal const double BannerPreviewWidth = 300;
 
         /// <summary>What "تأیید" last sent to the consumer (the writes and the menu style change) — the
-        /// consumer reads this in its <see cref="Ok"/> callback.</summary>
+        /// consumer reads this once the window has closed with OK.</summary>
         public (IReadOnlyList<SettingWrite> Writes, bool? MenuStyleChange) LastApply { get; private set; }
 
         /// <summary>The settings could not be applied: nothing was changed, so
@@ -547,7 +547,7 @@ namespace LanleVan.SettingsCenter.Ui
                     string v = r.Key == "ETABSnn" ? (vm.Host.EtabsVersion.Length > 0
                         ? vm.Host.EtabsVersion : "ناشناخته") : "فارسی";
                     var tb = r.Key == "ETABSnn" && vm.Host.EtabsVersion.Length > 0
-                        ? (TextBlock)LatinText(v, bold: true) : new TextBlock { Text = v, FontWeight = FontWeights.Bold, FontSize = 12.5 };
+                        ? LatinText(v, bold: true) : new TextBlock { Text = v, FontWeight = FontWeights.Bold, FontSize = 12.5 };
                     tb.HorizontalAlignment = HorizontalAlignment.Center;
                     return ValueChip(tb);
                 }
@@ -719,9 +719,7 @@ namespace LanleVan.SettingsCenter.Ui
                     Padding = new Thickness(9, 1, 9, 1), Margin = new Thickness(0, 0, 4, 0),
                     Cursor = System.Windows.Input.Cursors.Hand, Child = LatinText(v.ToString(IC), 11.5),
                 };
-                // A per-iteration copy for the click handler.
-                int value = v;
-                b.MouseLeftButtonUp += (s, e) => vm.Set(r.Key, value);
+                b.MouseLeftButtonUp += (s, e) => vm.Set(r.Key, v);
                 presets.Children.Add(b);
                 buttons.Add((v, b));
             }
@@ -836,8 +834,8 @@ namespace LanleVan.SettingsCenter.Ui
                 double v = (double)vm.Session.Get(r.Key);
                 slider.Value = v;
                 val.Children.Clear();
-                // A tolerance instead of ==, so a value of exactly 1 reads as "normal" rather than
-                // "1".
+                // A tolerance instead of ==, so a value of 1 reads as "normal" rather than "1"
+                // despite rounding.
                 if (Math.Abs(v - 1) < 1e-9)
                     val.Children.Add(new TextBlock { Text = "عادی", FontWeight = FontWeights.Bold, FontSize = 12.5 });
                 else
@@ -967,8 +965,7 @@ namespace LanleVan.SettingsCenter.Ui
                     HorizontalAlignment = id[1] == 'L' ? HorizontalAlignment.Left : HorizontalAlignment.Right,
                     VerticalAlignment = id[0] == 'T' ? VerticalAlignment.Top : VerticalAlignment.Bottom,
                 };
-                string c = id;
-                spot.MouseLeftButtonUp += (s, e) => vm.Set(r.Key, c);
+                spot.MouseLeftButtonUp += (s, e) => vm.Set(r.Key, id);
                 shot.Children.Add(spot);
                 spots.Add((id, spot));
             }
@@ -1047,7 +1044,7 @@ namespace LanleVan.SettingsCenter.Ui
                     },
                 };
                 // Only this option carries the default tag.
-                if (id == "light")
+                if (id == BusyBannerStyles.Default)
                     caption.Children.Add(new TextBlock
                         { Text = "پیش‌فرض", FontSize = 11, Margin = new Thickness(8, 1, 0, 0),
                           Foreground = (System.Windows.Media.Brush)FindResource("Muted") });
@@ -1101,9 +1098,7 @@ namespace LanleVan.SettingsCenter.Ui
                     Background = Brushes.White, Margin = new Thickness(0, 0, 12, 0), Cursor = System.Windows.Input.Cursors.Hand,
                     Child = option,
                 };
-                // A per-iteration copy for the click handler.
-                bool m = modern;
-                frame.MouseLeftButtonUp += (s, e) => vm.Set(r.Key, m);
+                frame.MouseLeftButtonUp += (s, e) => vm.Set(r.Key, modern);
                 wrap.Children.Add(frame);
                 opts.Add((modern, frame, dot));
             }
@@ -1168,8 +1163,7 @@ namespace LanleVan.SettingsCenter.Ui
             {
                 var cb = new CheckBox { Style = (Style)FindResource("Check"), Content = SettingsLayout.ChecklistLabels[key],
                     Margin = new Thickness(0, 3, 18, 3), FontSize = 12.5, VerticalContentAlignment = VerticalAlignment.Center };
-                string k = key;
-                cb.Click += (s, e) => vm.Set(k, cb.IsChecked == true);
+                cb.Click += (s, e) => vm.Set(key, cb.IsChecked == true);
                 grid.Children.Add(cb);
                 boxes.Add((key, cb));
             }
@@ -1194,7 +1188,7 @@ namespace LanleVan.SettingsCenter.Ui
                 // A name made only of ASCII characters gets the Latin font and left-to-right flow;
                 // anything else keeps the default face.
                 cell.Children.Add(name.All(ch => ch < 128)
-                    ? (UIElement)LatinText(name, 12)
+                    ? LatinText(name, 12)
                     : new TextBlock { Text = name, FontSize = 12, VerticalAlignment = VerticalAlignment.Center });
                 var frame = new Border { BorderThickness = new Thickness(1), CornerRadius = new CornerRadius(6),
                     Padding = new Thickness(7, 4, 7, 4), Margin = new Thickness(0, 0, 6, 6), Background = Brushes.White,
@@ -1315,7 +1309,7 @@ namespace LanleVan.SettingsCenter.Ui
                     var pal = (PaletteValue)vm.Session.Get("palette");
                     // Picking the custom card keeps the existing custom codes and sets only the
                     // choice.
-                    vm.Set("palette", id == "custom" ? new PaletteValue("custom", pal.CustomCodes, null) : pal.WithChoice(id));
+                    vm.Set("palette", id == PaletteValue.Custom ? new PaletteValue(PaletteValue.Custom, pal.CustomCodes, null) : pal.WithChoice(id));
                 };
                 cardViews.Add((id, frame, tick));
                 return frame;
@@ -1329,7 +1323,7 @@ namespace LanleVan.SettingsCenter.Ui
                 cards.Children.Clear();
                 cardViews.Clear();
                 foreach (var p in Palettes.All) cards.Children.Add(Card(p.Id, p.NameFa, p.Codes, false));
-                cards.Children.Add(Card("custom", "سفارشی", pal.CustomCodes, true));
+                cards.Children.Add(Card(PaletteValue.Custom, "سفارشی", pal.CustomCodes, true));
                 foreach (var (id, frame, tick) in cardViews)
                 {
                     bool on = id == pal.Choice;
@@ -1337,13 +1331,13 @@ namespace LanleVan.SettingsCenter.Ui
                     tick.Visibility = on ? Visibility.Visible : Visibility.Collapsed;
                 }
                 // "mixed" is the choice when the current colours match no palette.
-                mixed.Visibility = pal.Choice == "mixed" ? Visibility.Visible : Visibility.Collapsed;
+                mixed.Visibility = pal.Choice == PaletteValue.Mixed ? Visibility.Visible : Visibility.Collapsed;
 
                 right.Children.Clear();
                 var head = new DockPanel { Margin = new Thickness(0, 0, 0, 6) };
                 var copy = LinkButton(new TextBlock { Text = "از قالب فعلی شروع کن", FontSize = 11.5 }, () =>
                     // Carrying the preview's own colours.
-                    vm.Set("palette", new PaletteValue("custom", ((PaletteValue)vm.Session.Get("palette")).Effective, null)),
+                    vm.Set("palette", new PaletteValue(PaletteValue.Custom, ((PaletteValue)vm.Session.Get("palette")).Effective, null)),
                     "رنگ‌های قالب انتخاب‌شده در قالب سفارشی کپی شود");
                 DockPanel.SetDock(copy, Dock.Right);
                 head.Children.Add(copy);
@@ -1693,10 +1687,9 @@ namespace LanleVan.SettingsCenter.Ui
                 row.Children.Add(middle);
                 var wholeRow = new Border { BorderBrush = (System.Windows.Media.Brush)FindResource("Line"), BorderThickness = new Thickness(0, 1, 0, 0),
                     Child = row, Cursor = System.Windows.Input.Cursors.Hand, Background = System.Windows.Media.Brushes.Transparent };
-                var target = r;
                 // The popup closes before navigating, because GoToRow rebuilds the page the popup
                 // was anchored to.
-                wholeRow.MouseLeftButtonUp += (s, e) => { CloseOverlays(); GoToRow(SettingsLayout.PageOf(target).Id, target.Key); };
+                wholeRow.MouseLeftButtonUp += (s, e) => { CloseOverlays(); GoToRow(SettingsLayout.PageOf(r).Id, r.Key); };
                 list.Children.Add(wholeRow);
             }
             Place(PopFrame(list, 470), DirtyChip, above: true);

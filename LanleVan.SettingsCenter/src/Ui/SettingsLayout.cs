@@ -34,7 +34,7 @@ namespace LanleVan.SettingsCenter.Ui
         public string Warn { get; set; }
         /// <summary>The key of the row that gates this child row.</summary>
         public string EnabledBy { get; set; }
-        /// <summary>The single catalogue key, or null for a row that is not a single catalogue key.</summary>
+        /// <summary>The catalogue entry of a setting row, or null for any other row or an unknown key.</summary>
         public SettingDef Def => Kind == RowKind.Setting ? SettingsCatalog.Find(Key) : null;
 
         /// <summary>A row is shown as its control key.</summary>

@@ -130,7 +130,7 @@ namespace LanleVan.ProjectInfo.Layout
         public string Title { get; set; } = "";
 
         /// <summary>
-        /// Keys the card needs; nothing shown here reads them.
+        /// Keys the card needs; an empty one is marked missing while the card is shown.
         /// </summary>
         public List<string> Need { get; set; } = new List<string>();
 

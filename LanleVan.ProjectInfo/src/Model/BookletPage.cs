@@ -113,11 +113,11 @@ namespace LanleVan.ProjectInfo.Model
             // value untouched.
             if (name != "HampXComboBox" && name != "HampYComboBox")
                 return value;
-            var Edition = ValueOf(store, "Eq2800RevisionNoCbx");
+            var edition = ValueOf(store, "Eq2800RevisionNoCbx");
             // The edition text is matched with both Latin and Persian digits, since either may be
             // saved.
-            if (Edition.Contains("ویرایش 5") || Edition.Contains("ویرایش ۵")) return ScalingCoefficientV5;
-            if (Edition.Contains("ویرایش 4") || Edition.Contains("ویرایش ۴")) return value;
+            if (edition.Contains("ویرایش 5") || edition.Contains("ویرایش ۵")) return ScalingCoefficientV5;
+            if (edition.Contains("ویرایش 4") || edition.Contains("ویرایش ۴")) return value;
             // An edition that names neither 4 nor 5 prints like Edition 5.
             return ScalingCoefficientV5;
         }

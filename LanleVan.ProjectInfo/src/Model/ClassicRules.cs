@@ -111,8 +111,8 @@ namespace LanleVan.ProjectInfo.Model
             {
                 // Saved group numbers may carry Persian digits, so they are converted before
                 // parsing.
-                var legacyDigits = PersianDigitsToLatin((stored ?? "").Trim());
-                if (!int.TryParse(legacyDigits, NumberStyles.Integer, CultureInfo.InvariantCulture, out g))
+                var latinDigits = PersianDigitsToLatin((stored ?? "").Trim());
+                if (!int.TryParse(latinDigits, NumberStyles.Integer, CultureInfo.InvariantCulture, out g))
                 {
                     g = 0;
                 }

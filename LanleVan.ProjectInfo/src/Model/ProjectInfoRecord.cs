@@ -201,7 +201,7 @@ namespace LanleVan.ProjectInfo.Model
             var record = Load(store, lists, spectrum);
             // Only fields the store actually names count as fresh; the same case-insensitive Match
             // as in Load is used.
-            var recordFields = new HashSet<string>(
+            var storeKeys = new HashSet<string>(
                 (store.ListOfObjects ?? new List<KMData.MyObj>())
                     .Select(o => o == null ? null : record.Match(o.Name))
                     .Where(f => f != null)
@@ -209,7 +209,7 @@ namespace LanleVan.ProjectInfo.Model
                 StringComparer.Ordinal);
             foreach (var f in record.Fields)
             {
-                if (recordFields.Contains(f.Spec.Key))
+                if (storeKeys.Contains(f.Spec.Key))
                 {
                     continue; // loaded fresh from the store
                 }
@@ -362,16 +362,16 @@ namespace LanleVan.ProjectInfo.Model
                 return; // box not valid numerically yet
             }
 
-            var ncSoil = this["V5_Soil_Cbx"].Text.Trim();
+            var soilClass = this["V5_Soil_Cbx"].Text.Trim();
             var group = ClassicRules.ImportanceGroupOfItem(this["V5_Importance_Cbx"].Text);
             // A zero or negative Ss is treated as not entered yet, so the previous rows stay.
-            if (ncSoil.Length == 0 || group == 0 || ss <= 0)
+            if (soilClass.Length == 0 || group == 0 || ss <= 0)
             {
                 return; // no soil class or importance group yet
             }
 
             // A null result from the spectrum function clears all three rows.
-            var rows = mSpectrum(ss, s1, ncSoil, group);
+            var rows = mSpectrum(ss, s1, soilClass, group);
             var f = System.Globalization.CultureInfo.InvariantCulture;
             // The rows are formatted invariantly with up to four decimals, so 0.83333 shows as
             // "0.8333".
@@ -472,14 +472,14 @@ namespace LanleVan.ProjectInfo.Model
                 return period;
             }
 
-            var booklet = this["KharposhteNoNumericUpDown"];
+            var penthouses = this["KharposhteNoNumericUpDown"];
             // With at most two stories a nonzero penthouse count is zeroed and this save is
             // refused, so a second save goes through.
-            if (mStoryCount <= 2 && booklet.NumberValue != decimal.Zero)
+            if (mStoryCount <= 2 && penthouses.NumberValue != decimal.Zero)
             {
-                booklet.Text = ClassicRules.NumericBoxText("0", booklet.NumberValue, booklet.Spec.Minimum, booklet.Spec.Maximum,
-                    booklet.Spec.DecimalPlaces, out var adopted);
-                booklet.NumberValue = adopted;
+                penthouses.Text = ClassicRules.NumericBoxText("0", penthouses.NumberValue, penthouses.Spec.Minimum, penthouses.Spec.Maximum,
+                    penthouses.Spec.DecimalPlaces, out var adopted);
+                penthouses.NumberValue = adopted;
                 return "مدل تنها یک سقف سازه\u200Cای دارد؛ بنابراین تعداد خرپشته صفر شد. برای ذخیره، «ذخیره» را دوباره بزنید.";
             }
             return null;
@@ -507,35 +507,35 @@ namespace LanleVan.ProjectInfo.Model
         private bool SyncRhoLists()
         {
             var v5 = ShowsEdition5;
-            var dropped = false;
+            var demoted = false;
             foreach (var key in ProjectInfoSchema.RhoKeys)
             {
                 var box = this[key];
-                var hasUserFactor = box.Items.Contains("1.3");
+                var listsRho13 = box.Items.Contains(ProjectInfoSchema.RhoGroup3V5Text);
                 if (v5)
                 {
-                    if (!hasUserFactor)
+                    if (!listsRho13)
                     {
-                        box.Items.Add("1.3");
+                        box.Items.Add(ProjectInfoSchema.RhoGroup3V5Text);
                     }
                     // "1.3" is restored only if it was demoted earlier and the box still shows
                     // "1.2" unchanged.
                     if (mRhoDemoted.Remove(key) && string.Equals(box.Text, "1.2", StringComparison.Ordinal))
                     {
-                        box.Select(box.Items.IndexOf("1.3"));
+                        box.Select(box.Items.IndexOf(ProjectInfoSchema.RhoGroup3V5Text));
                     }
                 }
                 else
                 {
-                    if (!hasUserFactor)
+                    if (!listsRho13)
                     {
                         continue;
                     }
                     // Only an actual selection of "1.3" is demoted; "1.3" typed as free text does
                     // not count.
-                    var held = string.Equals(box.Text, "1.3", StringComparison.Ordinal)
+                    var held = string.Equals(box.Text, ProjectInfoSchema.RhoGroup3V5Text, StringComparison.Ordinal)
                         && box.SelectedIndex >= 0;
-                    box.Items.Remove("1.3");
+                    box.Items.Remove(ProjectInfoSchema.RhoGroup3V5Text);
                     if (held)
                     {
                         var fallback = box.Items.IndexOf("1.2");
@@ -543,7 +543,7 @@ namespace LanleVan.ProjectInfo.Model
                         // -1 and clears the box.
                         box.Select(fallback >= 0 ? fallback : box.Items.Count - 1);
                         mRhoDemoted.Add(key);
-                        dropped = true;
+                        demoted = true;
                     }
                     else if (box.SelectedIndex >= box.Items.Count)
                     {
@@ -551,7 +551,7 @@ namespace LanleVan.ProjectInfo.Model
                     }
                 }
             }
-            return dropped;
+            return demoted;
         }
 
         /// <summary>

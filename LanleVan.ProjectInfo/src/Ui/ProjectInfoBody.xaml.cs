@@ -174,13 +174,12 @@ namespace LanleVan.ProjectInfo.Ui
             ReviewPane.SchedulePush();
         }
 
-        /// <summary>A row click in either pane jumps the document there, through the same
-        /// command a hit uses.</summary>
+        /// <summary>A row click in either pane jumps the document there, as a search hit
+        /// does.</summary>
         void OnPaneMessage(object sender, string message)
         {
             var key = LanleVan.ProjectInfo.Web.PanePayload.JumpKey(message);
-            // Goes through the command's CanExecute, so a pane click obeys the same rules as a
-            // search hit.
+            // Goes through the jump command, which ends in the same Jump as a search hit.
             if (key != null && mVm != null && mVm.JumpCommand.CanExecute(key))
             {
                 mVm.JumpCommand.Execute(key);

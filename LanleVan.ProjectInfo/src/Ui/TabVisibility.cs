@@ -32,7 +32,7 @@ namespace LanleVan.ProjectInfo.Ui
     }
 
     /// <summary>
-    /// Visible when a count (hit total, catalog count, …) is above zero.
+    /// Visible when a count (a hit total, …) is above zero.
     /// </summary>
     public sealed class CountToVisibility : IValueConverter
     {

@@ -190,7 +190,7 @@ namespace LanleVan.ProjectInfo.Ui
                 ? VisualTreeHelper.GetChild(ip, 0) : sv.Content as DependencyObject;
             if (!sv.CanContentScroll || !(host is StackPanel || host is VirtualizingStackPanel))
                 return 1.0;
-            var owner = (DependencyObject)ItemsControl.GetItemsOwner(host) ?? host;
+            var owner = ItemsControl.GetItemsOwner(host) ?? host;
             return host is VirtualizingStackPanel && VirtualizingPanel.GetScrollUnit(owner) == ScrollUnit.Pixel ? 1.0 : PixelsPerLine;
         }
 

@@ -286,9 +286,8 @@ namespace LanleVan.FloorDeflectionVibration
                 // When the beams' results are missing because the model has not been analysed, one analysis
                 // run is made and the beams are read again. A locked model is never analysed from here.
                 FdvNotice refresh = null;
-                // The check matches the exact reason text from the beam harvester; if that wording
-                // changes, the automatic analysis stops running.
-                if (beams != null && beams.Beams.Count > 0 && beams.ResultsReason == "مدل تحلیل نشده؛ مدل را تحلیل کنید"
+                // The check compares with the beam harvester's own not-analysed reason.
+                if (beams != null && beams.Beams.Count > 0 && beams.ResultsReason == BeamHarvester.NotAnalysed
                     && !model.GetModelIsLocked())
                 {
                     // A non-zero analysis code is only shown in the notice when the reread still

@@ -25,7 +25,7 @@ public static class BeamMapper
         " میلی‌متری از ابتدای تیر: هر دهانه با طول و وتر خودش کنترل شد (بند 10-2-10-2)";
 
     /// <summary>Shortest span between consecutive supports along the beam.</summary>
-    public static double BeamDeflectionSpans(SteelBeam b)
+    public static double ShortestSubSpan(SteelBeam b)
     {
         var supports = BeamDeflection.SubSpans(b.LengthMm, b.InteriorSupportsMm);
         var span = double.MaxValue;
@@ -42,11 +42,11 @@ public static class BeamMapper
         var list = carried.ToList();
         var s = new BeamSettings { Psi = psi, ConstructionKPa = constructionKPa };
         {
-            var issues = list.Where(x => x.Occupancy.HasValue).Select(x => x.Occupancy!.Value).ToList();
+            var occupancies = list.Where(x => x.Occupancy.HasValue).Select(x => x.Occupancy!.Value).ToList();
             // Sorting by the minimum frequency the engine requires picks the occupancy with the
             // highest threshold; floors without an occupancy are ignored, and if none has one the
             // result is null.
-            s.Occupancy = issues.Count > 0 ? issues.OrderByDescending(FloorFrequency.MinimumHz).First() : null; // The most demanding occupancy governs.
+            s.Occupancy = occupancies.Count > 0 ? occupancies.OrderByDescending(FloorFrequency.MinimumHz).First() : null; // The most demanding occupancy governs.
         }
         // Partitions and shoring both need every floor to agree, and an empty list yields false
         // rather than true.
@@ -68,8 +68,8 @@ public static class BeamMapper
         // Only panel load patterns marked Dead count as superimposed dead load; live and other
         // patterns on the panel are left out here.
         var sdl = p.Loads.Where(l => l.PatternType == PanelLoadPattern.Dead).Sum(l => l.Value);
-        // The sum is scaled by 1000 to report kPa, so the panel weights and loads are taken to be
-        // in kN-per-metre units of the model, e.g. 0.0035 becomes 3.5 kPa.
+        // The harvest reads in N and mm, so scaling the sum by 1000 turns N/mm² into kPa, e.g.
+        // 0.0035 becomes 3.5 kPa.
         return (self + sdl) * 1000.0;
     }
 
@@ -133,7 +133,7 @@ public static class BeamMapper
         }
         // The effective width uses the shortest sub-span when interior supports exist, which gives
         // the narrowest slab width.
-        var defl = supported ? BeamDeflectionSpans(b) : b.LengthMm;
+        var defl = supported ? ShortestSubSpan(b) : b.LengthMm;
 
         if (composite && steel is not null)
         {
@@ -155,7 +155,7 @@ public static class BeamMapper
             // supported for the equivalent inertia.
             data.Simple = b.ReleasedI && b.ReleasedJ && !supported;
             data.IEq = CompositeSection.Equivalent(data.Simple, ipos, b.I33);
-            if (data.SolidSlab && data.Tc < 80) m.Notes.Add(NoteThinSolid);
+            if (data.SolidSlab && data.Tc < DeckLimits.MinSolidSlab) m.Notes.Add(NoteThinSolid);
             m.Notes.Add(NotePercent);
             input.Composite = true;
             input.IEq = data.IEq;
@@ -191,7 +191,7 @@ public static class BeamMapper
 
     private static string Rule(double span, double? neighbour, double freeEdge)
     {
-        // With a neighbouring beam, the side is limited to L/8 or half the clear spacing,
+        // With a neighbouring beam, the side is limited to L/8 or half the centre spacing,
         // whichever is smaller. At a free edge it is limited by the edge distance, and the rule is
         // "—" when neither exists.
         if (neighbour is not null) return span / 8 <= neighbour.Value / 2 ? "L/8" : "s/2";

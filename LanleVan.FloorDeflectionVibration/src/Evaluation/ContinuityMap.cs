@@ -7,7 +7,7 @@ using LanleVan.FloorDeflectionVibration.Harvest;
 namespace LanleVan.FloorDeflectionVibration.Evaluation
 {
     /// <summary>
-    /// The model's own statement of which panels run together (E-3). For every
+    /// The model's own statement of which panels run together. For every
     /// FloorPanel it holds the panel running on through each end, so a line of spans
     /// takes one support condition instead of every segment being asked as if it stood
     /// alone. Two signals decide who continues whom. The segment must share a support
@@ -19,7 +19,7 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
         /// <summary>Parallel-test tolerance, 5 degrees.</summary>
         public const double ParallelToleranceDeg = 5.0;
 
-        /// <summary>Minimum overlap across the run, as a fraction (E-3.1).</summary>
+        /// <summary>Minimum overlap across the run, as a fraction.</summary>
         public const double MinOverlap = 0.50;
 
         /// <summary>
@@ -51,35 +51,35 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
             // Panels without a four-value span line, or with fewer than three corners or
             // mismatched corner lists, take no part. A zero-length span gives NaN direction and is
             // dropped too.
-            var gs = panels.Where(p => p.SpanLine != null && p.SpanLine.Length == 4
+            var spans = panels.Where(p => p.SpanLine != null && p.SpanLine.Length == 4
                                        && p.CornersX.Count >= 3 && p.CornersX.Count == p.CornersY.Count)
-                           .Select(p => new G(p)).Where(g => !double.IsNaN(g.Ux)).ToList();
+                           .Select(p => new PanelSpan(p)).Where(g => !double.IsNaN(g.Ux)).ToList();
             // Parallel test compares |cos| of the angle between unit directions; cos 5° ≈ 0.9962,
             // so anything lower is rejected. Opposite directions pass, since the absolute value is
             // taken.
             double cosTol = Math.Cos(ParallelToleranceDeg * Math.PI / 180.0);
 
             // Each panel first names the best candidate beyond each of its ends.
-            foreach (var g in gs)
+            foreach (var g in spans)
             {
                 // Outward sign -1 means the candidate's midpoint must lie behind the start point
                 // along this span's direction.
-                map._start[g.P] = FindNeighbour(gs, cosTol, g, g.Start, g.Ax, g.Ay, -1);
-                map._end[g.P] = FindNeighbour(gs, cosTol, g, g.End, g.Bx, g.By, +1);
+                map._start[g.P] = FindNeighbour(spans, cosTol, g, g.Start, g.Ax, g.Ay, -1);
+                map._end[g.P] = FindNeighbour(spans, cosTol, g, g.End, g.Bx, g.By, +1);
             }
 
             // Only a pair that names each other is a link; a one-sided choice is dropped.
             var links = new Dictionary<FloorPanel, List<FloorPanel>>();
-            foreach (var g in gs) links[g.P] = new List<FloorPanel>();
+            foreach (var g in spans) links[g.P] = new List<FloorPanel>();
             // A link needs both sides to pick each other. If A's end picks B but B picks C at both
             // ends, A-B is not kept.
-            foreach (var g in gs)
+            foreach (var g in spans)
                 foreach (var m in new[] { map._start[g.P], map._end[g.P] })
                     if (m != null && (map._start[m] == g.P || map._end[m] == g.P)
                         && !links[g.P].Contains(m))
                         links[g.P].Add(m);
             // Clear one-sided choices so the neighbour lookups agree with the mutual links.
-            foreach (var g in gs)
+            foreach (var g in spans)
             {
                 var s = map._start[g.P];
                 if (s != null && !links[g.P].Contains(s)) map._start[g.P] = null;
@@ -90,7 +90,7 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
             var seen = new HashSet<FloorPanel>();
             // Walks start only at line ends, panels with exactly one link. A closed ring, where
             // every panel has two links, is never walked and yields no line.
-            foreach (var g in gs.Where(x => links[x.P].Count == 1))
+            foreach (var g in spans.Where(x => links[x.P].Count == 1))
             {
                 if (seen.Contains(g.P)) continue;
                 var run = new List<FloorPanel> { g.P };
@@ -119,7 +119,7 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
             }
 
             // A panel that ended up in no line keeps no neighbour at either end.
-            foreach (var g in gs.Where(x => !map._lineOf.ContainsKey(x.P)))
+            foreach (var g in spans.Where(x => !map._lineOf.ContainsKey(x.P)))
             {
                 // Mutual links that never joined a line are cleared so neighbour lookups and
                 // LineOf agree.
@@ -134,14 +134,14 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
         /// The panel running on through one end, or null. The candidate is on the same
         /// story, parallel within the tolerance, shares a support beam with this end, lies
         /// beyond it along the span direction, and overlaps it across the run by at least
-        /// the minimum fraction of the narrower segment (E-3.1). Of several, the one with
+        /// the minimum fraction of the narrower segment. Of several, the one with
         /// the largest overlap fraction wins.
         /// </summary>
         /// <param name="sup">The support set at this end.</param>
         /// <param name="px">The end point of the span line being tested, from which the
         /// candidate's offset is measured.</param>
         /// <param name="outward">-1 when the candidate must lie before the start, +1 for the end.</param>
-        private static FloorPanel FindNeighbour(List<G> gs, double cosTol, G g, HashSet<string> sup, double px, double py, int outward)
+        private static FloorPanel FindNeighbour(List<PanelSpan> spans, double cosTol, PanelSpan g, HashSet<string> sup, double px, double py, int outward)
         {
             if (sup.Count == 0) return null;
             // The normal to the span direction. Overlap is measured across the run, along this
@@ -151,7 +151,7 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
 
             FloorPanel best = null;
             double bestOverlap = -1.0;
-            foreach (var o in gs)
+            foreach (var o in spans)
             {
                 if (ReferenceEquals(o, g) || !string.Equals(o.P.Story, g.P.Story, StringComparison.Ordinal)) continue;
                 // The absolute dot product lets a candidate drawn in the opposite direction still
@@ -178,13 +178,13 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
             return best;
         }
 
-        private sealed class G
+        private sealed class PanelSpan
         {
             public FloorPanel P;
             public double Ax, Ay, Bx, By, Ux, Uy, Mx, My;
             public HashSet<string> Start, End;
 
-            public G(FloorPanel p)
+            public PanelSpan(FloorPanel p)
             {
                 P = p;
                 var l = p.SpanLine;

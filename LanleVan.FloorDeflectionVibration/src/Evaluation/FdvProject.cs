@@ -7,7 +7,7 @@ using LanleVan.FloorDeflectionVibration.Engine;
 namespace LanleVan.FloorDeflectionVibration.Evaluation
 {
     /// <summary>
-    /// The saved form of one line's answers (E-4), stored as key-value pairs through
+    /// The saved form of one line's answers, stored as key-value pairs through
     /// the host's settings interface and keyed by the line's identity. Psi and the
     /// duration are project answers shared by every line.
     /// </summary>
@@ -26,7 +26,7 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
 
         /// <summary>
         /// The line's saved answers, possibly empty. The name of every field that was
-        /// not saved is returned in defaulted (E-5), so the options window can show
+        /// not saved is returned in defaulted, so the options window can show
         /// which answers the user never gave.
         /// </summary>
         public static FloorSettings Read(IFeatureHost host, string property, out HashSet<string> defaulted)
@@ -36,8 +36,8 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
 
             var s = new FloorSettings();
             s.Psi = Num(host.GetValue(PsiKey));
-            // Psi alone falls back to a nonzero default here. Most other numeric fields fall back
-            // to zero and are flagged so the window can ask for them.
+            // Psi falls back to its default here. The numeric fields below fall back to zero or to
+            // a default, and most are flagged so the window can ask for them.
             if (s.Psi == null) { s.Psi = DefaultPsi; defaulted.Add("Psi"); }
             // Enum.TryParse also accepts numeric strings, so a stored "3" parses even when no
             // named member has that value.
@@ -107,8 +107,8 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
             host.Flush("FloorDeflectionVibration construction load");
         }
 
-        /// <param name="keepDefault">Fields whose answer is still the computed default
-        /// (E-5); these are not written, so a stored value for them stays as it is.</param>
+        /// <param name="keepDefault">Fields whose answer is still the computed default;
+        /// these are not written, so a stored value for them stays as it is.</param>
         public static void Write(IFeatureHost host, string property, FloorSettings s, ICollection<string> keepDefault = null)
         {
             if (host == null) throw new ArgumentNullException(nameof(host));

@@ -16,7 +16,7 @@ namespace LanleVan.FloorDeflectionVibration.Evaluation
         public double AsTopSupport { get; set; }
         public double DTopFromTop { get; set; }
 
-        public double FyMpa { get; set; } = 400;
+        public double FyMpa { get; set; } = FdvProject.DefaultFyMpa;
 
         /// <summary>
         /// Null leaves psi unset.

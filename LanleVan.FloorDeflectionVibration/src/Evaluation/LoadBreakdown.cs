@@ -4,7 +4,7 @@ using LanleVan.FloorDeflectionVibration.Harvest;
 namespace LanleVan.FloorDeflectionVibration.Evaluation
 {
     /// <summary>
-    /// The unfactored areal loads a section's joists carry, in kPa (E-2): its own
+    /// The unfactored areal loads a section's joists carry, in kPa: its own
     /// weight, the dead it carries and the live it is loaded with. Live arrives
     /// unfactored and Ψ is the project answer the user gave.
     /// </summary>

@@ -118,13 +118,13 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
             d = new DeckRead { Route = NewRoute };
 
             eDeckType type = 0;
-            string slab = "", mat = "", bn = "", me = "";
-            int flag = 0;
+            string slab = "", mat = "", notes = "", guid = "";
+            int color = 0;
             double sd = 0, rt = 0, rwt = 0, rwb = 0, rs = 0, st = 0, w = 0,
-                   extra1 = 0, extra2 = 0, extra3 = 0;
+                   studDia = 0, studHeight = 0, studFu = 0;
             int ret = sap.PropArea.GetDeck_1(prop, ref type, ref slab, ref mat,
-                ref sd, ref rt, ref rwt, ref rwb, ref rs, ref st, ref w, ref extra1, ref extra2, ref extra3,
-                ref flag, ref bn, ref me);
+                ref sd, ref rt, ref rwt, ref rwb, ref rs, ref st, ref w, ref studDia, ref studHeight, ref studFu,
+                ref color, ref notes, ref guid);
 
             d.Type = type; d.SlabMaterial = slab; d.DeckMaterial = mat;
             d.SlabDepth = sd; d.RibDepth = rt;
@@ -139,11 +139,11 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
             d = new DeckRead { Route = OldRoute };
 
             eDeckType type = 0; eShellType shell = 0;
-            string slab = "", abbv = "", model = "";
-            double creepRate = 0;
-            int useDefCR = 0, ret;
-            ret = sap.PropArea.GetDeck(prop, ref type, ref shell, ref slab, ref creepRate,
-                ref useDefCR, ref abbv, ref model);
+            string slab = "", notes = "", guid = "";
+            double thickness = 0;
+            int color = 0, ret;
+            ret = sap.PropArea.GetDeck(prop, ref type, ref shell, ref slab, ref thickness,
+                ref color, ref notes, ref guid);
             // On failure d keeps its defaults, with Route still marked as the old route, and no
             // further query or table read is made.
             if (ret != 0) return ret;
@@ -152,16 +152,16 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
             d.SlabMaterial = slab;
 
             double depth = 0, rt = 0, rwt = 0, rwb = 0, rs = 0, sh = 0, w = 0,
-                   extra1 = 0, extra2 = 0, extra3 = 0;
+                   studDia = 0, studHeight = 0, studFu = 0;
             // Each getter fills only its own fields. Unfilled decks leave SlabDepth at 0, and
             // solid slabs leave every rib field, ShearThickness and DeckUnitWeight at 0.
             if (type == eDeckType.Filled)
                 ret = sap.PropArea.GetDeckFilled(prop, ref depth, ref rt, ref rwt, ref rwb, ref rs, ref sh, ref w,
-                    ref extra1, ref extra2, ref extra3);
+                    ref studDia, ref studHeight, ref studFu);
             else if (type == eDeckType.Unfilled)
                 ret = sap.PropArea.GetDeckUnfilled(prop, ref rt, ref rwt, ref rwb, ref rs, ref sh, ref w);
             else
-                ret = sap.PropArea.GetDeckSolidSlab(prop, ref depth, ref extra1, ref extra2, ref extra3);
+                ret = sap.PropArea.GetDeckSolidSlab(prop, ref depth, ref studDia, ref studHeight, ref studFu);
 
             d.SlabDepth = depth; d.RibDepth = rt;
             d.RibWidthTop = rwt; d.RibWidthBottom = rwb; d.RibSpacing = rs;
@@ -181,10 +181,10 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
                 string[] key = Array.Empty<string>();
                 string[] cols = Array.Empty<string>();
                 string[] vals = Array.Empty<string>();
-                int n = 0, w = 0;
-                // w is the row count. vals is flat and row-major, cols.Length values per row.
+                int n = 0, records = 0;
+                // vals is flat and row-major, cols.Length values per row.
                 if (sap.DatabaseTables.GetTableForDisplayArray(table, ref key, "", ref n,
-                        ref cols, ref w, ref vals) != 0 || w <= 0) return null;
+                        ref cols, ref records, ref vals) != 0 || records <= 0) return null;
 
                 int colN = Array.IndexOf(cols, NameField);
                 int colF = Array.IndexOf(cols, field);
@@ -193,7 +193,7 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
 
                 // With 5 columns, row 2 and column 1 sit at vals[2 * 5 + 1] = vals[11]. The first
                 // exact, case-sensitive name match wins.
-                for (int r = 0; r < w; r++)
+                for (int r = 0; r < records; r++)
                     if (string.Equals(vals[r * width + colN], rowName, StringComparison.Ordinal))
                         return vals[r * width + colF];
                 return null;

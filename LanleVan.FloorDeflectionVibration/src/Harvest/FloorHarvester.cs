@@ -23,7 +23,7 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
                 double selfMul = 0;
                 // Only patterns of type 1 carry self weight here; their multipliers are summed, so
                 // two such patterns at 1.0 give a panel multiplier of 2.0.
-                foreach (var kv in ptype) if (kv.Value == 1) { double m = 0; sap.LoadPatterns.GetSelfWTMultiplier(kv.Key, ref m); selfMul += m; }
+                foreach (var kv in ptype) if (kv.Value == Engine.PanelLoadPattern.Dead) { double m = 0; sap.LoadPatterns.GetSelfWTMultiplier(kv.Key, ref m); selfMul += m; }
                 var sets = includeLoadSets ? LoadSets(sap) : new Dictionary<string, List<(string, double)>>(StringComparer.Ordinal);
                 var setOfArea = includeLoadSets ? SetAssignments(sap) : new Dictionary<string, string>(StringComparer.Ordinal);
                 var oneWay = OneWayFlags(sap);
@@ -123,9 +123,9 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
 
             // The one-way flag comes from the slab property table; a property absent from it
             // counts as two-way.
-            bool o2 = oneWay.TryGetValue(p.Property, out var ov) && ov.Equals("Yes", StringComparison.OrdinalIgnoreCase);
-            p.Kind = o2 ? FloorKind.ShellOneWay : FloorKind.ShellTwoWay;
-            if (!o2) { p.NotHarvestedReason = "دال دوطرفه: در نسخه بعد"; return; }
+            bool isOneWay = oneWay.TryGetValue(p.Property, out var flag) && flag.Equals("Yes", StringComparison.OrdinalIgnoreCase);
+            p.Kind = isOneWay ? FloorKind.ShellOneWay : FloorKind.ShellTwoWay;
+            if (!isOneWay) { p.NotHarvestedReason = "دال دوطرفه: در نسخه بعد"; return; }
             if (!IsConcrete(sap, matA)) { p.NotHarvestedReason = "مصالح دال بتن نیست"; return; }
             ReadConcrete(sap, p, matA);
             // A membrane with zero or negative unit weight is taken as a load-spreading dummy
@@ -172,9 +172,9 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
             bool light = false; int ssType = 0, ssHys = 0;
             sap.PropMaterial.GetOConcrete_1(mat, ref fc, ref light, ref fcs, ref ssType, ref ssHys, ref strainFc, ref strainU, ref finalSlope, ref friction, ref dilation, 0);
             p.FcMpa = fc;
-            double eAc = 0, eAs = 0;
-            sap.PropMaterial.GetWeightAndMass(mat, ref eAc, ref eAs, 0);
-            p.WeightPerVolume = eAc;
+            double weight = 0, mass = 0;
+            sap.PropMaterial.GetWeightAndMass(mat, ref weight, ref mass, 0);
+            p.WeightPerVolume = weight;
             double E = 0, u12 = 0, A = 0, G = 0; sap.PropMaterial.GetMPIsotropic(mat, ref E, ref u12, ref A, ref G, 0);
             p.ModelEMpa = E;
         }
@@ -341,10 +341,10 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
         {
             string s = "", ff = "";
             sap.FrameObj.GetSection(frame, ref s, ref ff);
-            string sh = "", m = "", file = "", note = "";
+            string fileName = "", m = "", notes = "", guid = "";
             double h = 0, b = 0, tf = 0, tw = 0, t2b = 0, tfb = 0;
             int c = 0;
-            if (sap.PropFrame.GetISection(s, ref sh, ref m, ref h, ref b, ref tf, ref tw, ref t2b, ref tfb, ref c, ref file, ref note) != 0) return 0;
+            if (sap.PropFrame.GetISection(s, ref fileName, ref m, ref h, ref b, ref tf, ref tw, ref t2b, ref tfb, ref c, ref notes, ref guid) != 0) return 0;
             return Math.Max(b, t2b);
         }
 

@@ -13,7 +13,7 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
         /// بلندترین پاره‌خطِ درونِ پنل در ترازهای ثابتِ <c>V</c>. هر تراز 0.001 از رئوس فاصله می‌گیرد.
         /// برخوردهای هر تراز با لبه‌ها به ترتیب صعودیِ <c>U</c> جفت‌جفت می‌شوند؛ بلندترین جفت برگزیده می‌شود.
         /// </summary>
-        public static (double u, double v0, double v1, int i, int j)? LongestChord(double[] U, double[] V)
+        public static (double v, double u0, double u1, int i, int j)? LongestChord(double[] U, double[] V)
         {
             int n = U.Length;
             double vMin = V.Min(), vMax = V.Max();
@@ -30,7 +30,7 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
                 levels.Add(Math.Max(v - 0.001, vMin + 0.001));
                 levels.Add(Math.Min(v + 0.001, vMax - 0.001));
             }
-            (double u, double v0, double v1, int i, int j)? best = null;
+            (double v, double u0, double u1, int i, int j)? best = null;
             foreach (double vq in levels.Distinct())
             {
                 var xs = new List<(double u, int edge)>();
@@ -48,7 +48,7 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
                 xs.Sort((x, y) => x.u.CompareTo(y.u));
                 // Stepping by two pairs entry with exit; an odd leftover crossing is ignored.
                 for (int k = 0; k + 1 < xs.Count; k += 2)
-                    if (best is null || xs[k + 1].u - xs[k].u > best.Value.v1 - best.Value.v0)
+                    if (best is null || xs[k + 1].u - xs[k].u > best.Value.u1 - best.Value.u0)
                         best = (vq, xs[k].u, xs[k + 1].u, xs[k].edge, xs[k + 1].edge);
             }
             // The tuple holds the level first, then the two U ends, then the indices of the edges

@@ -26,17 +26,16 @@ namespace LanleVan.FloorDeflectionVibration.Harvest
         {
             var rows = new List<Row>();
             string[] fields = Array.Empty<string>(), data = Array.Empty<string>(), type = Array.Empty<string>();
-            int n = 0, cols = 0;
+            int n = 0, records = 0;
             // A nonzero return code, or null fields or data, ends in an empty list instead of an
             // exception.
             int r = editing
-                ? sap.DatabaseTables.GetTableForEditingArray(key, "", ref n, ref fields, ref cols, ref data)
-                : sap.DatabaseTables.GetTableForDisplayArray(key, ref type, "", ref n, ref fields, ref cols, ref data);
+                ? sap.DatabaseTables.GetTableForEditingArray(key, "", ref n, ref fields, ref records, ref data)
+                : sap.DatabaseTables.GetTableForDisplayArray(key, ref type, "", ref n, ref fields, ref records, ref data);
             if (r != 0 || fields is null || data is null) return rows;
             int width = fields.Length;
-            // Here cols is the record count that the API fills in; each record is width
-            // consecutive entries of data.
-            for (int i = 0; i < cols; i++)
+            // Each record the API counts in records is width consecutive entries of data.
+            for (int i = 0; i < records; i++)
             {
                 var map = new Dictionary<string, string>(StringComparer.Ordinal);
                 // A repeated field key keeps its last value.

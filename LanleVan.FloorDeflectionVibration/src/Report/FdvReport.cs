@@ -202,11 +202,11 @@ return o.join('\n');})()";
 
             // Beam blocks are capped at 30. The note points readers to the beam table when that
             // cap is reached.
-            var beamBlocks = FdvReportBeams.Blocks(vm, 30);
+            var beamBlocks = FdvReportBeams.Blocks(vm, FdvReportBeams.MaxBlocks);
             if (beamBlocks.Count > 0)
             {
                 sb.Append("<section class=\"card\"><h2>محاسبات تیرهای منتخب</h2><p class=\"hint\">هر تیر مردود یا نیازمند توجه با اعداد متمایز، و تیر حاکم هر مقطع سقف؛ تیرهای با اعداد یکسان در یک بلوک. ")
-                  .Append(L(beamBlocks.Count.ToString(IC))).Append(" بلوک برای " + L(beamBlocks.Sum(b => b.Same.Count).ToString(IC)) + " تیر").Append(beamBlocks.Count >= 30 ? "؛ بقیه در جدول تیرها" : "").Append(".</p></section>");
+                  .Append(L(beamBlocks.Count.ToString(IC))).Append(" بلوک برای " + L(beamBlocks.Sum(b => b.Same.Count).ToString(IC)) + " تیر").Append(beamBlocks.Count >= FdvReportBeams.MaxBlocks ? "؛ بقیه در جدول تیرها" : "").Append(".</p></section>");
             }
             foreach (var block in beamBlocks)
                 FdvReportBeams.Block(sb, vm, block);
@@ -431,11 +431,11 @@ return o.join('\n');})()";
                           "؛ " + FdvReport.L("f_min = " + res.FrequencyMinimum.ToString("0.0", IC) + " Hz")) + " " +
                           (res.FrequencyStatus == FrequencyStatus.Pass ? "<b class=\"ok\">قبول</b>" : res.FrequencyStatus == FrequencyStatus.Fail ? "<b class=\"ng\">مردود</b>" : "<b class=\"warn\">خارج از محدوده کاربرد بند</b>"), "vibration", Clause.Vibration);
             // ضابطه‌های حداقل ضخامت و حداقل آرماتور: دال تحت بندهای ۹-۹-۳-۱ و ۹-۹-۶-۱ و تیرچه تحت ۹-۱۱-۲-۶ و ۹-۱۱-۵-۱-۲
-            var joistCompliant = input.MemberRow == ShortcutMemberRow.JoistJoint;
+            var isJoist = input.MemberRow == ShortcutMemberRow.JoistJoint;
             Row("حداقل ضخامت", FdvReport.L("h_min = " + res.HMin.ToString("0", IC) + " mm, h = " + input.Section.Height.ToString("0", IC) + " mm") +
-                (res.HMinMet ? "" : " <span class=\"hint\">(کمتر از حداقل: محاسبه خیز لازم است)</span>"), "hmin", joistCompliant ? Clause.HminJoist : Clause.HminSlab);
+                (res.HMinMet ? "" : " <span class=\"hint\">(کمتر از حداقل: محاسبه خیز لازم است)</span>"), "hmin", isJoist ? Clause.HminJoist : Clause.HminSlab);
             Row("حداقل آرماتور کششی", FdvReport.L("As,min = " + res.AsMin.ToString("0", IC) + " mm², As = " + input.AsBottom.ToString("0.#", IC) + " mm²") +
-                (res.BelowMinimumSteel ? " <b class=\"ng\">کمتر از حداقل</b>" : ""), "asmin", joistCompliant ? Clause.AsMinJoist : Clause.AsMinSlab);
+                (res.BelowMinimumSteel ? " <b class=\"ng\">کمتر از حداقل</b>" : ""), "asmin", isJoist ? Clause.AsMinJoist : Clause.AsMinSlab);
             sb.Append("</tbody></table></section>");
         }
 
@@ -463,12 +463,12 @@ return o.join('\n');})()";
             // listed as unused, to match the service-load text in the method section.
             switch (t)
             {
-                case 1:
-                case 2:
+                case PanelLoadPattern.Dead:
+                case PanelLoadPattern.SuperDead:
                     return "مرده";
-                case 3:
-                case 4:
-                case 11:
+                case PanelLoadPattern.Live:
+                case PanelLoadPattern.ReduceLive:
+                case PanelLoadPattern.RoofLive:
                     return "زنده";
                 default:
                     return "استفاده نشده";
@@ -558,11 +558,11 @@ table.steps{border-collapse:collapse;width:100%;font-size:12px;margin-top:6px}ta
 table.steps td{border:1px solid #E3E7EC;padding:3px 6px;vertical-align:top}table.steps td:first-child{white-space:nowrap;color:#2F3640}
 td.clause{color:#5F6B7A;font-size:11.5px}b.ok{color:#1E7B34}b.ng{color:#B03A2E}b.warn{color:#8A6100}
 /* every left-to-right island (numbers, names, clause numbers) in a Latin font: under the Persian font a decimal point painted as a
-   comma (feature 1 S5), while the text itself held a point */
+   comma, while the text itself held a point */
 span[dir=ltr]{font-family:""Segoe UI"",Arial,sans-serif}
 @media print{body{background:#fff}.card{border-color:#ddd}main{padding:6px 0}table.grid{font-size:9.5px}table.grid th,table.grid td{padding:3px 3px}
-/* A4 portrait holds about 720 CSS px: the three drawings of a block wrapped to two rows and pushed its steps onto the next page (S5
-   PDF read); scaled to one row (each SVG has a viewBox), a block fits one page */
+/* A4 portrait holds about 720 CSS px: the three drawings of a block wrapped to two rows and pushed its steps onto the next page;
+   scaled to one row (each SVG has a viewBox), a block fits one page */
 .figs{flex-wrap:nowrap;gap:4px}.figs figure{flex:1 1 0}.figs svg{width:100%;height:auto}
 table.steps{font-size:10px}table.steps td{padding:2px 4px}
 .planbox{display:block;margin:0 0 6px 0}.planbox svg{max-width:100%;max-height:330px;height:auto}

@@ -91,10 +91,9 @@ namespace LanleVan.FloorDeflectionVibration.Report
             var pick = new HashSet<string>(groups.Where(g => g[0].VerdictKind == "fail" || g[0].VerdictKind == "attention").Select(g => GroupKey(g[0])));
             foreach (var e in results.SelectMany(r => r.Mapping.Properties.Select(p => new { p, r })).GroupBy(x => x.p))
             { var f = e.Select(x => x.r).OrderByDescending(r => r.MaxRatio ?? 0).First(); pick.Add(GroupKey(f)); }
-            var taken = groups.Where(g => pick.Contains(GroupKey(g[0])))
+            return groups.Where(g => pick.Contains(GroupKey(g[0])))
                 .OrderByDescending(g => FdvBeamRow.Severity(g[0].VerdictKind)).ThenByDescending(g => g[0].MaxRatio ?? 0).Take(cap)
                 .Select(g => new BeamBlock(g[0], g)).ToList();
-            return taken;
         }
 
         // One block of steps for a representative beam and the beams that share its figures.

@@ -11,14 +11,14 @@ using LanleVan.FloorDeflectionVibration.Ui;
 namespace LanleVan.FloorDeflectionVibration.Report
 {
     /// <summary>
-    /// สัญญาเดียวที่ทำให้ "รูปที่เห็น" กับ "รูปในรายงาน" เป็นสิ่งเดียวกัน — อ่านค่าจาก FdvChart/Ui โมเดลเดียวกัน
-    /// SVG เป็นของหลัก (นิ่ง/เวกเตอร์/คลิกเจาะได้)
+    /// The one contract that makes "the figure on screen" and "the figure in the report" the same — both
+    /// read from the same FdvChart/Ui model. SVG is the primary form (static, vector, clickable).
     /// </summary>
     public static class FdvReportSvg
     {
         private static readonly CultureInfo IC = CultureInfo.InvariantCulture;
 
-        /// <summary>สีแถบ/พื้นหลังเต็มแท่งตาม band</summary>
+        /// <summary>The bar and full-bar background colour of a band.</summary>
         public static string BandColor(string band) => band switch
         {
             "low" => "#CFEAD8", "ok" => "#6DBE8A", "near" => "#F2C14E", "over" => "#E8826F", "far" => "#C0392B", _ => "#D5DCE3"
@@ -77,7 +77,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
             };
         }
 
-        /// <summary>SVG ของแผนภูมิ — ผลลัพธ์เป็น XML ล้วน (data-*·id คงที่) เทียบกันตัวอักษร/ตัวเลขได้</summary>
+        /// <summary>The chart's SVG — plain XML (fixed data-* and ids), comparable character for character.</summary>
         public static string Chart(IReadOnlyList<FdvChartPoint> points, double width, double height, FdvChartPoint only = null, string id = "chart")
         {
             var a = Axes(points, width, height);
@@ -176,7 +176,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
             return (minX, maxY, k, pad, (maxY - minY) * k + 2 * pad);
         }
 
-        /// <summary>SVG ของ Plan/Panel</summary>
+        /// <summary>The SVG of the plan and its panels.</summary>
         public static string Plan(string story, IReadOnlyList<PlanPanel> panels, double width, double maxHeight, IReadOnlyList<PlanBeam> beams = null)
         {
             if (!panels.Any(p => p.Xs.Length > 0)) return "";
@@ -199,7 +199,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
             return (f.h, (x, y) => (f.pad + (x - f.minX) * f.k, f.pad + (f.maxY - y) * f.k));
         }
 
-        /// <summary>pale derivative ของ band (ขาว 65%) — สัญญาร่วม SVG/PDF/DOCX</summary>
+        /// <summary>The pale form of a band colour (65% white), shared by SVG, PDF and DOCX.</summary>
         public static string Pale(string hex)
         {
             // The hex must be in the form "#RRGGBB"; shorter strings throw on Substring.
@@ -459,14 +459,14 @@ namespace LanleVan.FloorDeflectionVibration.Report
             {
                 double barW = width - 70, x = 0;
                 c.Rect(0, 0, width, 20, "#FFFFFF");
-                foreach (var (v, col, txt) in new[] { (l.OwnKPa, "#5F6B7A", true), (l.DeadKPa, "#9AA5B1", true), (l.PermanentLiveKPa, "#1591D0", true), (l.TransientLiveKPa, "#A9D6F0", false) })
+                foreach (var (v, col, whiteText) in new[] { (l.OwnKPa, "#5F6B7A", true), (l.DeadKPa, "#9AA5B1", true), (l.PermanentLiveKPa, "#1591D0", true), (l.TransientLiveKPa, "#A9D6F0", false) })
                 {
                     // Each segment is its kPa share of ScaleKPa, so bars for different groups can
                     // be compared when they share a scale. Negative loads draw nothing. Labels
                     // need 30 px.
                     double bw = g.ScaleKPa > 0 ? Math.Max(v, 0) / g.ScaleKPa * barW : 0;
                     if (bw > 0) c.Rect(x, 2, bw, 16, col, "#FFFFFF");
-                    if (bw >= 30) c.Text(x + bw / 2, 14, v.ToString("0.00", IC), 9.5, txt ? "#FFFFFF" : "#2F3640", "middle");
+                    if (bw >= 30) c.Text(x + bw / 2, 14, v.ToString("0.00", IC), 9.5, whiteText ? "#FFFFFF" : "#2F3640", "middle");
                     x += bw;
                 }
                 // The total follows the last segment. barW leaves 70 px for this text.

@@ -124,7 +124,7 @@ public static class FdvTableText
             (r.Stage1, false), (r.Stage1Limit, false), (r.Live, false), (r.LiveLimit, false),
             (r.Total, false), (r.TotalLimit, false)
         };
-        // Added under the same condition as in BeamItems, so the row has 14 cells with Δis and 13
+        // Added under the same condition as in BeamItems, so the row has 15 cells with Δis and 14
         // without, matching the header's leaf count.
         if (withDeltaIs) { cells.Add((r.DeltaIs, false)); }
         // Frequency value then its minimum fill the two leaves of the Frequency() group, in that

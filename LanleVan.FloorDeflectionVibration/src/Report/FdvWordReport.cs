@@ -11,7 +11,7 @@ using DocumentFormat.OpenXml.Wordprocessing;
 
 namespace LanleVan.FloorDeflectionVibration.Report
 {
-    /// <summary>گزارش واژ از همان ردیف‌های روی صفحه؛ هیچ مقدار تازه‌ای نمی‌سازد.</summary>
+    /// <summary>گزارش Word از همان ردیف‌های روی صفحه؛ هیچ مقدار تازه‌ای نمی‌سازد.</summary>
     public static class FdvWordReport
     {
         static readonly System.Globalization.CultureInfo IC = System.Globalization.CultureInfo.InvariantCulture;
@@ -134,19 +134,19 @@ namespace LanleVan.FloorDeflectionVibration.Report
                 }
 
                 var levels = vm.Story.Options.Select(o => (string)o.Value).ToList();
-                bool headP = false;
+                bool planHeadingWritten = false;
                 foreach (string st in levels)
                 {
                     var panels = vm.Rows.Where(r => r.Panel != null && r.Story == st && !(r.Panel.CornersX.Count < 3)).Select(r => new Ui.PlanPanel(r, r.MaxRatioTrue, r.MaxRatio)).ToList();
                     if (panels.Count == 0) continue;
-                    if (!headP)
+                    if (!planHeadingWritten)
                     {
                         BreakPage(body);
                         body.Append(SectionBand("نقشه طبقات: رنگ هر پانل بیشترین نسبت آن به حد", brand));
                         body.Append(WordKit.SegPara(new Mixed().T("خاکستری بررسی نشد؛ سبز روشن کمتر از ").L("0.5").T("؛ سبز ")
                             .L("0.5").T(" تا ").L("0.9").T("؛ زرد ").L("0.9").T(" تا ").L("1").T("؛ قرمز روشن ").L("1").T(" تا ").L("1.25")
                             .T("؛ قرمز بیش از ").L("1.25").T("."), Tiny, color: "5F6B7A", gap: 60));
-                        headP = true;
+                        planHeadingWritten = true;
                     }
                     var beamsHere = vm.BeamRows.Where(b => b.Mapping.Beam.Story == st).Select(b => new Ui.PlanBeam(b, b.MaxRatio)).ToList();
                     var (pngP, wtP, htP) = FdvReportSvg.PlanPng(panels, 720, 300, beamsHere);
@@ -168,12 +168,12 @@ namespace LanleVan.FloorDeflectionVibration.Report
                     firstBlock = false;
                     Block(main, body, vm, r, brand, tint, ref pic);
                 }
-                var beamStacked = FdvReportBeams.Blocks(vm, 30);
+                var beamStacked = FdvReportBeams.Blocks(vm, FdvReportBeams.MaxBlocks);
                 if (beamStacked.Count > 0)
                 {
                     BreakPage(body);
                     body.Append(SectionBand("محاسبات تیرهای منتخب", brand));
-                    body.Append(WordKit.SegPara(new Mixed().T("هر تیر مردود یا نیازمند توجه با اعداد متمایز، و تیر حاکم هر مقطع سقف؛ تیرهای با اعداد یکسان در یک بلوک: ").L(beamStacked.Count.ToString(IC)).T(" بلوک برای ").L(beamStacked.Sum(b => b.Same.Count).ToString(IC)).T(" تیر" + (beamStacked.Count < 30 ? "." : "؛ بقیه در جدول تیرها.")), Small, color: "5F6B7A", gap: 0));
+                    body.Append(WordKit.SegPara(new Mixed().T("هر تیر مردود یا نیازمند توجه با اعداد متمایز، و تیر حاکم هر مقطع سقف؛ تیرهای با اعداد یکسان در یک بلوک: ").L(beamStacked.Count.ToString(IC)).T(" بلوک برای ").L(beamStacked.Sum(b => b.Same.Count).ToString(IC)).T(" تیر" + (beamStacked.Count < FdvReportBeams.MaxBlocks ? "." : "؛ بقیه در جدول تیرها.")), Small, color: "5F6B7A", gap: 0));
                     bool firstBeam = true;
                     foreach (var bb in beamStacked) { if (!firstBeam) BreakPage(body); else body.Append(WordKit.Gap(6)); firstBeam = false; BeamBlock(main, body, vm, bb, brand, tint, ref pic); }
                 }
@@ -188,45 +188,45 @@ namespace LanleVan.FloorDeflectionVibration.Report
             }
         }
 
-        const string Ch9Part = "بند ";
-        const string Ch9Part2 = "جدول ";
-        const string Ch9Part3 = "تبصره ";
-        const string Ch9Part4 = "رابطه ";
+        const string ClauseWord = "بند ";
+        const string TableWord = "جدول ";
+        const string NoteWord = "تبصره ";
+        const string EquationWord = "رابطه ";
 
         static class Cl
         {
-            public static Mixed Service { get { return new Mixed().T(Ch9Part).C("9-19-2-1-2"); } }
-            public static Mixed Ec { get { return new Mixed().T(Ch9Part4).C("9-3-2-ب").T(" " + Ch9Part).C("9-3-6-1"); } }
-            public static Mixed EcByWeight { get { return new Mixed().T(Ch9Part4).C("9-3-2-الف").T(" " + Ch9Part).C("9-3-6-1"); } }
+            public static Mixed Service { get { return new Mixed().T(ClauseWord).C("9-19-2-1-2"); } }
+            public static Mixed Ec { get { return new Mixed().T(EquationWord).C("9-3-2-ب").T(" " + ClauseWord).C("9-3-6-1"); } }
+            public static Mixed EcByWeight { get { return new Mixed().T(EquationWord).C("9-3-2-الف").T(" " + ClauseWord).C("9-3-6-1"); } }
             public static Mixed EcFor(Engine.EcRule rule) { return rule == Engine.EcRule.ByWeight ? EcByWeight : Ec; }
-            public static Mixed Fr { get { return new Mixed().T(Ch9Part4).C("9-3-1").T(" " + Ch9Part).C("9-3-5-1"); } }
-            public static Mixed Flange { get { return new Mixed().T(Ch9Part).C("9-6-3-3-1").T("، " + Ch9Part2).C("9-6-1"); } }
-            public static Mixed Ie { get { return new Mixed().T(Ch9Part2).C("9-19-1"); } }
-            public static Mixed IeContinuous { get { return new Mixed().T(Ch9Part).C("9-19-2-2-4").T(" و " + Ch9Part4).C("9-19-2"); } }
-            public static Mixed Elastic { get { return new Mixed().T(Ch9Part).C("9-19-2-2-1"); } }
-            public static Mixed LivePattern { get { return new Mixed().T(Ch9Part).C("9-6-4-2").T("، الف"); } }
-            public static Mixed LongTerm { get { return new Mixed().T(Ch9Part).C("9-19-2-2-5").T("، " + Ch9Part4).C("9-19-3").T("، " + Ch9Part2).C("9-19-2"); } }
-            public static Mixed Limits { get { return new Mixed().T(Ch9Part2).C("9-19-3"); } }
-            public static Mixed Ordinary { get { return new Mixed().T(Ch9Part).C("9-19-2-4-2"); } }
-            public static Mixed Vibration { get { return new Mixed().T(Ch9Part).C("9-19-5").T("، " + Ch9Part2).C("9-19-4").T("، " + Ch9Part4).C("9-19-6"); } }
-            public static Mixed Shortcut { get { return new Mixed().T(Ch9Part).C("9-6-6-2-2").T("، " + Ch9Part2).C("9-6-2-الف"); } }
-            public static Mixed HminJoist { get { return new Mixed().T(Ch9Part).C("9-11-2-6").T("، " + Ch9Part2).C("9-11-1"); } }
-            public static Mixed HminSlab { get { return new Mixed().T(Ch9Part).C("9-9-3-1").T("، " + Ch9Part2).C("9-9-1"); } }
-            public static Mixed AsMinJoist { get { return new Mixed().T(Ch9Part).C("9-11-5-1-2"); } }
-            public static Mixed AsMinSlab { get { return new Mixed().T(Ch9Part).C("9-9-6-1"); } }
-            public static Mixed S10Limits { get { return new Mixed().T(Ch9Part).L("10-2-10-2"); } }
-            public static Mixed S10Cantilever { get { return new Mixed().T(Ch9Part3 + "2 " + Ch9Part).L("10-2-10-2"); } }
-            public static Mixed S10Creep { get { return new Mixed().T(Ch9Part3 + "1 " + Ch9Part).L("10-2-10-2"); } }
-            public static Mixed S10Vibration { get { return new Mixed().T(Ch9Part).L("10-2-10-4").T("، " + Ch9Part2).L("10-2-10-1").T("، " + Ch9Part4).L("10-2-10-1"); } }
-            public static Mixed S10Width { get { return new Mixed().T(Ch9Part).L("10-2-8-3-1").T(" الف"); } }
-            public static Mixed S10Deck { get { return new Mixed().T(Ch9Part).L("10-2-8-3-3").T(" (عرشه فولادی)"); } }
-            public static Mixed S10Ieq { get { return new Mixed().T(Ch9Part).L("10-2-8-3-4").T("، " + Ch9Part4).L("10-2-8-23"); } }
+            public static Mixed Fr { get { return new Mixed().T(EquationWord).C("9-3-1").T(" " + ClauseWord).C("9-3-5-1"); } }
+            public static Mixed Flange { get { return new Mixed().T(ClauseWord).C("9-6-3-3-1").T("، " + TableWord).C("9-6-1"); } }
+            public static Mixed Ie { get { return new Mixed().T(TableWord).C("9-19-1"); } }
+            public static Mixed IeContinuous { get { return new Mixed().T(ClauseWord).C("9-19-2-2-4").T(" و " + EquationWord).C("9-19-2"); } }
+            public static Mixed Elastic { get { return new Mixed().T(ClauseWord).C("9-19-2-2-1"); } }
+            public static Mixed LivePattern { get { return new Mixed().T(ClauseWord).C("9-6-4-2").T("، الف"); } }
+            public static Mixed LongTerm { get { return new Mixed().T(ClauseWord).C("9-19-2-2-5").T("، " + EquationWord).C("9-19-3").T("، " + TableWord).C("9-19-2"); } }
+            public static Mixed Limits { get { return new Mixed().T(TableWord).C("9-19-3"); } }
+            public static Mixed Ordinary { get { return new Mixed().T(ClauseWord).C("9-19-2-4-2"); } }
+            public static Mixed Vibration { get { return new Mixed().T(ClauseWord).C("9-19-5").T("، " + TableWord).C("9-19-4").T("، " + EquationWord).C("9-19-6"); } }
+            public static Mixed Shortcut { get { return new Mixed().T(ClauseWord).C("9-6-6-2-2").T("، " + TableWord).C("9-6-2-الف"); } }
+            public static Mixed HminJoist { get { return new Mixed().T(ClauseWord).C("9-11-2-6").T("، " + TableWord).C("9-11-1"); } }
+            public static Mixed HminSlab { get { return new Mixed().T(ClauseWord).C("9-9-3-1").T("، " + TableWord).C("9-9-1"); } }
+            public static Mixed AsMinJoist { get { return new Mixed().T(ClauseWord).C("9-11-5-1-2"); } }
+            public static Mixed AsMinSlab { get { return new Mixed().T(ClauseWord).C("9-9-6-1"); } }
+            public static Mixed S10Limits { get { return new Mixed().T(ClauseWord).L("10-2-10-2"); } }
+            public static Mixed S10Cantilever { get { return new Mixed().T(NoteWord + "2 " + ClauseWord).L("10-2-10-2"); } }
+            public static Mixed S10Creep { get { return new Mixed().T(NoteWord + "1 " + ClauseWord).L("10-2-10-2"); } }
+            public static Mixed S10Vibration { get { return new Mixed().T(ClauseWord).L("10-2-10-4").T("، " + TableWord).L("10-2-10-1").T("، " + EquationWord).L("10-2-10-1"); } }
+            public static Mixed S10Width { get { return new Mixed().T(ClauseWord).L("10-2-8-3-1").T(" الف"); } }
+            public static Mixed S10Deck { get { return new Mixed().T(ClauseWord).L("10-2-8-3-3").T(" (عرشه فولادی)"); } }
+            public static Mixed S10Ieq { get { return new Mixed().T(ClauseWord).L("10-2-8-3-4").T("، " + EquationWord).L("10-2-8-23"); } }
             public static Mixed S10Es { get { return new Mixed().T("فصل ").L("10-1").T(" (مدول الاستیسیته فولاد)"); } }
             public static Mixed S10Transformed { get { return new Mixed().T("تعریف مقطع تبدیل‌یافته، فصل ").L("10-1"); } }
             public static Mixed S10ShearModulus { get { return new Mixed().T("علائم رابطه ").L("10-2-4-7").T("، صفحه ").L("71"); } }
-            public static Mixed S10LimitsPage { get { return new Mixed().T(Ch9Part).L("10-2-10-2").T("، صفحه ").L("244"); } }
+            public static Mixed S10LimitsPage { get { return new Mixed().T(ClauseWord).L("10-2-10-2").T("، صفحه ").L("244"); } }
             public static Mixed ShearParent { get { return new Mixed().L("AISC 360-16").T("، شرح بند ").L("L3"); } }
-            public static Mixed S6Construction { get { return new Mixed().T("مبحث ششم، " + Ch9Part).L("6-5-1").T(" (بار حین ساخت)"); } }
+            public static Mixed S6Construction { get { return new Mixed().T("مبحث ششم، " + ClauseWord).L("6-5-1").T(" (بار حین ساخت)"); } }
         }
 
         static IEnumerable<Mixed> Method(bool onLines) { yield return new Mixed().T("بارهای سرویس بدون ضریب، به تفکیک نوع الگوی بار: مرده و مرده اضافی به عنوان مرده، زنده و زنده کاهش‌پذیر و زنده بام به عنوان زنده؛ برف و الگوهای دیگر فهرست می‌شوند و به کار نمی‌روند: ").Add(Cl.Service);
@@ -394,7 +394,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
         {
             var runs = new List<DocumentFormat.OpenXml.OpenXmlElement>
             {
-                col.Latin ? (DocumentFormat.OpenXml.OpenXmlElement)WordKit.Ltr(col.Head, Tiny, true, "FFFFFF", WordKit.Align.Center)
+                col.Latin ? WordKit.Ltr(col.Head, Tiny, true, "FFFFFF", WordKit.Align.Center)
                           : WordKit.Fa(col.Head, Tiny, true, "FFFFFF", WordKit.Align.Center),
             };
             if (col.Unit.Length > 0) runs.Add(WordKit.Ltr(col.Unit, Tiny, false, "FFFFFF", WordKit.Align.Center));
@@ -416,7 +416,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
                                       WordKit.Align.Right, gap: 0)
                     : rtl ? WordKit.Fa(text, Tiny, false, "2F3640", WordKit.Align.Right, 0)
                     : (cols[i].Head == "حد مجاز" || cols[i].Head == "حداقل فرکانس")
-                        ? (DocumentFormat.OpenXml.OpenXmlElement)WordKit.Ltr(text, Tiny, false, "5F6B7A", WordKit.Align.Center)
+                        ? WordKit.Ltr(text, Tiny, false, "5F6B7A", WordKit.Align.Center)
                         : WordKit.Ltr(text, Tiny, false, null, WordKit.Align.Center);
                 row.Append(WordKit.Cell(w[i], fill, new[] { el }));
             }
@@ -567,8 +567,8 @@ namespace LanleVan.FloorDeflectionVibration.Report
                 var idList = r.LinePanels ?? Array.Empty<string>();
                 for (int i = 0; i < idList.Count; i++) { if (i > 0) lp.T("، "); lp.L(idList[i]); }
                 lp.T("\nدهانه‌ها ").L(string.Join(" | ", line.Spans.Select(l => (l / 1000).ToString("0.00", IC))) + " m").T("؛ این پانل دهانه ").L((line.Index + 1).ToString(IC)).T(" از ").L(line.Count.ToString(IC)).T("\nبار مرده روی همه دهانه‌ها؛ بار زنده روی این دهانه و یک در میان: دهانه ");
-                var carr = Enumerable.Range(0, line.Count).Where(line.CarriesLive).ToList();
-                for (int i = 0; i < carr.Count; i++) { if (i > 0) lp.T("، "); lp.L((carr[i] + 1).ToString(IC)); }
+                var liveSpans = Enumerable.Range(0, line.Count).Where(line.CarriesLive).ToList();
+                for (int i = 0; i < liveSpans.Count; i++) { if (i > 0) lp.T("، "); lp.L((liveSpans[i] + 1).ToString(IC)); }
                 rows.Add(("خط تیرچه و چیدمان بار زنده", lp, new Mixed().Add(Cl.Elastic).T("؛ ").Add(Cl.LivePattern)));
             }
             foreach (var (tag, lvl) in new[] { ("D", res.Dead), ("D + ψL", res.Sustained), ("D + L", res.Total) })
@@ -592,11 +592,11 @@ namespace LanleVan.FloorDeflectionVibration.Report
                         : new Mixed().L("Ec,dyn = " + res.EcDynamic.ToString("0", IC) + " MPa, Ie = " + (res.IeVibration / 1e6).ToString("0.00", IC) + " ×10⁶ mm⁴, Δis = " + res.DeltaIs.ToString("0.00", IC) + " mm, f = " + res.FrequencyOwn.ToString("0.00", IC) + " Hz").T(" (دهانه ساده)\nاین کمترین فرکانس پانل‌های خط تیرچه است؛ ").L("f_min = " + res.FrequencyMinimum.ToString("0.0", IC) + " Hz"))
                       .T(res.FrequencyStatus == Engine.FrequencyStatus.Pass ? " قبول" : res.FrequencyStatus == Engine.FrequencyStatus.Fail ? " مردود" : " خارج از محدوده کاربرد بند"), Cl.Vibration));
             else rows.Add(("ارتعاش", new Mixed().T("بررسی نشد: کاربری تعیین نشده"), Cl.Vibration));
-            var forP = input.MemberRow == Engine.ShortcutMemberRow.Joist;
+            var isJoist = input.MemberRow == Engine.ShortcutMemberRow.Joist;
             rows.Add(("حداقل ضخامت", new Mixed().L("h_min = " + res.HMin.ToString("0", IC) + " mm, h = " + input.Section.Height.ToString("0", IC) + " mm")
-                                                 .T(res.HMinMet ? "" : " (کمتر از حداقل: محاسبه خیز لازم است)"), forP ? Cl.HminJoist : Cl.HminSlab));
+                                                 .T(res.HMinMet ? "" : " (کمتر از حداقل: محاسبه خیز لازم است)"), isJoist ? Cl.HminJoist : Cl.HminSlab));
             rows.Add(("حداقل آرماتور کششی", new Mixed().L("As,min = " + res.AsMin.ToString("0", IC) + " mm², As = " + input.AsBottom.ToString("0.#", IC) + " mm²")
-                                                        .T(res.BelowMinimumSteel ? " کمتر از حداقل" : ""), forP ? Cl.AsMinJoist : Cl.AsMinSlab));
+                                                        .T(res.BelowMinimumSteel ? " کمتر از حداقل" : ""), isJoist ? Cl.AsMinJoist : Cl.AsMinSlab));
             var w = WordKit.Twips(9638, new[] { 19, 55, 26 });
             var table = WordKit.NewTable(w, true, true, false, Tiny);
             var hr = WordKit.Row(repeatHeader: true);
@@ -622,7 +622,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
         /// <summary>نوع الگوی بار مدل: مرده و مرده اضافی؛ زنده، زنده کاهش‌پذیر و زنده بام؛ بقیه به کار نمی‌روند.</summary>
         static string LoadKind(int type)
         {
-            switch (type) { case 1: case 2: return "مرده"; case 3: case 4: case 11: return "زنده"; default: return "استفاده نشده"; }
+            switch (type) { case Engine.PanelLoadPattern.Dead: case Engine.PanelLoadPattern.SuperDead: return "مرده"; case Engine.PanelLoadPattern.Live: case Engine.PanelLoadPattern.ReduceLive: case Engine.PanelLoadPattern.RoofLive: return "زنده"; default: return "استفاده نشده"; }
         }
 
         static IEnumerable<DocumentFormat.OpenXml.Wordprocessing.Paragraph> ValueLines(Mixed m, int halfPt)

@@ -180,7 +180,7 @@ namespace LanleVan.FloorDeflectionVibration.Ui
         /// Ratios are clamped to 0 to 1.5 and scaled to 56 pixels, so a ratio of 1 fills two
         /// thirds, about 37.3.
         /// </summary>
-        static double Bar(double? r) => r.HasValue ? Math.Min(Math.Max(r.Value, 0), 1.5) / 1.5 * 56 : 0;
+        static double Bar(double? r) => r.HasValue ? Math.Min(Math.Max(r.Value, 0), FdvRow.BarFullRatio) / FdvRow.BarFullRatio * FdvRow.BarPx : 0;
 
         /// <summary>
         /// Unknown kinds rank 0, below pass.

@@ -116,7 +116,7 @@ namespace LanleVan.FloorDeflectionVibration.Ui
             // stands. The key stays in _defaulted, so the member-kind group below still shows
             // FlatRoof as a default to confirm.
             if (_defaulted.Contains("MemberKind") && panels.All(p =>
-                    p.Loads.Any(l => l.PatternType == 11)))
+                    p.Loads.Any(l => l.PatternType == PanelLoadPattern.RoofLive)))
                 settings.MemberKind = MemberKind.FlatRoof; // Roof-live loads on every panel imply a roof.
 
             Groups.Add(Group("Occupancy", "کاربری", OccupancyOptions, settings.Occupancy ?? Occupancy.Residential));
@@ -191,10 +191,10 @@ namespace LanleVan.FloorDeflectionVibration.Ui
                         first.SlabDepth, first.RibDepth, first.RibSpacing);
                 // The negated comparison treats NaN as well as zero or negative as missing, like
                 // the !(x > 0) checks in NeedText.
-                var mi = !IsSteelDeck || !(first.FcMpa > 0) ? "" : string.Format(IC, "بتن f′c = {0:0.#} MPa؛ ", first.FcMpa);
+                var concreteText = !IsSteelDeck || !(first.FcMpa > 0) ? "" : string.Format(IC, "بتن f′c = {0:0.#} MPa؛ ", first.FcMpa);
                 var count = string.Format(IC, "{0} تیر فولادی", Beams.Count)
                     + (Beams.Composite > 0 ? string.Format(IC, "، {0} با طراحی مختلط", Beams.Composite) : "");
-                return slab + mi + count + (IsSteelDeck ? "؛ خود دال بررسی نمی‌شود: کنترل روی تیرها" : "؛ پاسخ‌های این کارت برای تیرهای فولادی زیر آن است");
+                return slab + concreteText + count + (IsSteelDeck ? "؛ خود دال بررسی نمی‌شود: کنترل روی تیرها" : "؛ پاسخ‌های این کارت برای تیرهای فولادی زیر آن است");
             }
         }
 

@@ -74,7 +74,7 @@ namespace LanleVan.FloorDeflectionVibration.Ui
                 "Psi", "سهم دائمی بار زنده",
                 new[] { ("0.20", (object)0.20), ("0.25", 0.25), ("0.50", 0.50),
                         ("مقدار دیگر", (object)"other") },
-                0.25, true);
+                FdvProject.DefaultPsi, true);
             Duration = new ChoiceGroup(
                 "Duration", "مدت بار دائمی",
                 new[] { ("3 ماه", (object)SustainedDuration.Months3), ("6 ماه", SustainedDuration.Months6),
@@ -106,7 +106,7 @@ namespace LanleVan.FloorDeflectionVibration.Ui
             Filter.Picked += (s, e) => ApplyFilter();
             ConfirmDefaultsCommand = new Relay(ConfirmAllDefaults);
 
-            _units = FdvUnits.FromKey(host?.GetValue("FDV_Units"));
+            _units = FdvUnits.FromKey(host?.GetValue(FdvProject.UnitsKey));
         }
         public FdvUnits Units
         {
@@ -124,7 +124,7 @@ namespace LanleVan.FloorDeflectionVibration.Ui
                 // An unparsable construction text is kept as typed, so the user's entry is not
                 // wiped by a unit switch.
                 _constructionText = construction.HasValue ? _units.LoadText(construction.Value) : _constructionText;
-                _host?.SetValue("FDV_Units", value.Key);
+                _host?.SetValue(FdvProject.UnitsKey, value.Key);
                 _host?.Flush("FloorDeflectionVibration units");
                 Recompute();
                 // Raise("") notifies every property, because each shown figure depends on the unit
@@ -138,7 +138,7 @@ namespace LanleVan.FloorDeflectionVibration.Ui
             set { if (value >= 0 && value < FdvUnits.All.Count) Units = FdvUnits.All[value]; }
         }
 
-        public string EsText => "Es = " + _units.ModulusText(200000.0) + " " + _units.StressUnit;
+        public string EsText => "Es = " + _units.ModulusText(ConcreteMaterial.DefaultEsMpa) + " " + _units.StressUnit;
         public string Title => "کنترل خیز و ارتعاش سقف";
 
         public string Subtitle => "خیز آنی و درازمدت و فرکانس طبیعی کف تیرچه\u200Cها، دال\u200Cهای یک\u200Cطرفه و عرشه\u200Cهای فولادی، از هندسه و بارهای مدل، بر پایه مبحث نهم و مبحث دهم";
@@ -296,8 +296,8 @@ namespace LanleVan.FloorDeflectionVibration.Ui
         }
         private static double? MetricOf(FdvRow r, string metric, bool counted)
         {
-            // A counted ratio is one in which the line frequency is counted. Both variants are
-            // passed to each plan panel.
+            // A counted ratio is capped at 1 when the frequency check is out of scope. Both variants
+            // are passed to each plan panel.
             double? f = counted ? r.FreqRatioCounted : r.FreqRatio;
             var ratios = metric == "frequency" ? new double?[] { f }
                        : metric == "deflection" ? new double?[] { r.LiveRatio, r.AfterRatio }
@@ -499,7 +499,7 @@ namespace LanleVan.FloorDeflectionVibration.Ui
             if (defaultedKeys.Contains(nameof(FloorSettings.Duration))) _projectDefaulted.Add("Duration");
             // Only the three listed shares are choices; any other stored psi is shown as an
             // "other" text with round-trip precision.
-            double share = project.Psi ?? 0.25;
+            double share = project.Psi ?? FdvProject.DefaultPsi;
             if (share == 0.20 || share == 0.25 || share == 0.50) Psi.Show(share);
             else
             { _psiOtherText = share.ToString("R", IC); Psi.Show("other"); }

@@ -200,10 +200,10 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
             sm.Results.Setup.SetCaseSelectedForOutput(caseName, true);
 
             int n = 0;
-            string[] stories = new string[0], loadCase = new string[0];
-            double[] loc = new double[0], p = new double[0], vx = new double[0], vy = new double[0], tz = new double[0], my = new double[0], mx = new double[0];
+            string[] loadCases = new string[0], stepTypes = new string[0];
+            double[] stepNums = new double[0], p = new double[0], vx = new double[0], vy = new double[0], mx = new double[0], mz = new double[0], my = new double[0];
             double gx = 0, gy = 0, gz = 0;
-            if (sm.Results.BaseReact(ref n, ref stories, ref loadCase, ref loc, ref vx, ref vy, ref p, ref tz, ref mx, ref my, ref gx, ref gy, ref gz) != 0) return;
+            if (sm.Results.BaseReact(ref n, ref loadCases, ref stepTypes, ref stepNums, ref vx, ref vy, ref p, ref mx, ref my, ref mz, ref gx, ref gy, ref gz) != 0) return;
             // The reactions over all returned rows are summed. A failed call leaves all three
             // components at zero, and DirectionOf then returns Unknown.
             for (int i = 0; i < n; i++) { fx += vx[i]; fy += vy[i]; fz += p[i]; }
@@ -220,10 +220,10 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
             // unbraced length.
             var sectionCache = new Dictionary<string, (SteelColumnSection Steel, ConcreteColumnSection Concrete, string Problem)>(StringComparer.Ordinal);
             var coordCache = new Dictionary<string, (double X, double Y, double Z)>(StringComparer.Ordinal);
-            Dictionary<string, List<(string ConcreteProp, SdPlate Plate)>> sdPlates = null;
+            Dictionary<string, List<(string Material, SdPlate Plate)>> sdPlates = null;
             // The plate table is read lazily, at most once and only when the first SD section is
             // met. The table read switches units, so models without SD sections avoid that cost.
-            Func<Dictionary<string, List<(string ConcreteProp, SdPlate Plate)>>> sdPlatesTable = () => sdPlates ?? (sdPlates = ReadSdPlates(sm));
+            Func<Dictionary<string, List<(string Material, SdPlate Plate)>>> sdPlatesTable = () => sdPlates ?? (sdPlates = ReadSdPlates(sm));
 
             foreach (string name in names.Take(number))
             {
@@ -379,28 +379,28 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
             return (length, 1000 * Math.Max(zi, zj));
         }
 
-        private static (SteelColumnSection Steel, ConcreteColumnSection Concrete, string Problem) ReadSection(cSapModel sm, string prop, Func<Dictionary<string, List<(string ConcreteProp, SdPlate Plate)>>> sdPlates)
+        private static (SteelColumnSection Steel, ConcreteColumnSection Concrete, string Problem) ReadSection(cSapModel sm, string prop, Func<Dictionary<string, List<(string Material, SdPlate Plate)>>> sdPlates)
         {
             eFramePropType type = eFramePropType.General;
             sm.PropFrame.GetTypeOAPI(prop, ref type);
 
             if (type == eFramePropType.Rectangular || type == eFramePropType.Circle)
             {
-                (ConcreteColumnSection concrete, string tag) = ReadConcrete(sm, prop, type == eFramePropType.Circle);
-                return (null, concrete, tag);
+                (ConcreteColumnSection concrete, string problem) = ReadConcrete(sm, prop, type == eFramePropType.Circle);
+                return (null, concrete, problem);
             }
             if (type == eFramePropType.SD)
             {
-                (SteelColumnSection sdSteel, string sdTag) = ReadSdBox(sm, prop, sdPlates());
-                return (sdSteel, null, sdTag);
+                (SteelColumnSection sdSteel, string sdProblem) = ReadSdBox(sm, prop, sdPlates());
+                return (sdSteel, null, sdProblem);
             }
             if (type == eFramePropType.I)
             {
-                return (ReadI(sm, prop, out string tag), null, tag);
+                return (ReadI(sm, prop, out string problem), null, problem);
             }
             if (type == eFramePropType.Pipe)
             {
-                return (ReadPipe(sm, prop, out string tag), null, tag);
+                return (ReadPipe(sm, prop, out string problem), null, problem);
             }
             if (type != eFramePropType.Box)
             {
@@ -448,9 +448,9 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
             double flatOther = square ? t3 - 3.0 * tw : t3 - 2.0 * tf;
             // The wall with the larger flat-width-to-thickness ratio governs, and its flat width
             // and thickness are converted from m to mm.
-            bool b1a = flat / tf >= flatOther / tw;
-            double flatMm = 1000 * (b1a ? flat : flatOther);
-            double thicknessMm = 1000 * (b1a ? tf : tw);
+            bool firstWallGoverns = flat / tf >= flatOther / tw;
+            double flatMm = 1000 * (firstWallGoverns ? flat : flatOther);
+            double thicknessMm = 1000 * (firstWallGoverns ? tf : tw);
 
             var steel = new SteelColumnSection(square ? SteelShape.SquareTube : SteelShape.RectTube,
                 area * 1e6, fy / 1000.0, r22 * 1000.0, r33 * 1000.0, 1.0, 1.0, 1.0, 1.0, flatMm, thicknessMm, 0, null, 0, 0);
@@ -517,11 +517,10 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
             double depthMm = t3 * 1000, flangeWidthMm = t2 * 1000, flangeThicknessMm = tf * 1000, webThicknessMm = tw * 1000;
             double ixMm4 = i33 * 1e12, iyMm4 = i22 * 1e12, jEtabsMm4 = torsion * 1e12;
             string shapeLabel = catalogue.Label + " (" + catalogue.File + ")";
-            var result = new SteelColumnSection(areaMm2, fyMpa, r22Mm, r33Mm,
+            return new SteelColumnSection(areaMm2, fyMpa, r22Mm, r33Mm,
                 1.0, 1.0, 1.0, 1.0,
                 depthMm, flangeWidthMm, flangeThicknessMm, webThicknessMm,
                 ixMm4, iyMm4, jEtabsMm4, 1.0, 0, null, shapeLabel);
-            return result;
         }
 
         private static SteelColumnSection ReadPipe(cSapModel sm, string prop, out string problem)
@@ -563,15 +562,14 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
                 return null;
             }
 
-            var result = new SteelColumnSection(SteelShape.Pipe, area * 1e6, fy / 1000.0, r22 * 1000.0, r33 * 1000.0,
+            return new SteelColumnSection(SteelShape.Pipe, area * 1e6, fy / 1000.0, r22 * 1000.0, r33 * 1000.0,
                 1.0, 1.0, 1.0, 1.0, 0, tw * 1000.0, t3 * 1000.0, null, 0, 0);
-            return result;
         }
 
         /// <summary>
         /// مقطع SD ساخته\u200Cشده از ورق\u200Cهای فولادی: قوطی چهار ورقی یا قوطی تقویت\u200Cشده با ورق پوششی.
         /// </summary>
-        private static (SteelColumnSection Steel, string Problem) ReadSdBox(cSapModel sm, string prop, Dictionary<string, List<(string ConcreteProp, SdPlate Plate)>> table)
+        private static (SteelColumnSection Steel, string Problem) ReadSdBox(cSapModel sm, string prop, Dictionary<string, List<(string Material, SdPlate Plate)>> table)
         {
             string mat = "";
             string notes = "", guid = "";
@@ -580,17 +578,17 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
             int color = 0;
             string[] shapeNames = new string[0];
             int[] shapeTypes = new int[0];
-            int ok = sm.PropFrame.GetSDSection(prop, ref mat, ref numberItems, ref shapeNames, ref shapeTypes, ref designType, ref color, ref notes, ref guid);
-            if (ok != 0) return (null, "مشخصات مقطع SD خوانده نشد");
+            int ret = sm.PropFrame.GetSDSection(prop, ref mat, ref numberItems, ref shapeNames, ref shapeTypes, ref designType, ref color, ref notes, ref guid);
+            if (ret != 0) return (null, "مشخصات مقطع SD خوانده نشد");
             // Every item in the section must be a plate of SdPlateType. An empty section, or one
             // containing any other shape, is reported as a built-up profile.
             if (numberItems == 0 || shapeTypes.Take(numberItems).Any(x => x != SdPlateType))
                 return (null, "مقطع SD از نیمرخ ساخته شده است (عضو ساخته\u200Cشده، بند ۱۰-۲-۴-۶)؛ هنوز در این کنترل پشتیبانی نمی\u200Cشود");
             // The plate rows from the table must match the section's own item count. Otherwise
             // some rows are missing or extra and the plate geometry cannot be relied on.
-            if (!table.TryGetValue(prop, out List<(string ConcreteProp, SdPlate Plate)> rows) || rows.Count != numberItems)
+            if (!table.TryGetValue(prop, out List<(string Material, SdPlate Plate)> rows) || rows.Count != numberItems)
                 return (null, "ورق\u200Cهای مقطع SD خوانده نشد");
-            if (rows.Any(r => !string.Equals(r.ConcreteProp, mat, StringComparison.OrdinalIgnoreCase)))
+            if (rows.Any(r => !string.Equals(r.Material, mat, StringComparison.OrdinalIgnoreCase)))
                 return (null, "ورق\u200Cهای مقطع SD از یک مصالح نیستند");
 
             List<SdPlate> plates = rows.Select(r => r.Plate).ToList();
@@ -642,9 +640,9 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
         /// <summary>
         /// ورق\u200Cهای مقطع\u200Cهای SD از جدول «Section Designer Shapes - Steel Plate»، با یکای میلی\u200Cمتر خوانده می\u200Cشوند.
         /// </summary>
-        private static Dictionary<string, List<(string ConcreteProp, SdPlate Plate)>> ReadSdPlates(cSapModel sm)
+        private static Dictionary<string, List<(string Material, SdPlate Plate)>> ReadSdPlates(cSapModel sm)
         {
-            var result = new Dictionary<string, List<(string ConcreteProp, SdPlate Plate)>>(StringComparer.Ordinal);
+            var result = new Dictionary<string, List<(string Material, SdPlate Plate)>>(StringComparer.Ordinal);
             // The plate table is read in millimetres. The finally block switches the model back to
             // kN_m_C, which is the unit system Harvest runs in, so the callers that follow still
             // see metres.
@@ -675,7 +673,7 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
                 {
                     if (cType >= 0 && !string.Equals(data[r * width + cType], "Frame", StringComparison.OrdinalIgnoreCase)) continue;
                     string propName = data[r * width + cName];
-                    if (!result.TryGetValue(propName, out List<(string ConcreteProp, SdPlate Plate)> rows)) result[propName] = rows = new List<(string ConcreteProp, SdPlate Plate)>();
+                    if (!result.TryGetValue(propName, out List<(string Material, SdPlate Plate)> rows)) result[propName] = rows = new List<(string Material, SdPlate Plate)>();
                     rows.Add((data[r * width + cMat], new SdPlate(Num(r, cX), Num(r, cY), Num(r, cRot), Num(r, cWidth), Num(r, cThick))));
                 }
                 return result;
@@ -692,8 +690,8 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
             double t3 = 0;
             double t2 = 0;
             int color = 0;
-            int ok = circle ? sm.PropFrame.GetCircle(prop, ref fileName, ref mat, ref t3, ref color, ref notes, ref guid) : sm.PropFrame.GetRectangle(prop, ref fileName, ref mat, ref t3, ref t2, ref color, ref notes, ref guid);
-            if (ok != 0) return (null, "ابعاد مقطع بتنی خوانده نشد");
+            int ret = circle ? sm.PropFrame.GetCircle(prop, ref fileName, ref mat, ref t3, ref color, ref notes, ref guid) : sm.PropFrame.GetRectangle(prop, ref fileName, ref mat, ref t3, ref t2, ref color, ref notes, ref guid);
+            if (ret != 0) return (null, "ابعاد مقطع بتنی خوانده نشد");
 
             double ac = circle ? Math.PI * t3 * t3 / 4.0 * 1e6 : t3 * t2 * 1e6;
 
@@ -701,8 +699,8 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
             int pattern = 0, confineType = 0, numberCBars = 0, numberR3Bars = 0, numberR2Bars = 0, number2DirTieBars = 0, number3DirTieBars = 0;
             double cover = 0, tieSpacing = 0, barArea = 0, cornerBarArea = 0;
             bool toBeDesigned = false;
-            ok = sm.PropFrame.GetRebarColumn_1(prop, ref matLong, ref matConfine, ref pattern, ref confineType, ref cover, ref numberCBars, ref numberR3Bars, ref numberR2Bars, ref rebarSize, ref tieSize, ref tieSpacing, ref number2DirTieBars, ref number3DirTieBars, ref toBeDesigned, ref cornerRebarSize, ref barArea, ref cornerBarArea);
-            if (ok != 0) return (null, "آرماتور ستون بتنی خوانده نشد");
+            ret = sm.PropFrame.GetRebarColumn_1(prop, ref matLong, ref matConfine, ref pattern, ref confineType, ref cover, ref numberCBars, ref numberR3Bars, ref numberR2Bars, ref rebarSize, ref tieSize, ref tieSpacing, ref number2DirTieBars, ref number3DirTieBars, ref toBeDesigned, ref cornerRebarSize, ref barArea, ref cornerBarArea);
+            if (ret != 0) return (null, "آرماتور ستون بتنی خوانده نشد");
             if (toBeDesigned) return (null, "آرماتور طولی ستون در ایتبس «برای طراحی» تعریف شده و مقدار مشخصی ندارد");
             // A zero or negative corner-bar area falls back to the ordinary bar area, so the four
             // corner bars are never counted as zero steel.
@@ -722,14 +720,14 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
             double fc = 0, fcsFactor = 0, strainAtFc = 0, strainUltimate = 0, concFinalSlope = 0, frictionAngle = 0, dilatationalAngle = 0;
             bool isLightweight = false;
             int concSsType = 0, concSsHysType = 0;
-            ok = sm.PropMaterial.GetOConcrete_1(mat, ref fc, ref isLightweight, ref fcsFactor, ref concSsType, ref concSsHysType, ref strainAtFc, ref strainUltimate, ref concFinalSlope, ref frictionAngle, ref dilatationalAngle, 0);
-            if (ok != 0) return (null, "مشخصات بتن «" + mat + "» خوانده نشد");
+            ret = sm.PropMaterial.GetOConcrete_1(mat, ref fc, ref isLightweight, ref fcsFactor, ref concSsType, ref concSsHysType, ref strainAtFc, ref strainUltimate, ref concFinalSlope, ref frictionAngle, ref dilatationalAngle, 0);
+            if (ret != 0) return (null, "مشخصات بتن «" + mat + "» خوانده نشد");
 
             double fy = 0, fu = 0, efy = 0, efu = 0, strainAtHardening = 0, rebarStrainUltimate = 0, rebarFinalSlope = 0;
             int rebarSsType = 0, rebarSsHysType = 0;
             bool useCaltransDefaults = false;
-            ok = sm.PropMaterial.GetORebar_1(matLong, ref fy, ref fu, ref efy, ref efu, ref rebarSsType, ref rebarSsHysType, ref strainAtHardening, ref rebarStrainUltimate, ref rebarFinalSlope, ref useCaltransDefaults, 0);
-            if (ok != 0) return (null, "مشخصات میلگرد «" + matLong + "» خوانده نشد");
+            ret = sm.PropMaterial.GetORebar_1(matLong, ref fy, ref fu, ref efy, ref efu, ref rebarSsType, ref rebarSsHysType, ref strainAtHardening, ref rebarStrainUltimate, ref rebarFinalSlope, ref useCaltransDefaults, 0);
+            if (ret != 0) return (null, "مشخصات میلگرد «" + matLong + "» خوانده نشد");
 
             // Confinement type 2 is read as a spiral and every other type as ties. The rebar area
             // is converted from m² to mm².

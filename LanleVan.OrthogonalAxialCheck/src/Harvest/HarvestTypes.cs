@@ -125,8 +125,7 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
                 var sys = i < cSys.Count ? (cSys[i] ?? "").Trim() : "";
                 var angle = i < angles.Count ? angles[i] : 0;
 
-                // U1+U2 together is a diagonal load: it must not be read as
-                // either axis.
+                // A vertical load makes the case Unknown.
                 if (name == "U3") { problem = "مؤلفه قائم دارد"; return CaseDirection.Unknown; }
                 // Any load other than U1 or U2 makes the case Unknown.
                 if (name != "U1" && name != "U2") { problem = "بار " + name + " دارد"; return CaseDirection.Unknown; }

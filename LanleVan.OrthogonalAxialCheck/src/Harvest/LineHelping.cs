@@ -134,10 +134,10 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
                 // Shapes lacking a label or any positive main dimension are skipped; A and J may
                 // still read as 0.
                 if (label == "" || d <= 0 || bf <= 0 || tf <= 0 || tw <= 0) continue;
-                var tfb = Num(el, ns, "BFB"); var tft = Num(el, ns, "TFB");
+                var bfb = Num(el, ns, "BFB"); var tfb = Num(el, ns, "TFB");
                 // Only a bottom flange value that is present and differs from the top excludes a
                 // shape; an absent value reads as 0 and keeps it.
-                if ((tfb > 0 && Math.Abs(tfb - bf) > 1e-9) || (tft > 0 && Math.Abs(tft - tf) > 1e-9)) continue;   // tapered: neither flange is 'the' flange
+                if ((bfb > 0 && Math.Abs(bfb - bf) > 1e-9) || (tfb > 0 && Math.Abs(tfb - tf) > 1e-9)) continue;   // unequal flanges: neither flange is 'the' flange
 
                 shapes.Add(new RolledIShape(label, fileName, d * scale, bf * scale, tf * scale, tw * scale, a * scale * scale, j * scale * scale * scale * scale));
             }

@@ -38,6 +38,6 @@ namespace LanleVan.OrthogonalAxialCheck.Report
         public static double BarsCentre(int i) => BarsLeft + BarsWidth / 4 * (i + 0.5);
 
         /// <summary>Green under 0.16, amber up to 0.20, red from 0.20, in the chart's colours.</summary>
-        public static string BarsFill(double v) => v >= TriggerResult.Cut ? "#D0463B" : v >= 0.16 ? "#E0A000" : "#2E9E5B";
+        public static string BarsFill(double v) => v >= TriggerResult.Cut ? "#D0463B" : v >= Ui.OacBar.NearFrom ? "#E0A000" : "#2E9E5B";
     }
 }

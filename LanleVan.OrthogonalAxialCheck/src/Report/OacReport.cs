@@ -41,8 +41,8 @@ table.grid{border-collapse:collapse;width:100%;font-size:12px}table.grid th{back
 table.grid td{padding:4px 5px;border:1px solid #E3E7EC;text-align:center}table.grid tr.required td{background:#FBE9E6}table.grid tr.margin td{background:#FFF4CC}
 table.grid td{white-space:nowrap}table.grid td.verdict{white-space:normal;min-width:110px;text-align:right}
 .sec div{max-width:150px;overflow:hidden;white-space:nowrap;text-overflow:ellipsis;direction:ltr;text-align:left}
-/* the box runs left to right so the ellipsis cuts the END of the list: in an RTL cell it cut the START («5X16T0, ...»; M02 PDF) */table.small{width:auto}
-/* S5 render (M06, A4): a long section list took the width, the verdict wrapped into eight lines and the label C12-3 broke */
+/* the box runs left to right so the ellipsis cuts the END of the list: in an RTL cell it cut the START («5X16T0, ...») */table.small{width:auto}
+/* on A4, a long section list took the width, the verdict wrapped into eight lines and the label C12-3 broke */
 table.triggers td{text-align:right;white-space:normal}table.triggers tr.yes td:last-child{color:#B03A2E;font-weight:bold}
 table.kv{border-collapse:collapse}table.kv th{text-align:right;font-weight:normal;color:#5F6B7A;padding:2px 0 2px 14px}table.kv td{padding:2px 8px}
 td.clause{color:#5F6B7A;font-size:11.5px}.summary{display:flex;gap:18px;margin:8px 0}.summary div{text-align:center}.summary .cap{display:block;color:#5F6B7A;font-size:11.5px}
@@ -50,10 +50,10 @@ td.clause{color:#5F6B7A;font-size:11.5px}.summary{display:flex;gap:18px;margin:8
 .pill{font-size:12px;padding:2px 8px;border-radius:3px;background:#E3E7EC;color:#5F6B7A}.pill.required{background:#FAE2DE;color:#B03A2E}.pill.notRequired{background:#D8F0DC;color:#1E7B34}
 .reason{color:#5F6B7A}
 /* every left-to-right island (numbers, names, clause numbers) in a Latin font: under the Persian font a decimal point painted as a
-   comma («1323,3»; S5 render), while the text itself held a point */
+   comma («1323,3»), while the text itself held a point */
 span[dir=ltr]{font-family:""Segoe UI"",Arial,sans-serif}
 @media print{body{background:#fff}.card{border-color:#ddd}main{padding:6px 0}
-/* A4 portrait holds about 720 CSS px: the 13-column table cut its verdict column at 31 rows (M02 PDF) */
+/* A4 portrait holds about 720 CSS px: the wide table cut its verdict column at 31 rows */
 table.grid{font-size:9.5px}table.grid th,table.grid td{padding:3px 3px}.sec div{max-width:105px}}
 ";
 
@@ -328,7 +328,7 @@ table.grid{font-size:9.5px}table.grid th,table.grid td{padding:3px 3px}.sec div{
 
         public static string Bars(OacRow r)
         {
-            const double Left = 34, Top = 10, Width = 220;
+            const double Left = OacFigureGeometry.BarsLeft, Top = OacFigureGeometry.BarsTop, Width = OacFigureGeometry.BarsWidth;
             double plot = OacFigureGeometry.BarsPlot;
             var bars = new (string Key, string Label, double Value)[]
             {

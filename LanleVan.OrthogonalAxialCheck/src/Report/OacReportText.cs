@@ -266,7 +266,7 @@ namespace LanleVan.OrthogonalAxialCheck.Report
             if (s.IsI) return SteelILines(s, c, units2);
             // The elastic modulus is in MPa, matching FyMpa and the mm-based lengths, so the
             // slenderness limits and Fe come out in MPa.
-            const double es = 2.0e5; // MPa
+            const double es = AxialCapacity.SteelE; // MPa
             // Slenderness about each axis is K·L/r, and the larger one governs the elastic
             // buckling stress shown below.
             var lamX = s.K22 * s.L22Mm / s.R22Mm;
@@ -277,8 +277,8 @@ namespace LanleVan.OrthogonalAxialCheck.Report
             var fe = Math.PI * Math.PI * es / (lam * lam);
             // Fcr is worked back from the design capacity as φPn / (0.9·Ag), taking 0.9 as the
             // compression resistance factor. For example, 900000 N over 0.9·5000 mm² gives 200
-            // MPa. Keep this in step with whatever factor produced PhiPncN.
-            var fcr = c.PhiPncN / (0.9 * s.AgMm2);
+            // MPa.
+            var fcr = c.PhiPncN / (AxialCapacity.PhiSteel * s.AgMm2);
             var computed = new Mixed();
 
             var rows = new List<KvLine>
@@ -292,8 +292,8 @@ namespace LanleVan.OrthogonalAxialCheck.Report
             {
                 // A CRound wall is checked with a coefficient of 1.4; every other non-tube shape
                 // uses 1.49. Each is multiplied by √(E/Fy).
-                var flangeClause = s.Shape == SteelShape.CRound ? 1.4 : 1.49;
-                rows.Add(new KvLine("نسبت پهنا به ضخامت دیواره", new Mixed().L(F(s.FlatWidthMm / s.ThicknessMm, "0.0") + " ≤ " + F(flangeClause * Math.Sqrt(es / s.FyMpa), "0.0")), SteelLimits));
+                var wallCoefficient = s.Shape == SteelShape.CRound ? 1.4 : 1.49;
+                rows.Add(new KvLine("نسبت پهنا به ضخامت دیواره", new Mixed().L(F(s.FlatWidthMm / s.ThicknessMm, "0.0") + " ≤ " + F(wallCoefficient * Math.Sqrt(es / s.FyMpa), "0.0")), SteelLimits));
             }
             // The cover-plate limit always uses 1.4·√(E/Fy), whatever the shape.
             if (s.HasCover) rows.Add(new KvLine("نسبت پهنا به ضخامت ورق تقویتی", new Mixed().L(F(s.CoverWidthMm / s.CoverThicknessMm, "0.0") + " ≤ " + F(1.4 * Math.Sqrt(es / s.FyMpa), "0.0")), SteelLimits));
@@ -390,9 +390,9 @@ namespace LanleVan.OrthogonalAxialCheck.Report
             var phi = spiral ? 0.75 : 0.65;
             // The maximum-axial factor is 0.85 for spiral columns and 0.80 for tied ones. The
             // printed compression line is φ × this × P0.
-            var pn = spiral ? 0.85 : 0.8;
+            var maxAxialFactor = spiral ? 0.85 : 0.8;
             var phiText = F(phi, "0.00");
-            var pnText = F(pn, "0.00");
+            var pnText = F(maxAxialFactor, "0.00");
             return new[]
             {
                 new KvLine("سطح مقطع ستون", new Mixed().L(units2.AreaText(s.AgMm2) + " " + units2.AreaUnit), new Mixed()),

@@ -45,10 +45,10 @@ namespace LanleVan.OrthogonalAxialCheck.Report
                 string tint = theme.Shade(4);
                 string tint2 = theme.Shade(5);
 
-                // 9638 twips is the full content width used by every band and main table, about 17
+                // WordKit.ContentTwips is the full content width used by every band and main table, about 17
                 // cm.
                 body.Append(WordKit.Band(WordKit.SegRuns(OacReportText.Heading, 28, false,
-                    "FFFFFF", "B Titr"), sub, 9638, PA.Centre, 80));
+                    "FFFFFF", "B Titr"), sub, WordKit.ContentTwips, PA.Centre, 80));
                 body.Append(WordKit.Fa(vm.Subtitle, Small, false, "5F6B7A",
                     PA.Justify, 80));
                 body.Append(KvTable(new[] {
@@ -65,7 +65,7 @@ namespace LanleVan.OrthogonalAxialCheck.Report
                 else if (vm.BadgeKind == "pass") { badgeFill = "E2F0E2"; badgeInk = "1E7A33"; }
                 else { badgeFill = "ECEEF2"; badgeInk = "4A5568"; }
                 body.Append(WordKit.Band(WordKit.MixedRuns(vm.BadgeText, 22, true, badgeInk, "B Zar"),
-                    badgeFill, 9638, PA.Centre, 60));
+                    badgeFill, WordKit.ContentTwips, PA.Centre, 60));
                 body.Append(WordKit.SegPara(OacReportText.TriggersIntroFor(vm),
                     Small, false, "5F6B7A", PA.Start, 60));
                 body.Append(TriggerTable(vm, brand));
@@ -80,13 +80,13 @@ namespace LanleVan.OrthogonalAxialCheck.Report
                                : n.Kind == "warning" ? "8A6100" : "1F5F86";
                     body.Append(WordKit.Gap(4));
                     body.Append(WordKit.Band(WordKit.MixedRuns(n.Text,
-                        Small, false, ink, "B Zar"), fill, 9638, PA.Start, 30));
+                        Small, false, ink, "B Zar"), fill, WordKit.ContentTwips, PA.Start, 30));
                 }
 
                 body.Append(WordKit.Gap(8));
                 body.Append(SectionBand("داده\u200Cها و روش", brand));
                 body.Append(KvTable(OacReportText.Inputs(vm).Select(i => (i.Label, i.Value)).ToArray(),
-                    tint2, 9638, false));
+                    tint2, WordKit.ContentTwips, false));
                 body.Append(WordKit.Gap(6));
                 foreach (Mixed m in OacReportText.MethodFor(vm))
                 {
@@ -138,12 +138,12 @@ namespace LanleVan.OrthogonalAxialCheck.Report
         // ---- a band carrying the full page content width ------------------
         private static Table SectionBand(string text, string fill)
             => WordKit.Band(WordKit.MixedRuns(text, 24, false, "FFFFFF", "B Titr"),
-                fill, 9638, PA.Start, 50);
+                fill, WordKit.ContentTwips, PA.Start, 50);
 
         /// <summary>The sub section part-head: sub brand fill, dark ink.</summary>
         private static Table SubBand(string text, string fill)
             => WordKit.Band(WordKit.MixedRuns(text, Small, true, theme_inkNavy, "B Zar"),
-                fill, 9638, PA.Start, 24);
+                fill, WordKit.ContentTwips, PA.Start, 24);
 
         private const string theme_inkNavy = "2F3640";
 
@@ -188,7 +188,7 @@ namespace LanleVan.OrthogonalAxialCheck.Report
         private static Table TriggerTable(OacViewModel vm, string brand)
         {
             // The letter, condition and here columns take 8, 50 and 42 percent of the width.
-            int[] w = WordKit.Twips(9638, 8, 50, 42);
+            int[] w = WordKit.Twips(WordKit.ContentTwips, 8, 50, 42);
             var t = WordKit.NewTable(w, true, true);
             t.Append(HeaderRow(OacReportText.TriggerHeaders, w, brand, Small));
             int zebra = 0;
@@ -215,7 +215,7 @@ namespace LanleVan.OrthogonalAxialCheck.Report
             // Integer division splits the width evenly. Three items give 33 each, for a total of
             // 99. With zero items this throws DivideByZeroException, so Summary must return at
             // least one item.
-            int[] w = WordKit.Twips(9638, Enumerable.Repeat(100 / items.Count, items.Count).ToArray());
+            int[] w = WordKit.Twips(WordKit.ContentTwips, Enumerable.Repeat(100 / items.Count, items.Count).ToArray());
             var t = WordKit.NewTable(w, true, true);
             TableRow headerRow = WordKit.Row();
             TableRow valueRow = WordKit.Row();
@@ -238,7 +238,7 @@ namespace LanleVan.OrthogonalAxialCheck.Report
             // every group leaf, then the tail headers. Its length must also equal StackLtrCells
             // length plus two, for the intersection and verdict cells. Both width sets sum to 100;
             // for example, 5+6+10+7+7, six 6s, then 5+7+5+12.
-            int[] w = WordKit.Twips(9638, vm.PerStorey ? StackWidthsPctPerStorey : StackWidthsPct);
+            int[] w = WordKit.Twips(WordKit.ContentTwips, vm.PerStorey ? StackWidthsPctPerStorey : StackWidthsPct);
             var t = WordKit.NewTable(w, true, true, false, 10);
             string[] lead = OacReportText.StackLeadHeaders(vm.PerStorey);
             var hr1 = WordKit.Row(true);
@@ -341,7 +341,7 @@ namespace LanleVan.OrthogonalAxialCheck.Report
             ObjectResult res = OacReportText.Governing(r);
             ColumnObjectData od = res.Column;
             var (fill, ink) = Verdict(r.VerdictKind);
-            int[] hw = WordKit.Twips(9638, 60, 40);
+            int[] hw = WordKit.Twips(WordKit.ContentTwips, 60, 40);
             var head = WordKit.NewTable(hw, false, true, false, 50);
             TableRow hr1 = WordKit.Row();
             hr1.Append(WordKit.Cell(hw[0], brand, WordKit.Para(WordKit.SegRuns(
@@ -371,26 +371,26 @@ namespace LanleVan.OrthogonalAxialCheck.Report
             body.Append(SubBand("نسبت\u200Cها", sub));
             // The ratio table is narrower than the page, at 5400 twips, split 34/33/33 for the
             // label, compression and tension columns.
-            int[] row = WordKit.Twips(5400, 34, 33, 33);
-            var rt = WordKit.NewTable(row, true, true);
+            int[] ratioWidths = WordKit.Twips(5400, 34, 33, 33);
+            var rt = WordKit.NewTable(ratioWidths, true, true);
             // The header row repeats if the ratio table breaks across pages.
             TableRow rr = WordKit.Row(repeatHeader: true);
             for (int i = 0; i < 3; i++)
-                rr.Append(WordKit.Cell(row[i], tint, WordKit.Fa(OacReportText.RatioHeaders[i], Small, true,
+                rr.Append(WordKit.Cell(ratioWidths[i], tint, WordKit.Fa(OacReportText.RatioHeaders[i], Small, true,
                     "2F3640", PA.Centre)));
             rt.Append(rr);
-            // Each direction row shows the compression and tension clauses. Each cell is coloured
-            // by its numeric ratio rather than by the clause text.
-            foreach (var (label, cClause, tClause, cVal, tVal) in new[]
+            // Each direction row shows the compression and tension ratio texts. Each cell is coloured
+            // by its numeric ratio rather than by the text.
+            foreach (var (label, cText, tText, cVal, tVal) in new[]
             {
                 ("امتداد X", r.RatioXc, r.RatioXt, r.RatioXcValue, r.RatioXtValue),
                 ("امتداد Y", r.RatioYc, r.RatioYt, r.RatioYcValue, r.RatioYtValue),
             })
             {
                 TableRow rw = WordKit.Row();
-                rw.Append(WordKit.Cell(row[0], null, WordKit.Fa(label, Small, false, "2F3640", PA.Centre)));
-                rw.Append(WordKit.Cell(row[1], RatioFill(cVal), WordKit.Ltr(cClause, Small, true, "2F3640", PA.Centre)));
-                rw.Append(WordKit.Cell(row[2], RatioFill(tVal), WordKit.Ltr(tClause, Small, true, "2F3640", PA.Centre)));
+                rw.Append(WordKit.Cell(ratioWidths[0], null, WordKit.Fa(label, Small, false, "2F3640", PA.Centre)));
+                rw.Append(WordKit.Cell(ratioWidths[1], RatioFill(cVal), WordKit.Ltr(cText, Small, true, "2F3640", PA.Centre)));
+                rw.Append(WordKit.Cell(ratioWidths[2], RatioFill(tVal), WordKit.Ltr(tText, Small, true, "2F3640", PA.Centre)));
                 rt.Append(rw);
             }
             body.Append(rt);
@@ -399,7 +399,7 @@ namespace LanleVan.OrthogonalAxialCheck.Report
             // figure table so their sizes are known when the pictures are placed.
             var (skPng, skW, skH) = OacFigures.Sketch(OacReport.GoverningEnd(od), r.Label);
             var (barsPng, barsW, barsH) = OacFigures.Bars(r);
-            int[] fig = WordKit.Twips(9638, 50, 50);
+            int[] fig = WordKit.Twips(WordKit.ContentTwips, 50, 50);
             var figTable = WordKit.NewTable(fig, false, true);
             TableRow figRow = WordKit.Row();
             figRow.Append(WordKit.Cell(fig[0], null,
@@ -435,15 +435,15 @@ namespace LanleVan.OrthogonalAxialCheck.Report
         /// </summary>
         private static string RatioFill(double v)
             => double.IsNaN(v) ? null
-               : v >= 0.199999999999 ? "FBE2E2"
-               : v >= 0.16 ? "FFF4D6" : "E2F0E2";
+               : v >= Engine.TriggerResult.Cut ? "FBE2E2"
+               : v >= OacBar.NearFrom ? "FFF4D6" : "E2F0E2";
 
         // One sub-section: a sub-tinted band heading it, then its kv table.
         private static void Lines(Body body, string heading, IReadOnlyList<KvLine> lines,
             string sub, string tint)
         {
             body.Append(SubBand(heading, sub));
-            int[] w = WordKit.Twips(9638, 30, 30, 40);
+            int[] w = WordKit.Twips(WordKit.ContentTwips, 30, 30, 40);
             var t = WordKit.NewTable(w, true, true);
             foreach (KvLine ln in lines)
             {

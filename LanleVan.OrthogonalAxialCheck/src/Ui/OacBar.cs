@@ -21,7 +21,7 @@ namespace LanleVan.OrthogonalAxialCheck.Ui
         public bool Confirmed { get; }
 
         public string Kind => double.IsNaN(Ratio) ? "none"
-            : Ratio >= 0.199999999999 ? "over"
+            : Ratio >= Engine.TriggerResult.Cut ? "over"
             : Ratio >= NearFrom ? "near" : "ok";
     }
 }

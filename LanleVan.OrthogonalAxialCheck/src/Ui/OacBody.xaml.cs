@@ -153,12 +153,11 @@ namespace LanleVan.OrthogonalAxialCheck.Ui
             for (int g = 0; g < groups.Length; g++)
             {
                 // A group starts at its leftmost visible member. This assumes the group's columns
-                // are adjacent and visible. The variable named span holds that start column, not a
-                // width.
-                int span = groups[g].Min(c => cols.IndexOf(c));
+                // are adjacent and visible.
+                int firstColumn = groups[g].Min(c => cols.IndexOf(c));
                 var tb = new TextBlock { Text = GroupTitles[g], FontWeight = FontWeights.SemiBold, FontSize = 12,
                     HorizontalAlignment = HorizontalAlignment.Center, Padding = new Thickness(6, 4, 6, 3) };
-                Place(new Border { BorderBrush = line, BorderThickness = new Thickness(0, 0, 1, 1), Child = tb }, span, groups[g].Length);
+                Place(new Border { BorderBrush = line, BorderThickness = new Thickness(0, 0, 1, 1), Child = tb }, firstColumn, groups[g].Length);
             }
             void Place(UIElement e, int column, int span)
             {

@@ -153,10 +153,10 @@ namespace LanleVan.OrthogonalAxialCheck.Ui
                     // Ratios above the scale are clamped to its top. Because max is at least 15%
                     // above the largest ratio, this clamp does not come into play for non-NaN
                     // values.
-                    double torY = Y(Math.Min(b.Ratio, max));
-                    dc.DrawRectangle(brush, null, new Rect(cx - bw / 2, torY, bw, padT + plotH - torY));
+                    double barTop = Y(Math.Min(b.Ratio, max));
+                    dc.DrawRectangle(brush, null, new Rect(cx - bw / 2, barTop, bw, padT + plotH - barTop));
                     if (showLabels)
-                        Text(dc, b.Ratio.ToString("0.00", CultureInfo.InvariantCulture), cx, torY - 13, 10, Ink, anchorRight: false, middle: false, centre: true);
+                        Text(dc, b.Ratio.ToString("0.00", CultureInfo.InvariantCulture), cx, barTop - 13, 10, Ink, anchorRight: false, middle: false, centre: true);
                 }
                 dc.Pop();
                 if (showLabels)

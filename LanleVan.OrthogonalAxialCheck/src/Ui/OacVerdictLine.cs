@@ -21,12 +21,12 @@ namespace LanleVan.OrthogonalAxialCheck.Ui
         /// </summary>
         public static OacVerdictLine From(string recorded)
         {
-            if (!TryParse(recorded, out int required, out int axial, out int stacks, out bool complete, out string max, out string date))
+            if (!TryParse(recorded, out int required, out int confirmed, out int stacks, out bool complete, out string max, out string date))
                 return new OacVerdictLine("ستون\u200Cهای محل تقاطع: بررسی نشده است",
                     "none", "این کنترل هنوز برای این پروژه اجرا نشده است. از منوی کنترل\u200Cها، «کنترل ستون\u200Cهای محل تقاطع سیستم\u200Cها» را اجرا کنید.");
             // LRM marks surround the date and max so these left-to-right runs do not reorder
             // inside the Persian sentence.
-            string tip = "آخرین اجرا: \u200E" + date + "\u200E. ستون\u200Cهای محل تقاطع: " + axial.ToString(CultureInfo.InvariantCulture) + " از " + stacks.ToString(CultureInfo.InvariantCulture) + "؛ بیشینه نسبت: \u200E" + max + "\u200E."
+            string tip = "آخرین اجرا: \u200E" + date + "\u200E. ستون\u200Cهای محل تقاطع: " + confirmed.ToString(CultureInfo.InvariantCulture) + " از " + stacks.ToString(CultureInfo.InvariantCulture) + "؛ بیشینه نسبت: \u200E" + max + "\u200E."
                 + Environment.NewLine + "این نتیجه در پنجره کنترل ستون\u200Cهای محل تقاطع ثبت شده و از مدل دوباره خوانده نمی\u200Cشود؛ اگر مدل تغییر کرده است، آن کنترل را دوباره اجرا کنید.";
             // A required count of -1 means the whole structure, as TryParse accepts -1 but nothing
             // lower.
@@ -35,7 +35,7 @@ namespace LanleVan.OrthogonalAxialCheck.Ui
             // zero-confirmed and incomplete cases, and "pass" is reached only when the run was
             // complete with confirmed columns.
             if (required > 0) return new OacVerdictLine(Prefix + Ortho + " برای " + required.ToString(CultureInfo.InvariantCulture) + " ستون الزامی است", "fail", tip);
-            if (axial == 0) return new OacVerdictLine("ستون\u200Cهای محل تقاطع: تیک «در تقاطع» همه ستون\u200Cها برداشته شده است", "neutral", tip);
+            if (confirmed == 0) return new OacVerdictLine("ستون\u200Cهای محل تقاطع: تیک «در تقاطع» همه ستون\u200Cها برداشته شده است", "neutral", tip);
             if (!complete) return new OacVerdictLine("ستون\u200Cهای محل تقاطع: بررسی کامل نشد", "neutral", tip);
             return new OacVerdictLine(Prefix + Ortho + " الزامی نیست", "pass", tip);
         }

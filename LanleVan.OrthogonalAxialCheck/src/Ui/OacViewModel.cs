@@ -11,7 +11,7 @@ using LanleVan.OrthogonalAxialCheck.Harvest;
 namespace LanleVan.OrthogonalAxialCheck.Ui
 {
     /// <summary>
-    /// Provides the state and logic exposed to the WebView UI.
+    /// Provides the state and logic that the WPF window (OacBody) binds to.
     /// No WPF dependencies; uses standard INotifyPropertyChanged.
     /// </summary>
     public sealed class OacViewModel : INotifyPropertyChanged
@@ -263,7 +263,7 @@ namespace LanleVan.OrthogonalAxialCheck.Ui
         }
 
         /// <summary>What the grid binds to: one row per stack, or one row per stack-storey.</summary>
-        public IEnumerable<OacRow> GridRows => _perStorey ? (IEnumerable<OacRow>)StoreyRows : Rows;
+        public IEnumerable<OacRow> GridRows => _perStorey ? StoreyRows : Rows;
 
         public bool BarChartVisible => !_perStorey;
         public bool StoreyGridVisible => _perStorey;
@@ -528,10 +528,10 @@ namespace LanleVan.OrthogonalAxialCheck.Ui
                         + (IsEd5 ? " شالوده ستونی که در هر طبقه\u200Cای الزامی شده باید با 100-30 طراحی شود." : ""), "warning"));
 
                 // The badge follows the stacks the engineer has ticked
-                int req = RequiredCount, ok = ConfirmedCount, notChecked = Rows.Count(r => r.IsConfirmed && r.StackVerdict == Engine.Verdict.NotChecked);
+                int req = RequiredCount, confirmed = ConfirmedCount, notChecked = Rows.Count(r => r.IsConfirmed && r.StackVerdict == Engine.Verdict.NotChecked);
                 if (WholeBuilding) SetBadge("fail", "100-30 برای کل سازه الزامی است");
                 else if (req > 0) SetBadge("fail", "100-30 برای " + req.ToString(IC) + " ستون الزامی است");
-                else if (ok == 0) SetBadge("neutral", "تیک «در تقاطع» همه ستون\u200Cها برداشته شده است");
+                else if (confirmed == 0) SetBadge("neutral", "تیک «در تقاطع» همه ستون\u200Cها برداشته شده است");
                 else if (notChecked > 0) SetBadge("neutral", "بررسی کامل نشد: " + notChecked.ToString(IC) + " ستون محل تقاطع بررسی نشد");
                 else SetBadge("pass", "100-30 الزامی نیست");
             }

@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace Dalnoro.BLL
 {
-    /// <summary>The storeys of the current model, top first as ETABS lists them.</summary>
+    /// <summary>The storeys of the current model, top first, the base left out.</summary>
     public static class GetListOfStories
     {
         public class Story

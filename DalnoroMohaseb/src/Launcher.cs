@@ -64,11 +64,8 @@ namespace DalnoroMohaseb
                 new MenuNode(c.Id, c.Caption, null, null, true, true, false, false, false, false, null);
             model.Add(new MenuSection("brand", Product, Commands.All.Where(c => c.Id == "settings").Select(Node).ToList()));
             model.Add(new MenuSection("features", "کنترل‌ها", Commands.All.Where(c => c.Id != "settings").Select(Node).ToList()));
-            foreach (var command in Commands.All)
-            {
-                var c = command;
+            foreach (var c in Commands.All)
                 model.Handle(c.Id, () => Open(c.Caption, c.Create));
-            }
             return model;
         }
 

@@ -193,7 +193,7 @@ namespace DalnoroMohaseb
             return result;
         }
 
-        /// <summary>"v4A": the design acceleration A by the city's hazard zone; "period": the model's modal periods, checked by the user, into the record.</summary>
+        /// <summary>"v4A": the design acceleration A by the city's hazard zone; "period": the model's modal periods, checked by the user, into the record; "storeyDimensions": the record's storey and plan dimensions.</summary>
         public SubWindowResult OpenSubWindow(string which, out string value)
         {
             value = null;

@@ -24,8 +24,8 @@ namespace LanleVan.FloorDeflectionVibration.Engine
             var p0 = Particular(m.X, m.M, m.S, ei, 0);
             var x = p0.Item1; var w = p0.Item2;
             double x0 = m.X[0];
-            double interior = m.X[m.X.Length - 1] - x0;
-            List<double> bounds = SubSpans(interior, interiorSupports);
+            double length = m.X[m.X.Length - 1] - x0;
+            List<double> bounds = SubSpans(length, interiorSupports);
             // Raw deflection at every support position; subtracting the line between neighbouring
             // values makes each support point exactly zero.
             double[] at = bounds.Select(b => At(x, w, x0 + b)).ToArray();
@@ -89,17 +89,17 @@ namespace LanleVan.FloorDeflectionVibration.Engine
             // mirrored back.
             int n = m.X.Length;
             double length = m.X[n - 1];
-            double[] µx = new double[n]; double[] µM = new double[n];
-            double[] µS = m.S == null ? null : new double[n];
+            double[] mirroredX = new double[n]; double[] mirroredM = new double[n];
+            double[] mirroredS = m.S == null ? null : new double[n];
             for (int i = 0; i < n; i++)
             {
-                µx[i] = length - m.X[n - 1 - i];
-                µM[i] = m.M[n - 1 - i];
+                mirroredX[i] = length - m.X[n - 1 - i];
+                mirroredM[i] = m.M[n - 1 - i];
                 // Mirroring x reverses the sign of dM/dx, so the slopes are negated while moments
                 // are kept.
-                if (µS != null) µS[i] = -m.S[n - 1 - i];
+                if (mirroredS != null) mirroredS[i] = -m.S[n - 1 - i];
             }
-            var p0 = Particular(µx, µM, µS, ei, rootRotation);
+            var p0 = Particular(mirroredX, mirroredM, mirroredS, ei, rootRotation);
             var xA = p0.Item1; var wA = p0.Item2;
             double[] rx = new double[xA.Length]; double[] rw = new double[wA.Length];
             for (int i = 0; i < xA.Length; i++)
@@ -139,8 +139,8 @@ namespace LanleVan.FloorDeflectionVibration.Engine
                 w[i] = (ShearIntegralAt(x[i]) - u0) / gAs;
             if (cantilever) return new DeflectionShape(x, w);
             // تیر سراسری: خیز برشی در تکیه‌گاه‌ها صفر می‌شود.
-            double interior = full - x0;
-            List<double> bounds = SubSpans(interior, interiorSupports);
+            double length = full - x0;
+            List<double> bounds = SubSpans(length, interiorSupports);
             // Same support chord correction as in Span, applied to the shear curve.
             double[] at = bounds.Select(b => ShearIntegralAt(x0 + b) / gAs).ToArray();
             for (int i = 0; i < w.Length; i++)

@@ -24,9 +24,8 @@ namespace LanleVan.FloorDeflectionVibration.Engine
             double w = be / n;
             double topOfGap = d + gap;
             double roofTop = topOfGap + tc;
-            // Despite its name, true means a concrete slab exists.
-            bool below = w > 0 && tc > 0;
-            if (!below) return (iS, yS);
+            bool hasSlab = w > 0 && tc > 0;
+            if (!hasSlab) return (iS, yS);
             double a2 = w * tc;
             double roofZ = topOfGap + tc / 2.0;
             // محور خنثی زیر دال: تمام دال در فشار

@@ -259,10 +259,9 @@ namespace LanleVan.FloorDeflectionVibration.Engine
         {
             if (!(fcMpa > 0) || !(fyMpa > 0) || !(bw > 0) || !(d > 0)) throw new ArgumentOutOfRangeException(nameof(fyMpa));
             double fyCapped = Math.Min(fyMpa, 550.0);
-            // Despite the name, fr here is a steel ratio. The 1.4/fy term governs when f'c < 31.36
-            // MPa.
-            double fr = Math.Max(0.25 * Math.Sqrt(fcMpa) / fyCapped, 1.4 / fyCapped);
-            return fr * bw * d;
+            // The 1.4/fy term governs when f'c < 31.36 MPa.
+            double rhoMin = Math.Max(0.25 * Math.Sqrt(fcMpa) / fyCapped, 1.4 / fyCapped);
+            return rhoMin * bw * d;
         }
     }
 
@@ -358,31 +357,31 @@ namespace LanleVan.FloorDeflectionVibration.Engine
         {
             Validate(s.Height, r, n);
             double b = s.FlangeWidth, hf = s.FlangeThickness, bw = s.WebWidth;
-            double d1 = r.AsPrime, d2 = r.DPrime;
+            double asPrime = r.AsPrime, dPrime = r.DPrime;
             // Rectangular section of width b first.
-            double f = PositiveRoot(b / 2.0, (n - 1) * d1 + n * r.As, -((n - 1) * d1 * d2 + n * r.As * r.D));
-            double l10, l11, l12, l13;
+            double f = PositiveRoot(b / 2.0, (n - 1) * asPrime + n * r.As, -((n - 1) * asPrime * dPrime + n * r.As * r.D));
+            double qa, qb, qc, icrT;
             // If the trial axis lies within the flange, or there is no overhang, the rectangular
             // result stands.
             if (f <= hf || b == bw)
             {
                 // solid rectangle of width b
-                double icr = b * f * f * f / 3 + n * r.As * Sq(r.D - f) + (n - 1) * d1 * Sq(f - d2);
+                double icr = b * f * f * f / 3 + n * r.As * Sq(r.D - f) + (n - 1) * asPrime * Sq(f - dPrime);
                 return new CrackedResult(f, icr, true);
             }
             // T-section
-            l10 = bw / 2.0;
-            l11 = b * hf - bw * hf + (n - 1) * d1 + n * r.As;
+            qa = bw / 2.0;
+            qb = b * hf - bw * hf + (n - 1) * asPrime + n * r.As;
             // This subtracts the overhang's moment hf / 2 about the top from the same first moment
             // balance.
-            l12 = -b * hf * hf / 2.0 + bw * hf * hf / 2.0 - (n - 1) * d1 * d2 - n * r.As * r.D;
-            f = PositiveRoot(l10, l11, l12);
+            qc = -b * hf * hf / 2.0 + bw * hf * hf / 2.0 - (n - 1) * asPrime * dPrime - n * r.As * r.D;
+            f = PositiveRoot(qa, qb, qc);
             // The overhang's own term b hf^3 / 12 + b hf (f - hf/2)^2 uses the full width b, and
             // the web strip below the flange adds bw (f - hf)^3 / 3. The overhang is therefore
             // counted over b across the flange depth and the web over bw below it.
-            l13 = b * hf * hf * hf / 12.0 + b * hf * Sq(f - hf / 2.0) + bw * Math.Pow(f - hf, 3) / 3.0
-                + n * r.As * Sq(r.D - f) + (n - 1) * d1 * Sq(f - d2);
-            return new CrackedResult(f, l13, false);
+            icrT = b * hf * hf * hf / 12.0 + b * hf * Sq(f - hf / 2.0) + bw * Math.Pow(f - hf, 3) / 3.0
+                + n * r.As * Sq(r.D - f) + (n - 1) * asPrime * Sq(f - dPrime);
+            return new CrackedResult(f, icrT, false);
         }
 
         public static CrackedResult Hogging(TSection s, CrackedInput r, double n)
@@ -412,13 +411,13 @@ namespace LanleVan.FloorDeflectionVibration.Engine
             if (!(n > 1)) throw new ArgumentOutOfRangeException(nameof(n), "modular ratio must exceed 1");
         }
 
-        /// <summary>Positive root of m*x^2 + no*x + k = 0.</summary>
-        private static double PositiveRoot(double m, double no, double k)
+        /// <summary>Positive root of a*x^2 + b*x + c = 0.</summary>
+        private static double PositiveRoot(double a, double b, double c)
         {
-            double disc = no * no - 4 * m * k;
+            double disc = b * b - 4 * a * c;
             if (disc < 0) throw new InvalidOperationException("no real neutral axis");
-            // Every caller passes m > 0 and k <= 0, so this root is the non-negative one.
-            return (-no + Math.Sqrt(disc)) / (2 * m);
+            // Every caller passes a > 0 and c <= 0, so this root is the non-negative one.
+            return (-b + Math.Sqrt(disc)) / (2 * a);
         }
 
         private static double Sq(double x) => x * x;

@@ -50,7 +50,7 @@ namespace LanleVan.FloorDeflectionVibration.Engine
         public double SpanMm { get; set; }
         public EcRule EcRule { get; set; } = EcRule.NormalWeight;
         public double UnitWeightKgM3 { get; set; } = 2400;
-        public double EsMpa { get; set; } = 200000;
+        public double EsMpa { get; set; } = ConcreteMaterial.DefaultEsMpa;
         public Continuity Continuity { get; set; } = Continuity.SimplySupported;
         public ContinuityWeighting Weighting { get; set; } = ContinuityWeighting.Governing;
         public double ClearSpanMm { get; set; }

@@ -35,7 +35,7 @@ namespace LanleVan.FloorDeflectionVibration.Engine
         public double RootRotationSnow { get; set; }
         public double[] InteriorSupportsMm { get; set; }
         public bool RootAtStart { get; set; } = true;
-        public double EsMpa { get; set; } = 200000;
+        public double EsMpa { get; set; } = ConcreteMaterial.DefaultEsMpa;
         public double Is { get; set; }
         public double ShearAreaMm2 { get; set; }
         public double ShearModulusMpa { get; set; }
@@ -148,10 +148,10 @@ namespace LanleVan.FloorDeflectionVibration.Engine
             r.DeltaLive = sLive.Max;
             r.DeltaSnow = sSnow.Max;
             double len = x.LengthMm;
-            double f2 = r.LimitFactor;
+            double limitFactor = r.LimitFactor;
             SteelRow Row(SteelCheck c, double divisor, DeflectionShape s, SteelNotChecked waiting = SteelNotChecked.None)
             {
-                var row = new SteelRow { Check = c, Divisor = divisor, Limit = f2 * len / divisor, SpanMm = len };
+                var row = new SteelRow { Check = c, Divisor = divisor, Limit = limitFactor * len / divisor, SpanMm = len };
                 if (s == null) { row.Status = SteelRowStatus.NotChecked; row.Reason = waiting; return row; }
                 row.Deflection = s.Max;
                 // With interior supports each sub-span is checked against its own length and the
@@ -171,8 +171,8 @@ namespace LanleVan.FloorDeflectionVibration.Engine
                         }
                         // Example: a 6 mm peak in a 4000 mm sub-span with divisor 360 gives
                         // 6/11.11 = 0.54.
-                        double ratio = peak / (f2 * lseg / divisor);
-                        if (ratio > worst) { worst = ratio; row.Deflection = peak; row.Limit = f2 * lseg / divisor; row.SpanMm = lseg; row.SubSpan = i + 1; }
+                        double ratio = peak / (limitFactor * lseg / divisor);
+                        if (ratio > worst) { worst = ratio; row.Deflection = peak; row.Limit = limitFactor * lseg / divisor; row.SpanMm = lseg; row.SubSpan = i + 1; }
                     }
                 }
                 row.Status = row.Deflection <= row.Limit ? SteelRowStatus.Pass : SteelRowStatus.Fail;

@@ -23,33 +23,33 @@ namespace LanleVan.FloorDeflectionVibration.Engine
             if (!(aS > 0 && iS > 0 && d > 0 && n > 0 && !(be < 0) && !(tc < 0)) || gap < 0) throw new ArgumentOutOfRangeException("aS");
             double w = be / n;
             double topOfGap = d + gap;
-            double roofTop = topOfGap + tc;
+            double slabTop = topOfGap + tc;
             bool hasSlab = w > 0 && tc > 0;
             if (!hasSlab) return (iS, yS);
-            double a2 = w * tc;
-            double roofZ = topOfGap + tc / 2.0;
+            double slabArea = w * tc;
+            double slabCentroid = topOfGap + tc / 2.0;
             // محور خنثی زیر دال: تمام دال در فشار
-            double cAbove = (aS * yS + a2 * roofZ) / (aS + a2);
+            double cFullSlab = (aS * yS + slabArea * slabCentroid) / (aS + slabArea);
             // All-uncracked centroid; if it lies at or below the slab soffit the whole slab is in
             // compression.
-            if (cAbove <= topOfGap)
+            if (cFullSlab <= topOfGap)
             {
-                double i = iS + aS * (cAbove - yS) * (cAbove - yS) + w * Math.Pow(tc, 3) / 12.0 + a2 * (roofZ - cAbove) * (roofZ - cAbove);
-                return (i, cAbove);
+                double i = iS + aS * (cFullSlab - yS) * (cFullSlab - yS) + w * Math.Pow(tc, 3) / 12.0 + slabArea * (slabCentroid - cFullSlab) * (slabCentroid - cFullSlab);
+                return (i, cFullSlab);
             }
             // محور خنثی داخل دال: بتن زیر آن ترک‌خورده فرض و محور خنثی با تنصیف یافته می‌شود
             double lo = topOfGap;
-            double hi = roofTop;
+            double hi = slabTop;
             // 200 halvings shrink the slab-thickness bracket far below any length in mm.
             for (int k = 0; k < 200; k++)
             {
                 double mid = (lo + hi) / 2.0;
                 // Concrete moment about c above it minus steel moment below it; a positive value
                 // means c is still too low.
-                if (w / 2.0 * (roofTop - mid) * (roofTop - mid) - aS * (mid - yS) > 0) lo = mid; else hi = mid;
+                if (w / 2.0 * (slabTop - mid) * (slabTop - mid) - aS * (mid - yS) > 0) lo = mid; else hi = mid;
             }
             double c = (lo + hi) / 2.0;
-            double depth = roofTop - c;
+            double depth = slabTop - c;
             // Cracked inertia: the rectangle above c about its base is w·depth³/3.
             return (iS + aS * (c - yS) * (c - yS) + w * depth * depth * depth / 3.0, c);
         }

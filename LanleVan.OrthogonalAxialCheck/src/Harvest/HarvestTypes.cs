@@ -34,10 +34,10 @@ namespace LanleVan.OrthogonalAxialCheck.Harvest
         {
             // Unfinished cases are left out, since they have no results to read.
             var finished = cases.Where(c => c.Finished && c.Direction == direction).ToList();
-            var linear = finished.Where(c => c.Source == CaseSource.Static).ToList();
+            var statics = finished.Where(c => c.Source == CaseSource.Static).ToList();
             // Static cases take precedence; spectral cases are used only when the direction has no
             // finished static case at all.
-            return linear.Count > 0 ? linear : finished.Where(c => c.Source == CaseSource.Spectral).ToList();
+            return statics.Count > 0 ? statics : finished.Where(c => c.Source == CaseSource.Spectral).ToList();
         }
 
         /// <summary>

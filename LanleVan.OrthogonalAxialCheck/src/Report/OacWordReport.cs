@@ -288,10 +288,10 @@ namespace LanleVan.OrthogonalAxialCheck.Report
                         WordKit.Ltr(cellValue, Tiny, i == 0, theme_inkNavy, PA.Centre)));
                 row.Append(WordKit.Cell(w[stateCells.Length], fill,
                     WordKit.Fa(OacReportText.IntersectionState(r), Tiny, false, theme_inkNavy, PA.Centre)));
-                var (col, ink) = Verdict(r.VerdictKind);
+                var (verdictFill, ink) = Verdict(r.VerdictKind);
                 // The verdict cell of a margin row stays yellow rather than taking the verdict
                 // colour.
-                row.Append(WordKit.Cell(w[stateCells.Length + 1], r.IsMargin ? "FFF4D6" : col,
+                row.Append(WordKit.Cell(w[stateCells.Length + 1], r.IsMargin ? "FFF4D6" : verdictFill,
                     WordKit.Fa(r.VerdictText, Tiny, r.VerdictKind == "required", ink, PA.Centre)));
                 t.Append(row);
             }

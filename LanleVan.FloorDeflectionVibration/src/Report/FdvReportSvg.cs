@@ -346,7 +346,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
 
             c.Rect(0, 0, width, height, "#FFFFFF");
             c.Polygon(p.CornersX.Select((x, i) => (X(x), Y(p.CornersY[i]))).ToList(), "#EEF1F4", "#9AA5B1");
-            var cat = p.SupportBeamsStart.Concat(p.SupportBeamsEnd).ToList();
+            var supportBeams = p.SupportBeamsStart.Concat(p.SupportBeamsEnd).ToList();
             var labels = p.SupportLabels.ToList();
             for (int i = 0; i < p.SupportSegments.Count; i++)
             {
@@ -354,9 +354,9 @@ namespace LanleVan.FloorDeflectionVibration.Report
                 if (s.Length != 4) continue;
                 // Support ids come from the start beams then the end beams, by index. Segments
                 // past that list get an empty id, and their label falls back to it.
-                string bid = i < cat.Count ? cat[i] : "";
-                string tb = i < labels.Count ? labels[i] : bid;
-                c.Line(X(s[0]), Y(s[1]), X(s[2]), Y(s[3]), "#404A57", 4, null, true, D(("data-support", bid)));
+                string beamId = i < supportBeams.Count ? supportBeams[i] : "";
+                string label = i < labels.Count ? labels[i] : beamId;
+                c.Line(X(s[0]), Y(s[1]), X(s[2]), Y(s[3]), "#404A57", 4, null, true, D(("data-support", beamId)));
                 double cx = (X(s[0]) + X(s[2])) / 2, cy = (Y(s[1]) + Y(s[3])) / 2;
                 double dx = X(s[2]) - X(s[0]), dy = Y(s[3]) - Y(s[1]);
                 double llen = Math.Max(Math.Sqrt(dx * dx + dy * dy), 1e-9);
@@ -368,7 +368,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
                 string anchor = Math.Abs(nx) < 0.5 ? "middle" : (nx > 0 ? "start" : "end");
                 // Horizontal supports with the label below are pushed down a further 6 px so the
                 // text clears the line.
-                c.Text(cx + nx * 10, cy + ny * 10 + 3.5 + (Math.Abs(nx) < 0.5 && ny > 0 ? 6 : 0), tb, 10, "#404A57", anchor, true);
+                c.Text(cx + nx * 10, cy + ny * 10 + 3.5 + (Math.Abs(nx) < 0.5 && ny > 0 ? 6 : 0), label, 10, "#404A57", anchor, true);
             }
             if (p.SpanLine != null && p.SpanLine.Length == 4)
             {

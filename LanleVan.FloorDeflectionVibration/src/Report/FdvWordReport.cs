@@ -20,7 +20,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
 
         public static void Save(FdvViewModel vm, DateTime now, WordTheme theme, string path)
         {
-            using (var br = new MemoryStream()) { Build(vm, now, theme, br); File.WriteAllBytes(path, br.ToArray()); }
+            using (var buffer = new MemoryStream()) { Build(vm, now, theme, buffer); File.WriteAllBytes(path, buffer.ToArray()); }
         }
 
         public static void Build(FdvViewModel vm, DateTime now, WordTheme theme, Stream output)
@@ -40,7 +40,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
                 string tint = theme.Shade(4);
                 string line = theme.Shade(5);
 
-                body.Append(WordKit.Band(WordKit.MixedRuns("گزارش کنترل خیز و ارتعاش سقف", 28, false, "FFFFFF", "B Titr"), theme.Shade(1), 9638, WordKit.Align.Center, 80));
+                body.Append(WordKit.Band(WordKit.MixedRuns("گزارش کنترل خیز و ارتعاش سقف", 28, false, "FFFFFF", "B Titr"), theme.Shade(1), WordKit.ContentTwips, WordKit.Align.Center, 80));
                 body.Append(WordKit.Fa(vm.Subtitle, Small, false, "5F6B7A", WordKit.Align.Left, 80));
                 body.Append(Kv(new[] { ("مدل", new Mixed().L(vm.ModelName)),
                                        ("تاریخ", new Mixed().L(now.ToString("yyyy-MM-dd HH:mm", IC))) }, line, 6000, true));
@@ -55,7 +55,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
                     case "attention": fill = "FFF4D6"; ink = "8A6100"; break;
                     default: fill = "ECEEF2"; ink = "4A5568"; break;
                 }
-                body.Append(WordKit.Band(WordKit.MixedRuns(vm.BadgeText, 22, true, ink, "B Zar"), fill, 9638, WordKit.Align.Center, 60));
+                body.Append(WordKit.Band(WordKit.MixedRuns(vm.BadgeText, 22, true, ink, "B Zar"), fill, WordKit.ContentTwips, WordKit.Align.Center, 60));
                 body.Append(WordKit.Gap(6));
                 body.Append(Summary(vm, brand, tint));
                 foreach (var n in vm.Notices)
@@ -63,7 +63,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
                     string nf = n.IsError ? "FBE2E2" : n.IsWarning ? "FFF4D6" : "EAF4FB";
                     string ni = n.IsError ? "B11616" : n.IsWarning ? "8A6100" : "1F5F86";
                     body.Append(WordKit.Gap(4));
-                    body.Append(WordKit.Band(WordKit.MixedRuns(n.Text, Small, false, ni, "B Zar"), nf, 9638, WordKit.Align.Right, 30));
+                    body.Append(WordKit.Band(WordKit.MixedRuns(n.Text, Small, false, ni, "B Zar"), nf, WordKit.ContentTwips, WordKit.Align.Right, 30));
                 }
                 body.Append(WordKit.Gap(6));
 
@@ -72,7 +72,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
                 else psi.T("تعیین نشده");
                 psi.T(vm.Psi.IsDefault ? " (پیش‌فرض؛ آیین‌نامه سهمی تعیین نمی‌کند)" : " (انتخاب طراح)");
                 body.Append(Kv(new[] { ("سهم دائمی بار زنده ψ", psi),
-                                       ("مدت بار دائمی", new Mixed().T(vm.Duration.Options.First(o => o.IsChecked).Label + (vm.Duration.IsDefault ? " (پیش‌فرض)" : ""))) }, line, 9638, false));
+                                       ("مدت بار دائمی", new Mixed().T(vm.Duration.Options.First(o => o.IsChecked).Label + (vm.Duration.IsDefault ? " (پیش‌فرض)" : ""))) }, line, WordKit.ContentTwips, false));
                 body.Append(WordKit.Gap(8));
 
                 body.Append(SectionBand("روش و ضوابط", brand));
@@ -92,7 +92,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
                         if (!p.Computable && p.ReasonText.Length > 0)
                             body.Append(WordKit.Fa(p.ReasonText, Small, false, "5F6B7A", WordKit.Align.Right, 40));
                         body.Append(WordKit.Fa(p.BeamsText, Small, false, "5F6B7A", WordKit.Align.Right, 40));
-                        body.Append(Kv(p.Groups.Select(g => (g.Title, new Mixed().T(g.Options.First(o => o.IsChecked).Label + (g.IsDefault ? (g.Key == "Shored" ? " (از تنظیمات طراحی مختلط ایتبس؛ تأیید نشده)" : " (پیش‌فرض)") : "")))).ToArray(), line, 9638, false));
+                        body.Append(Kv(p.Groups.Select(g => (g.Title, new Mixed().T(g.Options.First(o => o.IsChecked).Label + (g.IsDefault ? (g.Key == "Shored" ? " (از تنظیمات طراحی مختلط ایتبس؛ تأیید نشده)" : " (پیش‌فرض)") : "")))).ToArray(), line, WordKit.ContentTwips, false));
                         continue;
                     }
                     if (!p.Computable) { body.Append(WordKit.Fa(p.ReasonText, Small, false, "5F6B7A", WordKit.Align.Right, 80)); continue; }
@@ -103,9 +103,9 @@ namespace LanleVan.FloorDeflectionVibration.Report
                     rows.Add((p.BarsTitle, p.Settings.AsBottom > 0 ? new Mixed().L("As = " + p.Settings.AsBottom.ToString("0.#", IC) + " mm², d = " + p.DText + " mm, fy = " + p.FyText + " MPa") : new Mixed().T("تعیین نشده")));
                     rows.Add(("مدول بتن طبق آیین‌نامه", new Mixed().L(p.EcClauseText)));
                     rows.Add(("مدول در مدل، فقط برای مقایسه", new Mixed().L(p.EModelText)));
-                    body.Append(Kv(rows.ToArray(), line, 9638, false));
+                    body.Append(Kv(rows.ToArray(), line, WordKit.ContentTwips, false));
                     for (int i = 0; i < p.LoadGroups.Count; i++) body.Append(WordKit.Para(new DocumentFormat.OpenXml.OpenXmlElement[]
-                        { WordKit.Picture(main, FdvReportSvg.LoadBarPng(p.LoadGroups[i], 420), 420, Body, "loads-" + (++pic), pic),
+                        { WordKit.Picture(main, FdvReportSvg.LoadBarPng(p.LoadGroups[i], 420), 420, 20, "loads-" + (++pic), pic),
                           WordKit.FaRun("  ", Tiny), WordKit.LtrRun(p.LoadGroups[i].Count.ToString(IC), Tiny, color: "5F6B7A"),
                           WordKit.FaRun(" پانل", Tiny, color: "5F6B7A") }, true, WordKit.Align.Right, Body, i == p.LoadGroups.Count - 1));
                     if (p.HasLoads) body.Append(WordKit.Fa("وزن سقف، بار مرده سطحی مدل، سهم دائمی زنده و بقیه بار زنده (kPa)", Tiny, false, "5F6B7A", WordKit.Align.Right, 80));
@@ -267,10 +267,10 @@ namespace LanleVan.FloorDeflectionVibration.Report
         }
 
         static Table SectionBand(string text, string fill)
-        { return WordKit.Band(WordKit.MixedRuns(text, 24, false, "FFFFFF", "B Titr"), fill, 9638, WordKit.Align.Right, 50); }
+        { return WordKit.Band(WordKit.MixedRuns(text, 24, false, "FFFFFF", "B Titr"), fill, WordKit.ContentTwips, WordKit.Align.Right, 50); }
 
         static Table SubBand(Mixed m, string fill)
-        { return WordKit.Band(WordKit.SegRuns(m, Small, true, "2F3640"), fill, 9638, WordKit.Align.Right, 24); }
+        { return WordKit.Band(WordKit.SegRuns(m, Small, true, "2F3640"), fill, WordKit.ContentTwips, WordKit.Align.Right, 24); }
 
         static TableRow KeepWithNext(TableRow row)
         {
@@ -330,7 +330,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
                 new[] { "کمترین فرکانس Hz", vm.MinFrequencyText },
                 new[] { "بیشترین نسبت به حد", vm.MaxRatioText },
             };
-            var w = WordKit.Twips(9638, Enumerable.Repeat(100 / items.Length, items.Length).ToArray());
+            var w = WordKit.Twips(WordKit.ContentTwips, Enumerable.Repeat(100 / items.Length, items.Length).ToArray());
             var table = WordKit.NewTable(w, true, true, false, Tiny);
             var heads = WordKit.Row();
             var values = WordKit.Row();
@@ -347,7 +347,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
         static Table Rows(FdvViewModel vm, string brand)
         {
             var items = FdvTableText.PanelItems;
-            var w = WordKit.Twips(9638, new[] { 8, 6, 11, 6, 8, 6, 6, 6, 6, 6, 6, 7, Small });
+            var w = WordKit.Twips(WordKit.ContentTwips, new[] { 8, 6, 11, 6, 8, 6, 6, 6, 6, 6, 6, 7, 18 });
             var table = WordKit.NewTable(w, true, true, false, Tiny);
             AppendHead(table, items, w, brand);
             foreach (var r in vm.Rows)
@@ -359,7 +359,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
         static Table BeamRows(FdvViewModel vm, string brand)
         {
             var items = FdvTableText.BeamItems(false);
-            var w = WordKit.Twips(9638, new[] { 5, 6, 12, 8, 5, 5, 5, 5, 5, 5, 5, 7, 7, Body });
+            var w = WordKit.Twips(WordKit.ContentTwips, new[] { 5, 6, 12, 8, 5, 5, 5, 5, 5, 5, 5, 7, 7, 20 });
             var table = WordKit.NewTable(w, true, true, false, Tiny);
             AppendHead(table, items, w, brand);
             foreach (var r in vm.BeamRows)
@@ -444,8 +444,8 @@ namespace LanleVan.FloorDeflectionVibration.Report
             var b = bb.Row; var map = b.Mapping; var beam = map.Beam; var input = map.Input; var r = b.Result; var comp = map.Composite;
             var (fill, ink) = b.VerdictKind == "fail" ? ("FBE2E2", "B11616") : b.VerdictKind == "attention" ? ("FFF4D6", "8A6100") : ("E2F0E2", "1E7A33");
             body.Append(WordKit.Band(WordKit.SegRuns(new Mixed().T("تیر ").L(b.Name).T(" ؛ ").L(b.Section)
-                .T(" ؛ " + b.Kind), 22, true, "FFFFFF"), brand, 9638, WordKit.Align.Right, 40));
-            body.Append(WordKit.Band(WordKit.MixedRuns(b.Verdict, Small, true, ink), fill, 9638, WordKit.Align.Right, 24));
+                .T(" ؛ " + b.Kind), 22, true, "FFFFFF"), brand, WordKit.ContentTwips, WordKit.Align.Right, 40));
+            body.Append(WordKit.Band(WordKit.MixedRuns(b.Verdict, Small, true, ink), fill, WordKit.ContentTwips, WordKit.Align.Right, 24));
             if (bb.Same.Count > 1) body.Append(WordKit.SegPara(new Mixed().T("همین اعداد برای ").L(bb.Same.Count.ToString(IC)).T(" تیر: ").L(string.Join(", ", bb.Same.Take(24).Select(z => z.Name)) + (bb.Same.Count > 24 ? " …" : "")), Tiny, color: "5F6B7A", gap: Body));
             body.Append(WordKit.Gap(4));
             body.Append(WordKit.Para(new[] { WordKit.Picture(main, FdvReportSvg.BeamShapePng(b, 520, 170), 520, 170, "beam-" + (++pic), pic) }, true, WordKit.Align.Center, 0, true));
@@ -479,7 +479,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
                     .T(r.DeltaIsAllOnIeq.HasValue ? "\nبا همه بارها روی I_eq برای مقایسه: " : "").L(r.DeltaIsAllOnIeq.HasValue ? "Δis = " + r.DeltaIsAllOnIeq.Value.ToString("0.00", IC) + " mm, f = " + r.FrequencyAllOnIeq.GetValueOrDefault().ToString("0.00", IC) + " Hz" : ""), Cl.S10Vibration));
             else rows.Add(("ارتعاش", new Mixed().T("بررسی نشد: کاربری تعیین نشده"), Cl.S10Vibration));
             rows.Add(("خزش و جمع‌شدگی", new Mixed().T("یادآوری: آیین‌نامه روشی چاپ نمی‌کند؛ در این محاسبه وارد نشده است."), Cl.S10Creep));
-            var w = WordKit.Twips(9638, new[] { 19, 55, 26 });
+            var w = WordKit.Twips(WordKit.ContentTwips, new[] { 19, 55, 26 });
             var table = WordKit.NewTable(w, true, true, false, Tiny);
             var hr = WordKit.Row(repeatHeader: true);
             foreach (var (h, i2) in new[] { ("گام", 0), ("مقدار", 1), ("ضابطه", 2) }) hr.Append(WordKit.Cell(w[i2], brand, new[] { WordKit.Fa(h, Tiny, true, "FFFFFF", WordKit.Align.Center) }));
@@ -506,11 +506,11 @@ namespace LanleVan.FloorDeflectionVibration.Report
                             : ("E2F0E2", "1E7A33");
             // نام پانل و مقطع، روشن روی سربرگ تیره، هم‌پایهٔ متن انگلیسی دیگر سربرگ‌ها
             body.Append(WordKit.Band(WordKit.SegRuns(new Mixed().T("پانل ").L(r.Name)
-                .T(" ؛ مقطع ").L(r.Property), 22, true, "FFFFFF"), brand, 9638, WordKit.Align.Right, 40));
+                .T(" ؛ مقطع ").L(r.Property), 22, true, "FFFFFF"), brand, WordKit.ContentTwips, WordKit.Align.Right, 40));
             // حکم پیش از اشکال می‌آید: خواندن گزارش با تصویر، از وسط شروع نمی‌شود
             body.Append(WordKit.Band(res.FrequencyGovernedBy == null ? WordKit.MixedRuns(r.Verdict, Small, true, ink)
                                      : WordKit.SegRuns(LatinIslands(r.Verdict), Small, true, ink), fill,
-                                     9638, WordKit.Align.Right, 24));
+                                     WordKit.ContentTwips, WordKit.Align.Right, 24));
             body.Append(WordKit.Gap(4));
 
             var figs = new List<(byte[] png, string cap)>();
@@ -526,7 +526,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
             if (pt != null) figs.Add((FdvReportSvg.ChartPng(vm.ChartPoints, 270, 210, pt), "این پانل روی منحنی فرکانس"));
             if (figs.Count > 0)
             {
-                var fw = WordKit.Twips(9638, Enumerable.Repeat(100 / figs.Count, figs.Count).ToArray());
+                var fw = WordKit.Twips(WordKit.ContentTwips, Enumerable.Repeat(100 / figs.Count, figs.Count).ToArray());
                 var t = WordKit.NewTable(fw, bordered: false, rtl: true, center: false, padTwips: Tiny);
                 var cr = WordKit.Row();
                 for (int i = 0; i < figs.Count; i++)
@@ -597,7 +597,7 @@ namespace LanleVan.FloorDeflectionVibration.Report
                                                  .T(res.HMinMet ? "" : " (کمتر از حداقل: محاسبه خیز لازم است)"), isJoist ? Cl.HminJoist : Cl.HminSlab));
             rows.Add(("حداقل آرماتور کششی", new Mixed().L("As,min = " + res.AsMin.ToString("0", IC) + " mm², As = " + input.AsBottom.ToString("0.#", IC) + " mm²")
                                                         .T(res.BelowMinimumSteel ? " کمتر از حداقل" : ""), isJoist ? Cl.AsMinJoist : Cl.AsMinSlab));
-            var w = WordKit.Twips(9638, new[] { 19, 55, 26 });
+            var w = WordKit.Twips(WordKit.ContentTwips, new[] { 19, 55, 26 });
             var table = WordKit.NewTable(w, true, true, false, Tiny);
             var hr = WordKit.Row(repeatHeader: true);
             foreach (var (h, i) in new[] { ("گام", 0), ("مقدار", 1), ("ضابطه", 2) }) hr.Append(WordKit.Cell(w[i], brand, new[] { WordKit.Fa(h, Tiny, true, "FFFFFF", WordKit.Align.Center) }));

@@ -868,7 +868,7 @@ namespace LanleVan.FloorDeflectionVibration.Ui
             var blocking = Properties.Where(p => p.NeedsInput).ToList();
             // The construction-load note is shown only when no property is blocking. Blocking
             // input is named only when some panel went unchecked.
-            var beamNote = ConstructionNeeded && blocking.Count == 0
+            var needNote = ConstructionNeeded && blocking.Count == 0
                 ? ("تیرهای مختلط بدون شمع منتظر بار حین ساخت\u200Cاند", ": ",
                    "مبحث دهم آن را نام می\u200Cبرد ولی مقداری چاپ نمی\u200Cکند؛ مقدار را در کارت «بار حین ساخت» وارد کنید (صفر هم پاسخ است).")
                 : notChecked > 0 && blocking.Count > 0
@@ -879,9 +879,9 @@ namespace LanleVan.FloorDeflectionVibration.Ui
                         : (string.Format(IC, "{0} مقطع سقف منتظر ورودی است", blocking.Count),
                            "؛ ", "در هر کارت، ورودی\u200Cهای «تعیین نشده» را کامل کنید.")
                     : ("", "", "");
-            NeedTitle = beamNote.Item1;
-            NeedDetail = beamNote.Item3;
-            NeedHint = beamNote.Item1 + beamNote.Item2 + beamNote.Item3;
+            NeedTitle = needNote.Item1;
+            NeedDetail = needNote.Item3;
+            NeedHint = needNote.Item1 + needNote.Item2 + needNote.Item3;
             ChartPoints = Rows.Where(r => r.FrequencyValue.HasValue)
                 .Select(r => new FdvChartPoint(r.Result?.FrequencyGovernedBy != null ?
                     System.Math.Pow(18.0 / r.FrequencyValue.Value, 2) : r.DeltaIsValue.Value,
